@@ -1,0 +1,15 @@
+using System.Timers;
+using UnityEngine;
+
+public class StarParticles : MonoBehaviour
+{
+    void Start()
+    {
+
+    }
+
+    void Update()
+    {
+
+    }
+}
