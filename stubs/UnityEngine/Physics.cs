@@ -1,0 +1,177 @@
+// Stand-in for Unity's 2D physics: Rigidbody2D velocity moves non-static bodies each fixed step,
+// box colliders raise OnCollisionEnter2D/OnCollisionExit2D when they start or stop touching, and
+// Physics2D answers point, ray and circle queries over the enabled colliders.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public enum RigidbodyType2D { Dynamic, Kinematic, Static }
+
+    public class Rigidbody2D : Component
+    {
+        public RigidbodyType2D bodyType = RigidbodyType2D.Dynamic;
+        public Vector2 velocity;
+        public float gravityScale = 1f;
+        public float mass = 1f;
+        public bool simulated = true;
+        public bool isKinematic { get => bodyType == RigidbodyType2D.Kinematic; set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
+    }
+
+    public class Collider2D : Behaviour
+    {
+        public bool isTrigger;
+        public Vector2 offset;
+        public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>();
+        internal virtual Rect WorldRect() => new Rect(transform.position.x, transform.position.y, 0, 0);
+        public bool OverlapPoint(Vector2 p) => WorldRect().Contains(p);
+    }
+
+    public class BoxCollider2D : Collider2D
+    {
+        public Vector2 size = new Vector2(1, 1);
+        internal override Rect WorldRect()
+        {
+            var s = transform.lossyScale;
+            var c = transform.TransformPoint(new Vector3(offset.x, offset.y, 0));
+            float w = Math.Abs(size.x * s.x), h = Math.Abs(size.y * s.y);
+            return new Rect(c.x - w / 2, c.y - h / 2, w, h);
+        }
+    }
+
+    public class CircleCollider2D : Collider2D
+    {
+        public float radius = 0.5f;
+        internal override Rect WorldRect()
+        {
+            var r = radius * Math.Abs(transform.lossyScale.x);
+            var c = transform.position;
+            return new Rect(c.x - r, c.y - r, 2 * r, 2 * r);
+        }
+    }
+
+    public class Collision2D
+    {
+        public GameObject gameObject { get; internal set; }
+        public Collider2D collider { get; internal set; }
+        public Collider2D otherCollider { get; internal set; }
+        public Transform transform => gameObject.transform;
+        public Rigidbody2D rigidbody => collider.attachedRigidbody;
+    }
+
+    public struct RaycastHit2D
+    {
+        public Collider2D collider { get; internal set; }
+        public Vector2 point { get; internal set; }
+        public float distance { get; internal set; }
+        public Transform transform => collider?.transform;
+        public Rigidbody2D rigidbody => collider?.attachedRigidbody;
+        public static implicit operator bool(RaycastHit2D h) => h.collider != null;
+    }
+
+    public static class Physics2D
+    {
+        static readonly HashSet<(Collider2D, Collider2D)> touching = new HashSet<(Collider2D, Collider2D)>();
+        const float Skin = 0.01f;
+
+        static List<Collider2D> Colliders() => Engine.AllComponents(false).OfType<Collider2D>().Where(c => c.enabled).ToList();
+
+        static bool Touch(Rect a, Rect b) =>
+            a.x <= b.x + b.width + Skin && b.x <= a.x + a.width + Skin && a.y <= b.y + b.height + Skin && b.y <= a.y + a.height + Skin;
+
+        internal static void Step(float dt)
+        {
+            foreach (var rb in Engine.AllComponents(false).OfType<Rigidbody2D>().ToList())
+                if (rb.bodyType != RigidbodyType2D.Static && rb.simulated && rb.velocity != Vector2.zero)
+                    rb.transform.position = rb.transform.position + (Vector3)(rb.velocity * dt);
+
+            var cols = Colliders().Where(c => !c.isTrigger).ToList();
+            var rects = cols.Select(c => c.WorldRect()).ToList();
+            var bodies = cols.Select(c => c.attachedRigidbody).ToList();
+            var now = new HashSet<(Collider2D, Collider2D)>();
+            for (int i = 0; i < cols.Count; i++)
+                for (int j = i + 1; j < cols.Count; j++)
+                {
+                    var bi = bodies[i]; var bj = bodies[j];
+                    if (bi == null && bj == null) continue;
+                    if (bi != null && bj != null && bi == bj) continue;
+                    bool moving = (bi != null && bi.bodyType != RigidbodyType2D.Static) || (bj != null && bj.bodyType != RigidbodyType2D.Static);
+                    if (!moving) continue;
+                    if (Touch(rects[i], rects[j])) now.Add(Key(cols[i], cols[j]));
+                }
+            foreach (var p in now.Where(p => !touching.Contains(p)).ToList()) Raise(p, "OnCollisionEnter2D");
+            foreach (var p in touching.Where(p => !now.Contains(p)).ToList()) Raise(p, "OnCollisionExit2D");
+            touching.Clear();
+            touching.UnionWith(now);
+        }
+
+        static (Collider2D, Collider2D) Key(Collider2D a, Collider2D b) => a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a);
+
+        static void Raise((Collider2D a, Collider2D b) p, string msg)
+        {
+            if (p.a && p.a.gameObject) Engine.SendMessage(p.a.gameObject, msg, new Collision2D { gameObject = p.b ? p.b.gameObject : null, collider = p.b, otherCollider = p.a });
+            if (p.b && p.b.gameObject) Engine.SendMessage(p.b.gameObject, msg, new Collision2D { gameObject = p.a ? p.a.gameObject : null, collider = p.a, otherCollider = p.b });
+        }
+
+        static RaycastHit2D Hit(Collider2D c, Vector2 p, float d) => new RaycastHit2D { collider = c, point = p, distance = d };
+
+        public static Collider2D OverlapPoint(Vector2 p) => Colliders().FirstOrDefault(c => c.WorldRect().Contains(p));
+        public static Collider2D[] OverlapCircleAll(Vector2 p, float r) => Colliders().Where(c => DistanceTo(c.WorldRect(), p) <= r).ToArray();
+
+        static float DistanceTo(Rect r, Vector2 p)
+        {
+            float dx = Math.Max(Math.Max(r.x - p.x, 0), p.x - (r.x + r.width));
+            float dy = Math.Max(Math.Max(r.y - p.y, 0), p.y - (r.y + r.height));
+            return (float)Math.Sqrt(dx * dx + dy * dy);
+        }
+
+        /// Colliders met along the ray, nearest first; a zero direction asks at the origin point.
+        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity)
+        {
+            var hits = new List<RaycastHit2D>();
+            if (direction.sqrMagnitude < 1e-8f)
+            {
+                foreach (var c in Colliders()) if (c.WorldRect().Contains(origin)) hits.Add(Hit(c, origin, 0));
+                return hits.ToArray();
+            }
+            var d = direction.normalized;
+            foreach (var c in Colliders())
+            {
+                var r = c.WorldRect();
+                float t0 = 0, t1 = distance;
+                if (!Slab(origin.x, d.x, r.x, r.x + r.width, ref t0, ref t1) || !Slab(origin.y, d.y, r.y, r.y + r.height, ref t0, ref t1)) continue;
+                hits.Add(Hit(c, origin + d * t0, t0));
+            }
+            return hits.OrderBy(h => h.distance).ToArray();
+        }
+
+        static bool Slab(float o, float d, float min, float max, ref float t0, ref float t1)
+        {
+            if (Math.Abs(d) < 1e-8f) return o >= min && o <= max;
+            float a = (min - o) / d, b = (max - o) / d;
+            if (a > b) { var t = a; a = b; b = t; }
+            t0 = Math.Max(t0, a); t1 = Math.Min(t1, b);
+            return t0 <= t1;
+        }
+
+        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity) =>
+            RaycastAll(origin, direction, distance).FirstOrDefault();
+
+        /// A circle swept along the direction; a zero direction asks what the circle at the origin touches.
+        public static RaycastHit2D[] CircleCastAll(Vector2 origin, float radius, Vector2 direction, float distance = float.PositiveInfinity)
+        {
+            if (direction.sqrMagnitude < 1e-8f || float.IsInfinity(distance) && direction.sqrMagnitude < 1e-8f)
+                return Colliders().Select(c => (c, d: DistanceTo(c.WorldRect(), origin))).Where(x => x.d <= radius).OrderBy(x => x.d).Select(x => Hit(x.c, origin, x.d)).ToArray();
+            var d = direction.normalized;
+            return Colliders().Select(c =>
+            {
+                var r = c.WorldRect();
+                var grown = new Rect(r.x - radius, r.y - radius, r.width + 2 * radius, r.height + 2 * radius);
+                float t0 = 0, t1 = distance;
+                bool hit = Slab(origin.x, d.x, grown.x, grown.x + grown.width, ref t0, ref t1) && Slab(origin.y, d.y, grown.y, grown.y + grown.height, ref t0, ref t1);
+                return (c, hit, t0);
+            }).Where(x => x.hit).OrderBy(x => x.t0).Select(x => Hit(x.c, origin + d * x.t0, x.t0)).ToArray();
+        }
+    }
+}
