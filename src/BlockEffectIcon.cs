@@ -5,6 +5,7 @@ public enum BlockEffect
     none,
     Star,
     Cross,
+    Boom,
 }
 
 public class BlockEffectIcon : MonoBehaviour {

@@ -51,7 +51,7 @@ public class CleanController
         }
     }
 
-    public void StartClean(GameController gameController, bool isNotDoCombine, float cleanDelay)
+    public void StartClean(GameController gameController, bool isNotDoCombine, float cleanDelay = 0)
     {
         _IsNotDoCombine = isNotDoCombine;
         _cleanDelay = cleanDelay;
@@ -363,7 +363,7 @@ public class CleanController
         if (block.BlockIceType != IceType.none && block.BlockIceType != IceType.ice4)
         {
 
-            BlockEffect effectType = BlockEffect.None;
+            BlockEffect effectType = BlockEffect.none;
 
             switch (block.BlockIceType)
             {
@@ -380,7 +380,7 @@ public class CleanController
 
             _gameController.BlockFallingWork(new List<BlockScript> { block });
             block.BlockIceType = IceType.none;
-            if (effectType != BlockEffect.None)
+            if (effectType != BlockEffect.none)
             {
 
                 isTriggerBlockEffect = true;

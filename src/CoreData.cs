@@ -28,7 +28,12 @@ public enum BlockType
     
     //单层泡泡空方块
     emptyBubble,
-    emptyIce
+    emptyIce,
+    lollipop,
+    iceBubbleBlue,
+    iceBubbleWhite,
+    iceBubbleBlack,
+    pandabambooLeft
 }
 
 public enum BlockState

@@ -95,7 +95,7 @@ public class GameController : MonoBehaviour {
       // That path changes the play state, so the out-of-moves panel below is only queued if the
       // state is still GamePlayNormal.
       if (_currentPlayerMoveNum <= 0) { //Trigger Happy Time
-        if (GameData.SD().type == ChallengeTaskType.ScoreTask && CurrentPlayerScore >= GameData.SD().targetScore) {
+        if (GameData.SD().type == LevelType.TargetScore && CurrentPlayerScore >= GameData.SD().targetScore) {
           SwitchToGameCompleteState();
         }
         if (Helper.GD().gamePlayState == GamePlayState.GamePlayNormal) {

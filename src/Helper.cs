@@ -110,8 +110,8 @@ public class Helper {
     public static Boolean IsAnimal(BlockType bType)
     {
         var ret = false;
-        // None is counted as an animal block here, alongside type2 to type7.
-        if (bType == BlockType.None || bType == BlockType.type2 || bType == BlockType.type3
+        // The animal blocks are type1 to type7.
+        if (bType == BlockType.type1 || bType == BlockType.type2 || bType == BlockType.type3
             || bType == BlockType.type4 || bType == BlockType.type5 || bType == BlockType.type6 || bType == BlockType.type7)
         {
             ret = true;
@@ -131,7 +131,7 @@ public class Helper {
 
     public static Boolean IsBlockIce(IceType tType)
     {
-        if (tType == IceType.ice1 || tType == IceType.ice7)
+        if (tType == IceType.ice || tType == IceType.ice7)
         {
             return true;
         }

@@ -144,7 +144,7 @@ public class LevelSelectedPopup : MonoBehaviour
                     break;
             }
         }
-        else if (Helper.SD().type == LevelType.SC)
+        else if (Helper.SD().type == LevelType.TargetScore)
         {
             targetScoreTx.gameObject.SetActive(true);
             targetScoreTx.text = $"Score: <color=#57C87AFF>{Helper.SD().targetScore}</color>";

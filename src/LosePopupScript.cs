@@ -17,7 +17,7 @@ public class LosePopupScript : MonoBehaviour
             // This runs in the deferred callback after setup.
             levelTx.text = string.Format(levelTx.text, Helper.GD().SelectedLevelNum.ToString().PadLeft(2, '0'));
             // Score-target levels move the score text to a separate Y position.
-            if (Helper.SD().type == LevelType.SC)
+            if (Helper.SD().type == LevelType.TargetScore)
                 scoreTx.transform.localPosition =
                     new Vector2(scoreTx.transform.localPosition.x, targetScoreLevelScoreTxYpos);
         });

@@ -21,7 +21,7 @@ public class WinPopupScript : MonoBehaviour {
             // The label's own text is the format template, so the number is filled in only on the
             // first enable; padding makes level 7 show as "07".
             levelTx.text = string.Format(levelTx.text, Helper.GD().SelectedLevelNum.ToString().PadLeft(2,'0'));
-            if (Helper.SD().type == GameRuleOrFlowConfigData.LevelPlayType.TargetScore)
+            if (Helper.SD().type == LevelType.TargetScore)
             {
 
                 scoreTx.transform.localPosition = new Vector2(scoreTx.transform.localPosition.x, scoreTxAtTargetScoreYpos);
