@@ -358,9 +358,8 @@ public class CleanController
     {
 
         bool isHadEffect = false;
-        // The outer check rules out ice4 before the switch runs, so the Boom case is never reached
-        // from this method.
-        if (block.BlockIceType != IceType.none && block.BlockIceType != IceType.ice4)
+        // Only specials (ice4, ice5, ice6) reach the switch; frozen blocks are left to thaw.
+        if (block.BlockIceType != IceType.none && !Helper.IsBlockIce(block.BlockIceType))
         {
 
             BlockEffect effectType = BlockEffect.none;
@@ -435,7 +434,7 @@ public class CleanController
                 block.State = BlockState.InDisappear;
                 if (!block.isIceBubbleCollectable)
                 {
-                    if (block.BlockIceType == IceType.ice4)
+                    if (block.BlockIceType == IceType.ice)
                     {
                         block.iceSprite.transform.DOScale(0, 0.2f).SetEase(Ease.InBack);
                     }
@@ -445,11 +444,11 @@ public class CleanController
                         block.iceSprite.transform.DOScaleY(0, 0.22f).SetEase(Ease.InSine);
                     }
                 }
-                // After the 0.23 s melt, ice4 and ice7 blocks become normal blocks and are checked
+                // After the 0.23 s melt, ice and ice7 blocks become normal blocks and are checked
                 // again for matches.
                 Helper.DW(0.23f, () =>
                 {
-                    if (block.BlockIceType == IceType.ice4 || block.BlockIceType == IceType.ice7)
+                    if (block.BlockIceType == IceType.ice || block.BlockIceType == IceType.ice7)
                     {
                         block.BlockIceType = IceType.none;
                         block.State = BlockState.Normal;

@@ -1279,11 +1279,11 @@ public class GameController : MonoBehaviour {
     }
   }
   /// <summary>
-  /// A block can be dragged only if it is Normal or a stopped balloon, passes the ice test, is an
+  /// A block can be dragged only if it is Normal or a stopped balloon, is not frozen, is an
   /// animal, cloud or balloon, and has at least one open side.
   /// </summary>
   virtual protected bool IsBlockRightForTouchDown(BlockScript hitBlock) {
-    return (hitBlock.State == BlockState.Normal || hitBlock.State == BlockState.BalloonStop) && (hitBlock.BlockIceType != IceType.none && hitBlock.BlockIceType != IceType.ice7) 
+    return (hitBlock.State == BlockState.Normal || hitBlock.State == BlockState.BalloonStop) && !Helper.IsBlockIce(hitBlock.BlockIceType) 
       && (Helper.IsAnimal(hitBlock.Type) || hitBlock.Type == BlockType.cloud || Helper.IsBalloon(hitBlock.Type)) && !CheckBlockIsBeingSurronded(hitBlock.Pos);
   }
   private void BlockTouchMovingWork() {
