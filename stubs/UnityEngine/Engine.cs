@@ -106,7 +106,7 @@ namespace UnityEngine
 
         internal static void Deactivate(GameObject g)
         {
-            foreach (var t in g.transform.SelfAndDescendants(false).ToList())
+            foreach (var t in new[] { g.transform }.Concat(g.transform.children.SelectMany(c => c.SelfAndDescendants(false))).ToList())
                 foreach (var b in t.go.components.OfType<MonoBehaviour>().ToList())
                 {
                     foreach (var r in b.routines) r.done = true;
