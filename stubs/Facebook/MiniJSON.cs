@@ -45,8 +45,10 @@ namespace Facebook.MiniJSON
                 case JTokenType.Array:
                     return token.Select(Plain).ToList();
                 case JTokenType.Integer:
+                    // Whole numbers beyond long come as BigInteger and are given as double.
                     var v = ((JValue)token).Value;
-                    return v is long l ? l : System.Convert.ToDouble(v);
+                    if (v is long l) return l;
+                    return (double)(System.Numerics.BigInteger)v;
                 case JTokenType.Float:
                     return token.Value<double>();
                 case JTokenType.Boolean:
