@@ -34,7 +34,6 @@ namespace Facebook.Unity
 
     public interface IGraphResult : IResult
     {
-        IList<object> ResultList { get; }
         Texture2D Texture { get; }
     }
 
@@ -53,15 +52,13 @@ namespace Facebook.Unity
         public DateTime ExpirationTime { get; }
         public IEnumerable<string> Permissions { get; }
         public string UserId { get; }
-        public DateTime? LastRefresh { get; }
 
-        internal AccessToken(string tokenString, string userId, DateTime expirationTime, IEnumerable<string> permissions, DateTime? lastRefresh)
+        internal AccessToken(string tokenString, string userId, DateTime expirationTime, IEnumerable<string> permissions)
         {
             TokenString = tokenString;
             UserId = userId;
             ExpirationTime = expirationTime;
             Permissions = permissions;
-            LastRefresh = lastRefresh;
         }
     }
 
@@ -103,14 +100,12 @@ namespace Facebook.Unity
 
     internal sealed class GraphResult : ResultBase, IGraphResult
     {
-        public IList<object> ResultList { get; }
         public Texture2D Texture { get; }
 
         internal GraphResult(IDictionary<string, object> data, string error)
         {
             var d = data ?? new Dictionary<string, object>();
             if (error != null) d["error"] = new Dictionary<string, object> { { "message", error } };
-            if (d.TryGetValue("data", out var list) && list is IList<object> l) ResultList = l;
             Fill(d, false, error);
         }
     }
@@ -196,7 +191,7 @@ namespace Facebook.Unity
                 else if (user.HasValue)
                 {
                     var now = DateTime.Now;
-                    var token = new AccessToken(Guid.NewGuid().ToString("N"), user.Value.userId, now.AddDays(60), perms, now);
+                    var token = new AccessToken(Guid.NewGuid().ToString("N"), user.Value.userId, now.AddDays(60), perms);
                     AccessToken.CurrentAccessToken = token;
                     signedInName = user.Value.name;
                     result = new LoginResult(token, false, null);
