@@ -17,6 +17,9 @@ namespace UnityEngine
         public float mass = 1f;
         public bool simulated = true;
         public bool isKinematic { get => bodyType == RigidbodyType2D.Kinematic; set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
+        [NonSerialized] internal Vector2? moveTarget;
+        /// Moves the body to the position at the next physics step (a dynamic body is stopped by colliders in its way).
+        public void MovePosition(Vector2 position) => moveTarget = position;
     }
 
     public class Collider2D : Behaviour
@@ -83,7 +86,8 @@ namespace UnityEngine
         internal static void Step(float dt)
         {
             foreach (var rb in Engine.AllComponents(false).OfType<Rigidbody2D>().ToList())
-                if (rb.bodyType != RigidbodyType2D.Static && rb.simulated && rb.velocity != Vector2.zero)
+                if (rb.moveTarget is Vector2 target) { rb.moveTarget = null; if (rb.simulated) MoveBody(rb, target); }
+                else if (rb.bodyType != RigidbodyType2D.Static && rb.simulated && rb.velocity != Vector2.zero)
                     rb.transform.position = rb.transform.position + (Vector3)(rb.velocity * dt);
 
             var cols = Colliders().Where(c => !c.isTrigger).ToList();
@@ -104,6 +108,36 @@ namespace UnityEngine
             foreach (var p in touching.Where(p => !now.Contains(p)).ToList()) Raise(p, "OnCollisionExit2D");
             touching.Clear();
             touching.UnionWith(now);
+        }
+
+        /// MovePosition: a dynamic body slides toward the target along x, then y, each stopped where its
+        /// box would run into another solid collider; other bodies go straight there.
+        static void MoveBody(Rigidbody2D rb, Vector2 target)
+        {
+            var p = rb.transform.position;
+            float dx = target.x - p.x, dy = target.y - p.y;
+            var own = Colliders().Where(c => !c.isTrigger && c.attachedRigidbody == rb).Select(c => c.WorldRect()).ToList();
+            if (rb.bodyType == RigidbodyType2D.Dynamic && own.Count > 0)
+            {
+                var others = Colliders().Where(c => !c.isTrigger && c.attachedRigidbody != rb).Select(c => c.WorldRect()).ToList();
+                float x0 = own.Min(r => r.x), x1 = own.Max(r => r.x + r.width), y0 = own.Min(r => r.y), y1 = own.Max(r => r.y + r.height);
+                dx = Limit(dx, x0, x1, y0, y1, others.Select(r => (r.x, r.x + r.width, r.y, r.y + r.height)));
+                dy = Limit(dy, y0, y1, x0 + dx, x1 + dx, others.Select(r => (r.y, r.y + r.height, r.x, r.x + r.width)));
+            }
+            rb.transform.position = new Vector3(p.x + dx, p.y + dy, p.z);
+        }
+
+        /// How far a box spanning lo..hi (across: cLo..cHi) may move by d before it meets one of the others.
+        static float Limit(float d, float lo, float hi, float cLo, float cHi, IEnumerable<(float lo, float hi, float cLo, float cHi)> others)
+        {
+            const float eps = 1e-4f;
+            foreach (var o in others)
+            {
+                if (Math.Min(cHi, o.cHi) - Math.Max(cLo, o.cLo) <= eps) continue;
+                if (d > 0 && o.lo >= hi - eps) d = Math.Min(d, Math.Max(0, o.lo - hi));
+                else if (d < 0 && o.hi <= lo + eps) d = Math.Max(d, Math.Min(0, o.hi - lo));
+            }
+            return d;
         }
 
         static (Collider2D, Collider2D) Key(Collider2D a, Collider2D b) => a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a);
