@@ -16,8 +16,6 @@ namespace UnityEngine
         public float gravityScale = 1f;
         public float mass = 1f;
         public bool simulated = true;
-        public Vector2 position { get => transform.position; set => MovePosition(value); }
-        public void MovePosition(Vector2 p) => transform.position = new Vector3(p.x, p.y, transform.position.z);
         public bool isKinematic { get => bodyType == RigidbodyType2D.Kinematic; set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
         [NonSerialized] internal Vector2? moveTarget;
         /// Moves the body to the position at the next physics step (a dynamic body is stopped by colliders in its way).
