@@ -104,6 +104,19 @@ namespace Ricimi
         }
     }
 
+    /// The level popup's row of stars and its backdrop (the panel's Popup backdrop).
+    public class PlayPopup : MonoBehaviour
+    {
+        public GameObject[] stars = new GameObject[0];
+
+        public GameObject m_background => GetComponent<Popup>().m_background;
+
+        public void SetAchievedStars(int starsObtained)
+        {
+            for (int i = 0; i < stars.Length; i++) stars[i].SetActive(i < starsObtained);
+        }
+    }
+
     public class AnimatedButton : MonoBehaviour
     {
         /// What a click does; wired by the scene's builder.
