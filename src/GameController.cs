@@ -1887,7 +1887,7 @@ public class GameController : MonoBehaviour {
   void OnDisable() {
     StopAllCoroutines();
   }
-  protected IEnumerator SetBlockStateTo(BlockScript block, BlockState state, float delay) {
+  protected IEnumerator SetBlockStateTo(BlockScript block, BlockState state, float delay = 0) {
     if (delay > 0) {
       yield return new WaitForSeconds(delay);
     }

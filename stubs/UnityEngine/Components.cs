@@ -182,6 +182,7 @@ namespace UnityEngine
         [NonSerialized] AnimationClip playing;
         [NonSerialized] float t;
         public bool isPlaying => playing != null;
+        void OnEnable() { if (playAutomatically && clip != null) Play(clip.name); }
         public bool Play() { if (clip == null) clip = clips.FirstOrDefault(); return Play(clip?.name); }
         public bool Play(string name)
         {
