@@ -384,18 +384,20 @@ public class GameSparkManager
     }
 
     /// <summary>
-    /// Posts the player's high score of the level (if any) and then reads that level's leaderboard.
+    /// Posts the player's score of a level; the server keeps the best one.
+    /// </summary>
+    public void SendLevelScore(int levelNum, int score)
+    {
+        SendEvent(new LogEventRequest().SetEventKey("LevelScore")
+            .SetEventAttribute("LV", levelNum)
+            .SetEventAttribute("Score", score), null);
+    }
+
+    /// <summary>
+    /// Reads a level's leaderboard.
     /// </summary>
     public void GetCurrentLevelLeaderboard(int levelNum, Action<List<Dictionary<string, object>>> callbackAct)
     {
-        int highScore = Helper.SV().GetHighScore(levelNum);
-        if (highScore != -1)
-        {
-            SendEvent(new LogEventRequest().SetEventKey("LevelScore")
-                .SetEventAttribute("LV", levelNum)
-                .SetEventAttribute("Score", highScore), null);
-        }
-
         SendEvent(new LogEventRequest().SetEventKey("LevelLeaderboard").SetEventAttribute("LV", levelNum), (scriptData) =>
         {
             callbackAct(GetScriptDataList(scriptData, "data").OfType<Dictionary<string, object>>().ToList());

@@ -58,6 +58,7 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : Attribute { public TooltipAttribute(string h) { } }
     [AttributeUsage(AttributeTargets.Field)] public class RangeAttribute : Attribute { public RangeAttribute(float a, float b) { } }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public class RequireComponent : Attribute { public RequireComponent(Type t) { } }
+    public enum Space { World, Self }
     public interface ISerializationCallbackReceiver { void OnBeforeSerialize(); void OnAfterDeserialize(); }
 
     public sealed class GameObject : Object
@@ -242,6 +243,7 @@ namespace UnityEngine
         public void Rotate(Vector3 euler) => localRot = localRot * Quaternion.Euler(euler);
         public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
         public void Rotate(Vector3 axis, float angle) => localRot = localRot * Quaternion.AngleAxis(angle, axis);
+        public void Rotate(Vector3 euler, Space space) => localRot = space == Space.World ? Quaternion.Inverse(parentT == null ? Quaternion.identity : parentT.rotation) * Quaternion.Euler(euler) * rotation : localRot * Quaternion.Euler(euler);
 
         public Transform Find(string path)
         {

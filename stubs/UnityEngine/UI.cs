@@ -34,6 +34,7 @@ namespace UnityEngine.UI
     {
         [SerializeField] string m_Text = "";
         public int fontSize = 14;
+        public Font font;
         public string text { get => m_Text; set => m_Text = value ?? ""; }
     }
 

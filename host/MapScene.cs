@@ -1,0 +1,219 @@
+// The Map scene: the level map with one button per level, the map's decorations, and every panel
+// MapUIController opens.
+using System.Linq;
+using Ricimi;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static partial class Scenes
+{
+    static void BuildMap()
+    {
+        var root = Begin("Map");
+        var canvas = Canvas(root);
+        canvas.gameObject.AddComponent<IpadAdjuster>();
+        var map = Kit.Add<MapUIController>("MapUI", canvas);
+        var uis = Kit.Go("UIs", map.transform).transform;
+        map.topPanel = Kit.Go("topPanel", map.transform);
+        Label(map.msgBtn = Kit.Go("msgBtn", map.topPanel.transform, false), "Text");
+        map.msgBtn.AddComponent<Button>();
+        map.avatarCell = Kit.Add<TopLeftAvatarCell>("avatarCell", map.topPanel.transform);
+        map.mapAvatarImg = Kit.Add<TopLeftAvatarCell>("mapAvatarImg", map.topPanel.transform);
+        map.lifeTx = Label(map.topPanel.transform, "lifeTx");
+        map.lifeTimeTx = Label(map.topPanel.transform, "lifeTimeTx");
+        map.coinTx = Label(map.topPanel.transform, "coinTx");
+        OptionButtons(map.topPanel.transform, true);
+
+        map.mapScrollRect = Kit.Go("mapScroll", map.transform).AddComponent<ScrollRect>();
+        map.mapContent = Kit.Go("mapContent", map.mapScrollRect.transform);
+        map.mapContent.AddComponent<CloudAnim>();
+        Kit.Go("Clouds", map.mapContent.transform).AddComponent<CloudParticles>();
+        Kit.Go("Stars", map.mapContent.transform).AddComponent<StarParticles>();
+        Kit.Go("Balloon", map.mapContent.transform).AddComponent<MapBalloon>();
+        map.levelsMap = LevelButtons(map.mapContent.transform);
+        map.friendsAvatarContainer = Kit.Go("friendsAvatarContainer", map.mapContent.transform);
+        var friendAvatar = Kit.Add<FriendAvatar>("friendAvatarPrefab", Kit.Prefabs);
+        friendAvatar.avatarImg = Kit.Child(friendAvatar, "Avatar", typeof(Image)).GetComponent<Image>();
+        friendAvatar.container = Kit.Go("container", friendAvatar.transform);
+        map.friendAvatarPrefab = friendAvatar;
+        Kit.SceneScripts.Remove(friendAvatar);
+
+        var levelPopup = Panel<LevelSelectedPopup>("levelSelectedPopup", uis);
+        levelPopup.gameObject.AddComponent<Popup>();
+        levelPopup.gameObject.AddComponent<PlayPopup>().stars = Enumerable.Range(1, 3).Select(i => Kit.Go("Star" + i, levelPopup.transform, false)).ToArray();
+        levelPopup.playLevelTxt = Label(levelPopup, "playLevelTxt");
+        levelPopup.collectTargetCellArr = Enumerable.Range(0, 4).Select(i => TargetCell(levelPopup.transform, "collectTargetCell" + i)).ToArray();
+        foreach (var b in new[] { BoosterType.BoosterType_BonusMoves, BoosterType.BoosterType_CatBomb, BoosterType.BoosterType_RainbowBomb, BoosterType.BoosterType_CrossBomb })
+            LevelBooster(levelPopup.transform, b);
+        RankCells(levelPopup, out levelPopup.rankCellPrefabs, out levelPopup.rankCellSelfPrefabs);
+        levelPopup.rankCellContainer = Kit.Go("rankCellContainer", levelPopup.transform);
+        var rankScroll = Kit.Add<LevelRankScrollCell>("levelRankPanel", levelPopup.transform);
+        levelPopup.levelRankPanel = rankScroll.gameObject;
+        rankScroll.rankCellContainer = levelPopup.rankCellContainer;
+        rankScroll.rankCellPrefabs = levelPopup.rankCellPrefabs;
+        rankScroll.rankCellSelfPrefabs = levelPopup.rankCellSelfPrefabs;
+        Panel<ConnectFacebookPanel>("connectFacebookPanel", uis);
+        Panel<ConnectFacebookPanel>("connectWechatPanel", uis);
+
+        Panel<BuyLivesPanel>("buyLivesPanel", uis).gameObject.AddComponent<Popup>();
+        Panel<AskPlayerLifePanel>("askPlayerLifePanel", uis);
+        var shop = Panel<BuyCoinShopPanel>("coinShopPanel", uis);
+        shop.gameObject.AddComponent<Popup>();
+        var boosterShop = Panel<BoosterShop>("boosterShop", uis);
+        boosterShop.gameObject.AddComponent<Popup>();
+        boosterShop.itemDataArr = Enumerable.Range(0, 3).Select(i => new ArrayText { data = Enumerable.Range(0, 3).Select(j => Label(boosterShop, "item" + i + "_" + j)).ToArray() }).ToArray();
+        boosterShop.boosterSPArr = new[] { Kit.Child(boosterShop, "boosterImg", typeof(Image)).GetComponent<Image>() };
+        Panel<BoosterLockPanel>("boosterLockPanel", uis).gameObject.AddComponent<Popup>();
+        map.spinWheelPanelPrefab = SpinWheel();
+        map.spinWheelBtn = Kit.Go("spinWheelBtn", map.topPanel.transform);
+        map.spinWheelBtn.AddComponent<Button>();
+        var stars = Panel<StarRewardPanel>("starRewardPanel", Kit.Go("starRewardHolder", uis).transform);
+        stars.gameObject.AddComponent<Popup>();
+        StarRewardItems(stars);
+
+        var messages = Panel<MessagePanel>("msgPanel", uis);
+        messages.cellList = new System.Collections.Generic.List<GameObject>();
+        messages.heartIcon = Kit.Child(messages, "heartIcon", typeof(Image)).GetComponent<Image>();
+        messages.friendRequestCell = Cell<MessageCellFriendRequest>("friendRequestCell");
+        messages.gotGiftRequestCell = Cell<MessageCellGotAGiftRequest>("gotGiftRequestCell");
+        messages.addFrinedCell = Cell<MessageCellAddFriendRequest>("addFrinedCell");
+
+        var rank = Panel<RankPanel>("totalLevelRankPanel", uis);
+        rank.gameObject.AddComponent<Popup>();
+        var rankCell = Cell<RankCell>("rankCellPrefab");
+        rank.rankCellPrefab = rankCell;
+        rankCell.badgeSPArr = Sprites("badge", 4);
+        Label(rankCell.badgeAward = Kit.Go("badgeAward", rankCell.transform), "rankTx");
+        Kit.Child(rankCell.badgeAward.GetComponent<Transform>(), "Image", typeof(Image));
+        Label(rankCell.badgeNormal = Kit.Go("badgeNormal", rankCell.transform), "rankTx");
+        Kit.Child(rankCell.badgeNormal.GetComponent<Transform>(), "Image", typeof(Image));
+
+        var friends = Panel<MyFriendsPanel>("myfriednsPanel", uis);
+        friends.toggleLabelArr = Enumerable.Range(0, 3).Select(i => Label(friends, "toggleLabel" + i)).ToArray();
+        var myFriends = Kit.Add<MyFriendsView>("myfriendsView", friends.transform);
+        myFriends.friendCellList = new System.Collections.Generic.List<FriendCell>();
+        var friendCell = Cell<FriendCell>("friendCellPrefabs");
+        friendCell.badgeArr = Enumerable.Range(0, 2).Select(i => { var g = Kit.Go("badge" + i, friendCell.transform, false); Label(g.transform, "rankTx"); return g; }).ToArray();
+        friendCell.boxCollider = friendCell.gameObject.AddComponent<BoxCollider2D>();
+        myFriends.friendCellPrefabs = friendCell;
+        Kit.Add<AddFriendView>("searchFriendView", friends.transform, false);
+        var suggest = Kit.Add<SuggestView>("suggestfriendsView", friends.transform, false);
+        suggest.suggestCellPrefabs = Cell<SuggestFriendCell>("suggestCellPrefabs");
+
+        var guide = Panel<PlayerGuildeScript>("playerGuildPanel", uis);
+        var levelBoosters = levelPopup.GetComponentsInChildren<LevelBoosterBtn>(true);
+        var play = Kit.Go("playBtn", levelPopup.transform);
+        play.AddComponent<Button>().onClick.AddPersistentListener(levelPopup, "PlayBtnClick");
+        guide.sceneArr = GuideScenes(guide, i => i <= 2 ? levelBoosters[i + 1].gameObject : i == 3 ? play : i == 4 ? levelBoosters[0].gameObject : null);
+        var howTo = Panel<HowToPlayPanel>("howToPlayPanel", uis);
+        howTo.gameObject.AddComponent<Popup>();
+        howTo.isInMap = true;
+        howTo.sceneArr = Enumerable.Range(0, 4).Select(i => Kit.Go("howToPlayPage" + (i + 1), howTo.transform, false)).ToArray();
+        var video = Kit.Add<GuideVideoPlayer>("GuideVideo", howTo.sceneArr[0].transform);
+        video.videoToPlay = new UnityEngine.Video.VideoClip("guide", 8f);
+        Panel<AdPanel>("adPanel", uis);
+        map.newGamePromotePanel = Panel<NewGamePromotePanel>("newGamePromotePanel", uis).gameObject;
+        map.newGamePromoteIcon = Kit.Go("newGamePromoteIcon", map.topPanel.transform);
+        map.newGamePromoteIcon.AddComponent<Button>();
+        Panel<MessageNoticePanel>("messageNoticePanel", uis);
+        Panel<DialogMessagePanel>("dialogMessagePanel", uis);
+        Kit.Go("FPS", root.transform).AddComponent<FPSDisplay>();
+        Finish(root);
+    }
+
+    /// A prefab of a game script kept out of the scene, filled like the scene's own.
+    static T Cell<T>(string name) where T : Component
+    {
+        var c = Kit.Add<T>(name, Kit.Prefabs);
+        Kit.Fill(c, 1);
+        Kit.SceneScripts.Remove(c);
+        return c;
+    }
+
+    /// One button per level on the map, each with its number label two levels down.
+    static LevelsMap LevelButtons(Transform parent)
+    {
+        var levelsMap = Kit.Add<LevelsMap>("levelsMap", parent);
+        int count = GameData.Instance ? GameData.Instance._levelDataList.item.Count : 0;
+        int unlocked = 1;
+        for (int n = 1; n <= count; n++)
+        {
+            var stars = GameData.Instance.GameSaveData.starData.TryGetValue(n, out var s) ? s : 0;
+            if (stars > 0) unlocked = n + 1;
+        }
+        for (int n = 1; n <= count; n++)
+        {
+            var level = Kit.Go("Level" + n, levelsMap.transform).AddComponent<MapLevel>();
+            level.Number = n;
+            level.IsLocked = n > unlocked;
+            level.StarsCount = GameData.Instance.GameSaveData.starData.TryGetValue(n, out var s) ? s : 0;
+            level.transform.localPosition = new Vector3(0, n * 200, 0);
+            var number = Kit.Go("Number", Kit.Go("Label", level.transform).transform);
+            number.AddComponent<Text>();
+            number.AddComponent<MapLevelNumber>();
+        }
+        levelsMap.character = Kit.Go("character", levelsMap.transform).transform;
+        return levelsMap;
+    }
+
+    /// A goal cell of the level popup: the target's picture and shadow, and its count.
+    static GameObject TargetCell(Transform parent, string name)
+    {
+        var cell = Kit.Go(name, parent, false);
+        var target = Kit.Go("TargeCell", cell.transform);
+        Kit.Go("TargetImg", target.transform).AddComponent<Image>();
+        Kit.Go("TargetShadow", target.transform).AddComponent<Image>();
+        Kit.Go("TargetTx", cell.transform).AddComponent<Text>();
+        return cell;
+    }
+
+    static void LevelBooster(Transform parent, BoosterType type)
+    {
+        var b = Kit.Add<LevelBoosterBtn>(type.ToString().Replace("BoosterType_", "") + "Btn", parent);
+        b.bType = type;
+        b.gameObject.AddComponent<Button>().onClick.AddPersistentListener(b, "BoosterBtnClick");
+        b.amout = Kit.Go("amout", b.transform);
+        Label(b.amout.transform, "Text");
+        Kit.SceneScripts.Remove(b);
+    }
+
+    static void RankCells(Component owner, out GameObject cell, out GameObject self)
+    {
+        GameObject Make(string name)
+        {
+            var c = Kit.Go(name, Kit.Prefabs);
+            Kit.Go("Avatar", Kit.Go("AvatarFrame", c.transform).transform).AddComponent<Image>();
+            foreach (var n in new[] { "NameTx", "HighScoreTx", "rankTx" }) Label(c.transform, n);
+            return c;
+        }
+        cell = Make("rankCellPrefabs");
+        self = Make("rankCellSelfPrefabs");
+    }
+
+    static GameObject SpinWheel()
+    {
+        var wheel = Kit.Add<SpinWheelScript>("spinWheelPanelPrefab", Kit.Prefabs);
+        wheel.AnimationCurve = new AnimationCurve(new Keyframe(0, 0, 0, 2), new Keyframe(1, 1, 0, 0));
+        wheel.ItemsImgArr = Enumerable.Range(0, 8).Select(i => Kit.Child(wheel, "item" + i, typeof(Image)).GetComponent<Image>()).ToArray();
+        wheel.bgPop = wheel.gameObject.AddComponent<Popup>();
+        Kit.Fill(wheel, 1);
+        Kit.SceneScripts.Remove(wheel);
+        return wheel.gameObject;
+    }
+
+    static void StarRewardItems(StarRewardPanel panel)
+    {
+        for (int i = 1; i <= settings["StarRewardItem"].Count(); i++)
+        {
+            var item = Kit.Add<StarRewardItem>("StarRewardItem" + i, panel.transform);
+            item.rewardPanel = panel;
+            item.getButton = Kit.Go("getButton", item.transform);
+            item.getButton.AddComponent<AnimatedButton>();
+            item.getButton.AddComponent<Animator>();
+            item.getButtonTx = Label(item.getButton.transform, "getButtonTx");
+            item.getButtonTx.gameObject.AddComponent<Outline>();
+            Kit.Fill(item, 1);
+            Kit.SceneScripts.Remove(item);
+        }
+    }
+}
