@@ -12,7 +12,6 @@ public static partial class Scenes
     {
         var root = Begin("GamePlay");
         var canvas = Canvas(root);
-        canvas.gameObject.AddComponent<IpadWinLoseCavansAdjuster>();
         var manager = Kit.Add<ControllerManager>("GameBoard", root.transform);
         manager.masterCanvas = canvas.gameObject;
         foreach (var wall in new[] { "BottomBox", "LeftBox", "RightBox", "TopBox" })
@@ -24,6 +23,7 @@ public static partial class Scenes
 
         var ui = canvas.gameObject.AddComponent<UIController>();
         Kit.SceneScripts.Add(ui);
+        canvas.gameObject.AddComponent<IpadWinLoseCavansAdjuster>();
         ui.effectLayer = Kit.Go("effectLayer", root.transform);
         ui.moveTxt = Label(canvas, "moveTxt");
         ui.scoreTxt = Label(canvas, "scoreTxt");
@@ -128,6 +128,7 @@ public static partial class Scenes
         var g = Kit.Go(name, Kit.Prefabs);
         g.AddComponent<SpriteRenderer>();
         g.AddComponent<ParticleSystem>();
+        g.AddComponent<ParticleSystemRenderer>();
         return g.AddComponent<SpriteToParticlesAsset.SpriteToParticles>();
     }
 

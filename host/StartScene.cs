@@ -42,6 +42,9 @@ public static partial class Scenes
         cell.toggleBtn = cell.gameObject.AddComponent<Toggle>();
         Kit.SceneScripts.Remove(cell);
         start.optionBtnContainer = OptionButtons(start.transform, false).transform.parent.gameObject;
+        foreach (var hidden in new[] { "facebookBtn", "wechatBtn", "playBtn", "englishGameName", "chineseGameName" })
+            Kit.Go(hidden, start.transform, false).AddComponent<Button>();
+        start.LoadingContainer = Kit.Go("LoadingContainer", start.transform);
         Finish(root, gdRoot);
     }
 

@@ -165,7 +165,7 @@ namespace UnityEngine
         static void Each(string name)
         {
             foreach (var b in Live())
-                if (!b.destroyed && b.enabled && b.go.activeInHierarchy && Method(b.GetType(), name) != null) CallMethod(b, name, null);
+                if (b.started && !b.destroyed && b.enabled && b.go.activeInHierarchy && Method(b.GetType(), name) != null) CallMethod(b, name, null);
         }
 
         static void Routines(Coroutine.Phase phase)
@@ -182,11 +182,11 @@ namespace UnityEngine
         {
             FrameCount++;
             Time.Advance();
+            foreach (var b in Live())
+                if (!b.started && !b.destroyed && b.enabled && b.go.activeInHierarchy) { b.started = true; Message(b, "Start"); }
             Each("FixedUpdate");
             Routines(Coroutine.Phase.Fixed);
             Physics2D.Step(Time.fixedDeltaTime);
-            foreach (var b in Live())
-                if (!b.started && !b.destroyed && b.enabled && b.go.activeInHierarchy) { b.started = true; Message(b, "Start"); }
             Each("Update");
             Routines(Coroutine.Phase.Update);
             OnFrame?.Invoke();
