@@ -107,7 +107,7 @@ public static partial class Scenes
         var shop = Panel<BuyCoinShopPanel>("buyCoinShopPanel", canvas);
         shop.gameObject.AddComponent<Popup>();
         Panel<MessageNoticePanel>("messageNoticePanel", canvas);
-        Panel<BuyLivesPanel>("buyLivesPanel", canvas).isInGameScene = true;
+        LivesPanel(canvas).isInGameScene = true;
         var guide = Panel<PlayerGuildeScript>("playerGuideScript", canvas);
         guide.isInGame = true;
         guide.sceneArr = GuideScenes(guide, i => i >= 3 && i <= 6 ? buttons[i - 3].gameObject : null);

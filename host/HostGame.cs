@@ -62,12 +62,14 @@ public class HostGame
         }
     }
 
-    /// The active component of a type, "Type#2" for the second one.
+    /// The active component of a type, "Type#2" for the second one, "Type#name" for the one on
+    /// the object of that name.
     public static Component Find(string spec)
     {
         var bits = spec.Split('#');
-        int n = bits.Length > 1 ? int.Parse(bits[1]) : 1;
-        return Engine.AllComponents(false).Where(c => c.GetType().Name == bits[0] && (!(c is Behaviour b) || b.enabled)).Skip(n - 1).FirstOrDefault();
+        var all = Engine.AllComponents(false).Where(c => c.GetType().Name == bits[0] && (!(c is Behaviour b) || b.enabled));
+        if (bits.Length > 1 && !int.TryParse(bits[1], out _)) return all.FirstOrDefault(c => c.name == bits[1]);
+        return all.Skip(bits.Length > 1 ? int.Parse(bits[1]) - 1 : 0).FirstOrDefault();
     }
 
     string Click(string target, string arg)
@@ -199,11 +201,25 @@ public class HostGame
         return sb.ToString().TrimEnd();
     }
 
+    /// Scripts that are scenery rather than panels.
+    static readonly HashSet<Type> Decoration = new HashSet<Type>
+    {
+        typeof(BlockScript), typeof(BlockTile), typeof(CloudAnim), typeof(CloudParticles), typeof(StarParticles),
+        typeof(MapBalloon), typeof(FPSDisplay), typeof(IpadAdjuster), typeof(IpadWinLoseCavansAdjuster), typeof(AudioSourcePlayer)
+    };
+
     static void Walk(Transform t, StringBuilder sb, int depth)
     {
         if (!t.gameObject.activeSelf) return;
-        var script = t.GetComponents<MonoBehaviour>().FirstOrDefault(m => m.GetType().Assembly == game && m.enabled);
-        if (script != null && !(script is BlockScript) && !(script is BlockTile))
+        var map = t.GetComponent<LevelsMap>();
+        if (map != null)
+        {
+            sb.Append(new string(' ', depth * 2)).Append("[LevelsMap] levels ").Append(map.GetComponentsInChildren<MapLevel>().Length)
+              .Append(", unlocked up to ").Append(map.lastUnlockedNumber).Append('\n');
+            return;
+        }
+        var script = t.GetComponents<MonoBehaviour>().FirstOrDefault(m => m.GetType().Assembly == game && m.enabled && !Decoration.Contains(m.GetType()));
+        if (script != null)
         {
             depth++;
             sb.Append(new string(' ', depth * 2 - 2)).Append('[').Append(script.GetType().Name).Append("] ").Append(t.name).Append('\n');

@@ -26,7 +26,14 @@ public static partial class Scenes
 
         map.mapScrollRect = Kit.Go("mapScroll", map.transform).AddComponent<ScrollRect>();
         map.mapContent = Kit.Go("mapContent", map.mapScrollRect.transform);
-        map.mapContent.AddComponent<CloudAnim>();
+        for (int i = 0; i < 2; i++)
+        {
+            var cloud = Kit.Go("Cloud" + i, map.mapContent.transform);
+            var drift = cloud.AddComponent<Animator>();
+            drift.clips.Add(new AnimationClip("Drift", 20f, true));
+            drift.defaultState = "Drift";
+            cloud.AddComponent<CloudAnim>();
+        }
         Kit.Go("Clouds", map.mapContent.transform).AddComponent<CloudParticles>();
         Kit.Go("Stars", map.mapContent.transform).AddComponent<StarParticles>();
         Kit.Go("Balloon", map.mapContent.transform).AddComponent<MapBalloon>();
@@ -55,7 +62,7 @@ public static partial class Scenes
         Panel<ConnectFacebookPanel>("connectFacebookPanel", uis);
         Panel<ConnectFacebookPanel>("connectWechatPanel", uis);
 
-        Panel<BuyLivesPanel>("buyLivesPanel", uis).gameObject.AddComponent<Popup>();
+        LivesPanel(uis);
         Panel<AskPlayerLifePanel>("askPlayerLifePanel", uis);
         var shop = Panel<BuyCoinShopPanel>("coinShopPanel", uis);
         shop.gameObject.AddComponent<Popup>();
@@ -121,6 +128,19 @@ public static partial class Scenes
         Finish(root);
     }
 
+    /// The buy-lives panel, its countdown hidden until a life is missing.
+    static BuyLivesPanel LivesPanel(Transform parent)
+    {
+        var lives = Panel<BuyLivesPanel>("buyLivesPanel", parent);
+        lives.gameObject.AddComponent<Popup>();
+        lives.moreLifeTx = Label(lives, "moreLifeTx");
+        lives.nextLifeTimeTx = Label(lives, "nextLifeTimeTx");
+        lives.moreLifeTx.gameObject.SetActive(false);
+        lives.nextLifeTimeTx.gameObject.SetActive(false);
+        lives.livesImgArr = Enumerable.Range(0, GameData.MAX_LIFE_NUM).Select(i => Kit.Child(lives, "life" + i, typeof(Image)).GetComponent<Image>()).ToArray();
+        return lives;
+    }
+
     /// A prefab of a game script kept out of the scene, filled like the scene's own.
     static T Cell<T>(string name) where T : Component
     {
@@ -174,6 +194,7 @@ public static partial class Scenes
         b.gameObject.AddComponent<Button>().onClick.AddPersistentListener(b, "BoosterBtnClick");
         b.amout = Kit.Go("amout", b.transform);
         Label(b.amout.transform, "Text");
+        Kit.Fill(b, 1);
         Kit.SceneScripts.Remove(b);
     }
 
