@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's rendering, audio and animation components: they keep their
 // state (sprite, colour, enabled, playing) and Animator/Animation play named states and clips for
-// their length, fire their events and move on, so scripts that wait for them run on.
+// their length, fire their events and move on, so scripts that wait for them run on (the frame
+// loop drives them as it drives scripts).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -125,7 +126,7 @@ namespace UnityEngine
         public bool IsName(string name) => state == name || (state != null && state.EndsWith("." + name));
     }
 
-    public class Animator : Behaviour
+    public class Animator : MonoBehaviour
     {
         public List<AnimationClip> clips = new List<AnimationClip>();
         public string defaultState;
@@ -174,7 +175,7 @@ namespace UnityEngine
         }
     }
 
-    public class Animation : Behaviour
+    public class Animation : MonoBehaviour
     {
         public List<AnimationClip> clips = new List<AnimationClip>();
         public AnimationClip clip;
