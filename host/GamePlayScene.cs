@@ -28,9 +28,9 @@ public static partial class Scenes
         ui.moveTxt = Label(canvas, "moveTxt");
         ui.scoreTxt = Label(canvas, "scoreTxt");
         ui.starSlider = Kit.Go("starSlider", canvas).AddComponent<Slider>();
-        var target = Kit.Go("targetScorePanel", canvas);
+        var target = Kit.Go("targetScorePanel", canvas, false);
         ui.targetScoreTxt = Label(target.transform, "targetScoreTxt");
-        ui.targetScoreDescriptionTx = Label(canvas, "targetScoreDescriptionTx").gameObject;
+        ui.targetScoreDescriptionTx = Label(target.transform, "targetScoreDescriptionTx").gameObject;
         var collect = Kit.Go("collectView", canvas, false);
         ui.collectImgArr = new GameObject[3];
         ui.collectTxArr = new GameObject[3];
@@ -88,9 +88,15 @@ public static partial class Scenes
         ui.outOfMovePanel.gameObject.AddComponent<Popup>();
         var win = Panel<WinPopupScript>("winPopup", canvas);
         win.starsArr = Enumerable.Range(1, 3).Select(i => Kit.Go("Star" + i, win.transform, false)).ToArray();
+        foreach (var b in new[] { "repeatButton", "nextButton", "levelsButton", "shareBtn" })
+            typeof(WinPopupScript).GetField(b).SetValue(win, Kit.Go(b, win.transform, b != "shareBtn").AddComponent<Button>().gameObject);
         ui.winPopup = win;
         ui.losePopup = Panel<LosePopupScript>("losePopup", canvas);
         var result = Panel<GameResultPanel>("gameResultPanel", canvas);
+        // The popups move the result panel's score label, and its target label shows on score levels only.
+        win.scoreTx = ui.losePopup.scoreTx = result.scoreTx = Label(result, "scoreTx");
+        result.targetScoreTx = Label(result, "targetScoreTx");
+        result.targetScoreTx.gameObject.SetActive(false);
         result.collectTargetItemArr = Enumerable.Range(0, 3).Select(i =>
         {
             var cell = TargetCell(result.transform, "collectTargetItem" + i);
