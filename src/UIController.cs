@@ -665,27 +665,23 @@ public class UIController : MonoBehaviour
     }
 
     /// <summary>
-    /// Plays the next level, or goes to the map after the last level or, with no life left, to the
-    /// map's lives panel. The map's walk to the next level is dropped, since the player is taken
-    /// straight there.
+    /// Goes to the map, where the character walks to the next level and its level popup opens
+    /// (isNextBtnClick); after the last level only to the map, and with no life left to the map's
+    /// lives panel.
     /// </summary>
     public void GotoNextGame()
     {
-        int nextLevelNum = Helper.GD().SelectedLevelNum + 1;
-        if (nextLevelNum > Helper.GD()._levelDataList.item.Count)
-        {
-            GotoLevelsMap();
-            return;
-        }
         if (Helper.GD().LifeNum <= 0)
         {
             GotoLevelsMapWithLivesPanel();
             return;
         }
-        Helper.GD().isMapCharacterWalk = false;
-        Helper.GD().SaveGameData();
-        Helper.GD().SelectedLevelNum = nextLevelNum;
-        Transition.LoadLevel("GamePlay", 0.5f);
+        if (Helper.GD().SelectedLevelNum < Helper.GD()._levelDataList.item.Count)
+        {
+            Helper.GD().isMapCharacterWalk = true;
+            Helper.GD().isNextBtnClick = true;
+        }
+        GotoLevelsMap();
     }
 
     /// <summary>
