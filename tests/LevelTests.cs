@@ -350,7 +350,8 @@ public class LevelTests : IDisposable
         run.Do("click Popup#boosterShop.Close", "click UIController.BoosterBtnClick SwitchBtn", "wait 0.3");
         Assert.False(Shown<BoosterShop>());
         Assert.True(Shown<BoosterLockPanel>());
-        Assert.Equal(BoosterType.BoosterType_Switch, UC.boosterLockPanel.boosterType);
+        Assert.Contains("itemNameTx: Switch", run.Screen);
+        Assert.Contains("itemDescriptionTx: Unlocks at level 11", run.Screen);
         run.Do("click Popup#boosterLockPanel.Close");
         Assert.Equal(GamePlayState.GamePlayNormal, GD.gamePlayState);
         Assert.Equal(0, Count(BoosterType.BoosterType_Hammer));
