@@ -10,7 +10,8 @@ using UnityEngine.UI;
 /// <summary>
 /// GamePlay canvas controller: holds the in-game labels, counters and effect prefabs that the game
 /// controllers read, shows score, chain and praise labels and the block and booster effects on the
-/// effect layer, arms the in-game boosters, shows the in-game guides, and runs the end of a level
+/// effect layer, arms the in-game boosters, spends the bonus moves checked in the level popup,
+/// shows the in-game guides, and runs the end of a level
 /// (win, lose, quit, repeat, next). Handlers subscribed in InitDelay are removed in OnDisable.
 /// </summary>
 public class UIController : MonoBehaviour
@@ -124,6 +125,16 @@ public class UIController : MonoBehaviour
         yield return new WaitUntil(() => Helper.GC() != null && Helper.SD() != null);
         yield return null;
         PlayGuideWork();
+
+        // Bonus moves checked in the level popup are spent as the level starts; the bombs are
+        // spent by the game controller on the first move.
+        var bonusType = BoosterType.BoosterType_BonusMoves;
+        int bonusNum = Helper.GD().GetBoosterNumByType(bonusType);
+        if (bonusNum > 0 && Helper.GD().GetBoosterIsCheckByType(bonusType))
+        {
+            Helper.GD().SetBoosterNumByType(bonusType, bonusNum - 1);
+            addMoveEffect.gameObject.SetActive(true);
+        }
     }
 
     void OnDisable()

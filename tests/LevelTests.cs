@@ -280,18 +280,20 @@ public class LevelTests : IDisposable
     }
 
     [Fact]
-    public void BombsCheckedInTheLevelPopupComeOnTheBoardAreSpentOnTheFirstMoveAndExplodeWhenTapped()
+    public void BoostersCheckedInTheLevelPopupBombsOnTheBoardSpentOnTheFirstMoveAndExplodingWhenTappedBonusMovesAdded()
     {
         var bombs = new[] { BoosterType.BoosterType_CatBomb, BoosterType.BoosterType_RainbowBomb, BoosterType.BoosterType_CrossBomb };
         var run = new GameRun(seed: 1);
         run.Do("wait 0.2");
         GD.isJumpToGamePlay = false;
         GD.GameSaveData.SetStarData(1, 3);
-        foreach (var t in bombs) GD.SetBoosterNumByType(t, 2);
+        foreach (var t in bombs.Append(BoosterType.BoosterType_BonusMoves)) GD.SetBoosterNumByType(t, 2);
         run.Do("click StartUIController.PlayBtnClick", "wait 2", "click MapLevel#Level2.Click", "wait 0.5");
-        foreach (var t in bombs) run.Do("click LevelBoosterBtn#" + t.ToString().Substring(12) + "Btn.BoosterBtnClick");
+        foreach (var t in bombs.Append(BoosterType.BoosterType_BonusMoves)) run.Do("click LevelBoosterBtn#" + t.ToString().Substring(12) + "Btn.BoosterBtnClick");
         Assert.All(bombs, t => Assert.True(GD.GetBoosterIsCheckByType(t)));
-        run.Do("click LevelSelectedPopup.PlayBtnClick", "wait 2");
+        run.Do("click LevelSelectedPopup.PlayBtnClick", "wait 4.5");
+        Assert.Equal(22 + 5, MovesLeft);
+        Assert.Equal(1, Count(BoosterType.BoosterType_BonusMoves));
         BlockScript[] Bombs() => GC._blockDic.Values.Where(b => b.Type == BlockType.boosterBlock).ToArray();
         Assert.Equal(bombs, Bombs().Select(b => b.boosterType).OrderBy(t => t));
         Assert.Equal(3, run.Board.Count(ch => ch == '*'));
