@@ -11,8 +11,8 @@ using UnityEngine.UI;
 /// GamePlay canvas controller: holds the in-game labels, counters and effect prefabs that the game
 /// controllers read, shows score, chain and praise labels and the block and booster effects on the
 /// effect layer, arms the in-game boosters, spends the bonus moves checked in the level popup,
-/// shows the in-game guides, and runs the end of a level
-/// (win, lose, quit, repeat, next). Handlers subscribed in InitDelay are removed in OnDisable.
+/// shows the in-game guides, and runs the end of a level (win, lose, quit, repeat, next). Handlers
+/// subscribed in InitDelay are removed in OnDisable.
 /// </summary>
 public class UIController : MonoBehaviour
 {
