@@ -204,7 +204,7 @@ public class HostGame
     /// Scripts that are scenery rather than panels.
     static readonly HashSet<Type> Decoration = new HashSet<Type>
     {
-        typeof(BlockScript), typeof(BlockTile), typeof(CloudAnim), typeof(CloudParticles), typeof(StarParticles),
+        typeof(BlockScript), typeof(BlockAnimalEyeCloseScript), typeof(BlockTile), typeof(CloudAnim), typeof(CloudParticles), typeof(StarParticles),
         typeof(MapBalloon), typeof(FPSDisplay), typeof(IpadAdjuster), typeof(IpadWinLoseCavansAdjuster), typeof(AudioSourcePlayer)
     };
 
