@@ -324,7 +324,7 @@ public class LevelTests : IDisposable
     [Fact]
     public void ALevelsGuideShowsOnceAndTheHammerGuidesTapArmsTheHammer()
     {
-        var run = IntoLevel(4, gd => { gd.isJumpToGamePlay = false; for (int i = 1; i <= 3; i++) gd.GameSaveData.SetStarData(i, 1); }, guide: true);
+        var run = IntoLevel(4, gd => { for (int i = 1; i <= 3; i++) gd.GameSaveData.SetStarData(i, 1); }, guide: true);
         Assert.True(Shown<PlayerGuildeScript>());
         Assert.Equal(GamePlayState.prepare, GD.gamePlayState);
         Assert.Equal(4, Count(BoosterType.BoosterType_Hammer));
