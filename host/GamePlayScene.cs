@@ -105,6 +105,7 @@ public static partial class Scenes
             return cell;
         }).ToArray();
         ui.quitGamePanel = Panel<QuitGamePanel>("quitGamePanel", canvas);
+        ui.quitGamePanel.gameObject.AddComponent<Popup>();
         var boosterShop = Panel<BoosterShop>("boosterShop", canvas);
         boosterShop.gameObject.AddComponent<Popup>();
         boosterShop.itemDataArr = Enumerable.Range(0, 3).Select(i => new ArrayText { data = Enumerable.Range(0, 3).Select(j => Label(boosterShop, "item" + i + "_" + j)).ToArray() }).ToArray();
