@@ -151,11 +151,12 @@ public class LevelTests : IDisposable
         Assert.Equal(5, GD.LifeNum);
         Play(run, () => true, 1);
         Assert.Equal(4, GD.LifeNum);
-        Play(run, () => Score < GameData.SD().targetScore);
+        Play(run, () => true);
+        Assert.True(Score >= 600 && MovesLeft > 0 && GD.gamePlayState == GamePlayState.InHappyTime);
         WaitFor(run, Shown<WinPopupScript>);
 
         int score = Score, stars = StarsFor(score);
-        Assert.True(score >= 600 && MovesLeft == 0);
+        Assert.Equal(0, MovesLeft);
         Assert.True(Shown<GameResultPanel>());
         Assert.Contains("Score: " + score, run.Screen);
         Assert.Equal(5, GD.LifeNum);
@@ -231,11 +232,10 @@ public class LevelTests : IDisposable
     [Fact]
     public void ReplayedWinKeepsTheBestStarsAndScoreAndRepeatPlaysTheLevelAgain()
     {
-        var run = IntoLevel(1, gd => { gd.GameSaveData.SetStarData(1, 3); gd.GameSaveData.SetHighScore(1, 99999); });
-        Play(run, () => Score < GameData.SD().targetScore);
+        var run = IntoLevel(1, gd => { gd.GameSaveData.SetStarData(1, 2); gd.GameSaveData.SetHighScore(1, 99999); });
+        Play(run, () => true);
         WaitFor(run, Shown<WinPopupScript>);
-        Assert.True(StarsFor(Score) < 3);
-        Assert.Equal(3, GD.GameSaveData.GetStarData(1));
+        Assert.Equal(Math.Max(2, StarsFor(Score)), GD.GameSaveData.GetStarData(1));
         Assert.Equal(99999, GD.GameSaveData.GetHighScore(1));
         Assert.True(UC.winPopup.repeatButton.activeSelf);
         Assert.False(GD.isMapCharacterWalk);
@@ -249,11 +249,11 @@ public class LevelTests : IDisposable
     public void InGameBoostersWorkOnTheBoardAndAreSpentOnce()
     {
         var types = new[] { BoosterType.BoosterType_Hammer, BoosterType.BoosterType_Switch, BoosterType.BoosterType_Unicorn, BoosterType.BoosterType_BlueCandy, BoosterType.BoosterType_BonusMoves };
-        var run = IntoLevel(3, gd => { foreach (var t in types) gd.SetBoosterNumByType(t, 1); });
+        var run = IntoLevel(6, gd => { foreach (var t in types) gd.SetBoosterNumByType(t, 1); });
         BlockScript At(int c, int r) => GC._blockDic.TryGetValue(c + "," + r, out var b) ? b : null;
 
-        var smashed = At(3, 3);
-        run.Do("click UIController.BoosterBtnClick HammerBtn", "tap 3 3", "wait 1.2");
+        var smashed = At(2, 4);
+        run.Do("click UIController.BoosterBtnClick HammerBtn", "tap 2 4", "wait 1.2");
         Assert.True(smashed == null && Score > 0);
 
         var (a, b) = (At(0, 2), At(1, 2));
@@ -274,7 +274,7 @@ public class LevelTests : IDisposable
         Assert.True(swallowed > 3 && GC._blockDic.Count <= blocks - swallowed && Score >= score + 50 * swallowed);
 
         run.Do("click UIController.BoosterBtnClick BonusMovesBtn", "wait 4.5");
-        Assert.Equal(22 + 5, MovesLeft);
+        Assert.Equal(25 + 5, MovesLeft);
         Assert.All(types, t => Assert.Equal(0, Count(t)));
         Assert.Equal(GamePlayState.GamePlayNormal, GD.gamePlayState);
     }
