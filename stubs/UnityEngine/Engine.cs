@@ -94,7 +94,8 @@ namespace UnityEngine
                 Message(b, "Awake");
                 if (b.destroyed || !b.go.activeInHierarchy) return;
             }
-            if (b.enabled) Message(b, "OnEnable");
+            // OnEnable once per enabling, also when an OnEnable above re-activates this object.
+            if (b.enabled && !b.enabledSent) { b.enabledSent = true; Message(b, "OnEnable"); }
         }
 
         internal static void Activate(GameObject g)
@@ -110,7 +111,7 @@ namespace UnityEngine
                 foreach (var b in t.go.components.OfType<MonoBehaviour>().ToList())
                 {
                     foreach (var r in b.routines) r.done = true;
-                    if (b.awoken && b.enabled) Message(b, "OnDisable");
+                    if (b.awoken && b.enabled && b.enabledSent) { b.enabledSent = false; Message(b, "OnDisable"); }
                 }
         }
 
@@ -118,7 +119,7 @@ namespace UnityEngine
         {
             if (!(bh is MonoBehaviour b)) return;
             if (value) Wake(b);
-            else if (b.awoken) Message(b, "OnDisable");
+            else if (b.awoken && b.enabledSent) { b.enabledSent = false; Message(b, "OnDisable"); }
         }
 
         internal static void Destroy(Object obj, float t)

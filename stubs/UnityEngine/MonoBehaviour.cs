@@ -9,7 +9,7 @@ namespace UnityEngine
 {
     public class MonoBehaviour : Behaviour
     {
-        [NonSerialized] internal bool awoken, started;
+        [NonSerialized] internal bool awoken, started, enabledSent;
         [NonSerialized] internal readonly List<Coroutine> routines = new List<Coroutine>();
 
         public bool useGUILayout = true;
