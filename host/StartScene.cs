@@ -31,7 +31,10 @@ public static partial class Scenes
         start.topleftAvatar = avatar;
         Panel<ConnectFacebookPanel>("facebookConnectPanel", canvas);
         Panel<ConnectFacebookPanel>("wechatConnectPanel", canvas);
-        Panel<LocalNameChangePanel>("localNameChangePanel", canvas);
+        var names = Panel<LocalNameChangePanel>("localNameChangePanel", canvas);
+        names.gameObject.AddComponent<Ricimi.Popup>();
+        names.nameInput = Kit.Child(names, "nameInput", typeof(InputField)).GetComponent<InputField>();
+        names.nameInput.textComponent = Label(names.nameInput, "Text");
         var profile = Panel<FacebookProfilePanel>("facebookProfilePanel", canvas);
         var notice = Panel<NoticePanel>("noticePanel", canvas);
         Kit.Child(notice, "Container");
@@ -43,7 +46,7 @@ public static partial class Scenes
         Kit.SceneScripts.Remove(cell);
         start.optionBtnContainer = OptionButtons(start.transform, false).transform.parent.gameObject;
         foreach (var hidden in new[] { "facebookBtn", "wechatBtn", "playBtn", "englishGameName", "chineseGameName" })
-            Kit.Go(hidden, start.transform, false).AddComponent<Button>();
+            typeof(StartUIController).GetField(hidden).SetValue(start, Kit.Go(hidden, start.transform, false).AddComponent<Button>().gameObject);
         start.LoadingContainer = Kit.Go("LoadingContainer", start.transform);
         Finish(root, gdRoot);
     }
@@ -109,6 +112,7 @@ public static partial class Scenes
         gd.iceBubleArr = Sprites("iceBubble", 4);
         gd.boosterBombSpArr = Sprites("boosterBomb", 8);
         gd.avatarArr = Sprites("avatar", 14);
+        gd.boosterSpArr = Sprites("booster", 8);
         foreach (var f in typeof(GameData).GetFields().Where(f => f.FieldType == typeof(Sprite)))
             f.SetValue(gd, Sprite.Blank(f.Name));
 
