@@ -128,13 +128,14 @@ public static partial class Scenes
         Finish(root);
     }
 
-    /// The buy-lives panel, its countdown hidden until a life is missing.
+    /// The buy-lives panel, its countdown (on the notice slider) hidden until a life is missing.
     static BuyLivesPanel LivesPanel(Transform parent)
     {
         var lives = Panel<BuyLivesPanel>("buyLivesPanel", parent);
         lives.gameObject.AddComponent<Popup>();
-        lives.moreLifeTx = Label(lives, "moreLifeTx");
-        lives.nextLifeTimeTx = Label(lives, "nextLifeTimeTx");
+        lives.noticeSlider = Kit.Child(lives, "noticeSlider", typeof(Slider)).GetComponent<Slider>();
+        lives.moreLifeTx = Label(lives.noticeSlider, "moreLifeTx");
+        lives.nextLifeTimeTx = Label(lives.noticeSlider, "nextLifeTimeTx");
         lives.moreLifeTx.gameObject.SetActive(false);
         lives.nextLifeTimeTx.gameObject.SetActive(false);
         lives.livesImgArr = Enumerable.Range(0, GameData.MAX_LIFE_NUM).Select(i => Kit.Child(lives, "life" + i, typeof(Image)).GetComponent<Image>()).ToArray();
@@ -217,6 +218,9 @@ public static partial class Scenes
         wheel.AnimationCurve = new AnimationCurve(new Keyframe(0, 0, 0, 2), new Keyframe(1, 1, 0, 0));
         wheel.ItemsImgArr = Enumerable.Range(0, 8).Select(i => Kit.Child(wheel, "item" + i, typeof(Image)).GetComponent<Image>()).ToArray();
         wheel.bgPop = wheel.gameObject.AddComponent<Popup>();
+        wheel.spinWheelObj = wheel.gameObject;
+        wheel.prizeItem = Kit.Go("prizeItem", wheel.transform, false);
+        wheel.prizeItem.AddComponent<Popup>();
         Kit.Fill(wheel, 1);
         Kit.SceneScripts.Remove(wheel);
         return wheel.gameObject;
@@ -229,7 +233,7 @@ public static partial class Scenes
             var item = Kit.Add<StarRewardItem>("StarRewardItem" + i, panel.transform);
             item.rewardPanel = panel;
             item.getButton = Kit.Go("getButton", item.transform);
-            item.getButton.AddComponent<AnimatedButton>();
+            item.getButton.AddComponent<AnimatedButton>().onClick = item.GetBtnClick;
             item.getButton.AddComponent<Animator>();
             item.getButtonTx = Label(item.getButton.transform, "getButtonTx");
             item.getButtonTx.gameObject.AddComponent<Outline>();
