@@ -51,6 +51,7 @@ public class HostGame
                 case "input": return Input(parts[1], parts.Length > 2 ? parts[2] : "");
                 case "drag": return Drag(line.Split(' ').Skip(1).Select(int.Parse).ToArray());
                 case "tap": var c = line.Split(' ').Skip(1).Select(int.Parse).ToArray(); return Drag(new[] { c[0], c[1], c[0], c[1] });
+                case "press": return Press();
                 case "board": return Board();
                 case "screen": return Screen();
                 default: return "unknown command: " + parts[0];
@@ -111,6 +112,17 @@ public class HostGame
         if (!(f?.GetValue(comp) is InputField field)) return "no input field " + target;
         field.text = text;
         field.onEndEdit?.Invoke(text);
+        return "";
+    }
+
+    /// A press anywhere on the screen (its middle) and release, as a tap that turns a page.
+    string Press()
+    {
+        UnityEngine.Input.mousePosition = new Vector3(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f, 0);
+        UnityEngine.Input.SetButton(0, true);
+        Frames(2);
+        UnityEngine.Input.SetButton(0, false);
+        Frames(1);
         return "";
     }
 
@@ -224,10 +236,15 @@ public class HostGame
             depth++;
             sb.Append(new string(' ', depth * 2 - 2)).Append('[').Append(script.GetType().Name).Append("] ").Append(t.name).Append('\n');
         }
+        var stars = t.GetComponent<Ricimi.PlayPopup>();
+        if (stars != null) sb.Append(new string(' ', depth * 2)).Append("stars: ").Append(stars.stars.Count(s => s.activeSelf)).Append('\n');
+        var picture = t.GetComponent<Image>();
+        if (picture != null && picture.sprite != null && (t.name == "avatarImg" || t.name == "TargetImg"))
+            sb.Append(new string(' ', depth * 2)).Append(t.name).Append(": ").Append(picture.sprite.name).Append('\n');
         var text = t.GetComponent<Text>();
         if (text != null && text.enabled && !string.IsNullOrEmpty(text.text))
             sb.Append(new string(' ', depth * 2)).Append(t.name).Append(": ").Append(text.text.Replace("\n", " ")).Append('\n');
-        else if (script == null && (t.GetComponent<Button>() != null || t.name.EndsWith("Txt") || t.name.EndsWith("Tx")))
+        else if (script == null && (t.GetComponent<Button>() != null || t.name.EndsWith("Txt") || t.name.EndsWith("Tx") || t.name.EndsWith("Icon") && t.GetComponent<Image>() != null || t.name.Contains("Page")))
             sb.Append(new string(' ', depth * 2)).Append('(').Append(t.name).Append(")\n");
         foreach (Transform c in t) Walk(c, sb, depth);
     }
