@@ -843,7 +843,7 @@ public class GameData : MonoBehaviour
 		}
 
 		// Reached when no file exists or neither copy passed the uid check. A fresh profile starts
-		// with full lives and a new random uid.
+		// with full lives, the spin wheel open and a new random uid.
 		if (gameSaveData == null) 
 		{
 			gameSaveData = new GameSaveData ();
@@ -868,6 +868,7 @@ public class GameData : MonoBehaviour
             gameSaveData.avatarID = avatarID;
             gameSaveData.playLocalName = playerName;
             gameSaveData.lifeNum = MAX_LIFE_NUM;
+            gameSaveData.isSpinWheelEnable = true;
 
             UnityEngine.Debug.Log("init game save data : " + avatarID);
         }
