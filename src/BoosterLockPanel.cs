@@ -27,6 +27,9 @@ public class BoosterLockPanel : MonoBehaviour {
 
         LocalizedString itemName = Helper.GD().GetBoosterNameByType(boosterType);
         itemNameTx.text = itemName;
+
+        LocalizedString itemDescription = Helper.GD().GetBoosterLockDescriptionByType(boosterType);
+        itemDescriptionTx.text = itemDescription;
     }
 
     void OnDisable()
