@@ -50,8 +50,10 @@ public class HostGame
                 case "click": return Click(parts[1], parts.Length > 2 ? parts[2] : null);
                 case "input": return Input(parts[1], parts.Length > 2 ? parts[2] : "");
                 case "drag": return Drag(line.Split(' ').Skip(1).Select(int.Parse).ToArray());
-                case "tap": var c = line.Split(' ').Skip(1).Select(int.Parse).ToArray(); return Drag(new[] { c[0], c[1], c[0], c[1] });
-                case "press": return Press();
+                case "tap":
+                    if (parts.Length == 1) return Press();
+                    var c = line.Split(' ').Skip(1).Select(int.Parse).ToArray();
+                    return Drag(new[] { c[0], c[1], c[0], c[1] });
                 case "board": return Board();
                 case "screen": return Screen();
                 default: return "unknown command: " + parts[0];

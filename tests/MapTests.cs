@@ -283,10 +283,10 @@ public class MapTests : IDisposable
         Assert.Contains("[LevelBoosterBtn] CatBombBtn\n      Text: 4", screen);
         Assert.Equal(4, Booster(BoosterType.BoosterType_CatBomb));
         // The guide's taps go to the cat bomb (checked) and then to Play.
-        run.Do("press", "wait 0.2");
+        run.Do("tap", "wait 0.2");
         Assert.Contains("[PlayerGuildeScene] guideScene3", run.Screen);
         Assert.True(GameRun.GD.GetBoosterIsCheckByType(BoosterType.BoosterType_CatBomb));
-        run.Do("press", "wait 1");
+        run.Do("tap", "wait 1");
         Assert.Contains("scene GamePlay", run.Screen);
 
         run.Do("click UIController.GotoLevelsMap", "wait 1", "click LevelsMap.SelectLevel 9", "wait 0.7");
@@ -354,12 +354,12 @@ public class MapTests : IDisposable
         var run = OnMap();
         run.Do("click MapUIController.HelpBtnClick", "wait 0.3");
         Assert.Contains("[HowToPlayPanel] howToPlayPanel\n    (howToPlayPage1)", run.Screen);
-        run.Do("press", "wait 0.1");
+        run.Do("tap", "wait 0.1");
         Assert.Contains("(howToPlayPage2)", run.Screen);
         Assert.DoesNotContain("(howToPlayPage1)", run.Screen);
-        run.Do("press", "wait 0.1", "press", "wait 0.1");
+        run.Do("tap", "wait 0.1", "tap", "wait 0.1");
         Assert.Contains("(howToPlayPage4)", run.Screen);
-        run.Do("press", "wait 0.1");
+        run.Do("tap", "wait 0.1");
         Assert.DoesNotContain("[HowToPlayPanel]", run.Screen);
         run.Do("click LevelsMap.SelectLevel 1", "wait 0.2");
         Assert.Contains("[LevelSelectedPopup]", run.Screen);
