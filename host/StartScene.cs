@@ -42,8 +42,12 @@ public static partial class Scenes
         cell.toggleBtn = cell.gameObject.AddComponent<Toggle>();
         Kit.SceneScripts.Remove(cell);
         start.optionBtnContainer = OptionButtons(start.transform, false).transform.parent.gameObject;
-        foreach (var hidden in new[] { "facebookBtn", "wechatBtn", "playBtn", "englishGameName", "chineseGameName" })
-            Kit.Go(hidden, start.transform, false).AddComponent<Button>();
+        GameObject Hidden(string name) => Kit.Go(name, start.transform, false).AddComponent<Button>().gameObject;
+        start.facebookBtn = Hidden("facebookBtn");
+        start.wechatBtn = Hidden("wechatBtn");
+        start.playBtn = Hidden("playBtn");
+        start.englishGameName = Hidden("englishGameName");
+        start.chineseGameName = Hidden("chineseGameName");
         start.LoadingContainer = Kit.Go("LoadingContainer", start.transform);
         Finish(root, gdRoot);
     }
