@@ -33,6 +33,7 @@ public static partial class Scenes
         Panel<ConnectFacebookPanel>("wechatConnectPanel", canvas);
         Panel<LocalNameChangePanel>("localNameChangePanel", canvas);
         var profile = Panel<FacebookProfilePanel>("facebookProfilePanel", canvas);
+        profile.gameObject.AddComponent<Ricimi.Popup>();
         var notice = Panel<NoticePanel>("noticePanel", canvas);
         Kit.Child(notice, "Container");
         Label(profile.rewardBadge = Kit.Go("rewardBadge", profile.transform, false), "rankTx");
