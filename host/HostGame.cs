@@ -18,6 +18,9 @@ public class HostGame
         dataFolder ??= Path.Combine(Path.GetTempPath(), "game-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dataFolder);
         Engine.Reset();
+        // A start of the app is a new process: the store controller the game keeps in statics is not there yet.
+        Purchaser.m_StoreController = null;
+        Purchaser.m_StoreExtensionProvider = null;
         Application.dataFolder = dataFolder;
         PlayerPrefs.Reload();
         UnityEngine.Random.InitState(seed);
