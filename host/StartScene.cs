@@ -36,6 +36,7 @@ public static partial class Scenes
         names.nameInput = Kit.Child(names, "nameInput", typeof(InputField)).GetComponent<InputField>();
         names.nameInput.textComponent = Label(names.nameInput, "Text");
         var profile = Panel<FacebookProfilePanel>("facebookProfilePanel", canvas);
+        profile.gameObject.AddComponent<Ricimi.Popup>();
         var notice = Panel<NoticePanel>("noticePanel", canvas);
         Kit.Child(notice, "Container");
         Label(profile.rewardBadge = Kit.Go("rewardBadge", profile.transform, false), "rankTx");
