@@ -100,7 +100,7 @@ public static partial class Scenes
         var myFriends = Kit.Add<MyFriendsView>("myfriendsView", friends.transform);
         myFriends.friendCellList = new System.Collections.Generic.List<FriendCell>();
         var friendCell = Cell<FriendCell>("friendCellPrefabs");
-        friendCell.badgeArr = Enumerable.Range(0, 2).Select(i => { var g = Kit.Go("badge" + i, friendCell.transform, false); Label(g.transform, "rankTx"); return g; }).ToArray();
+        friendCell.badgeArr = Enumerable.Range(0, 4).Select(i => { var g = Kit.Go("badge" + i, friendCell.transform, false); Label(g.transform, "rankTx"); return g; }).ToArray();
         friendCell.boxCollider = friendCell.gameObject.AddComponent<BoxCollider2D>();
         myFriends.friendCellPrefabs = friendCell;
         Kit.Add<AddFriendView>("searchFriendView", friends.transform, false);
