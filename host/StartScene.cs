@@ -112,7 +112,6 @@ public static partial class Scenes
         gd._balloonSprites = Sprites("balloon", 4);
         gd.iceBubleArr = Sprites("iceBubble", 4);
         gd.boosterBombSpArr = Sprites("boosterBomb", 8);
-        gd.boosterSpArr = Sprites("booster", 8);
         gd.avatarArr = Sprites("avatar", 14);
         gd.boosterSpArr = Sprites("booster", 8);
         foreach (var f in typeof(GameData).GetFields().Where(f => f.FieldType == typeof(Sprite)))
