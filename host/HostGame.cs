@@ -243,6 +243,8 @@ public class HostGame
         }
         var stars = t.GetComponent<Ricimi.PlayPopup>();
         if (stars != null) sb.Append(new string(' ', depth * 2)).Append("stars: ").Append(stars.stars.Count(s => s.activeSelf)).Append('\n');
+        var won = t.GetComponent<WinPopupScript>();
+        if (won != null) sb.Append(new string(' ', depth * 2)).Append("stars: ").Append(won.starsArr.Count(s => s.activeSelf)).Append('\n');
         var picture = t.GetComponent<Image>();
         if (picture != null && picture.sprite != null && (t.name == "avatarImg" || t.name == "TargetImg"))
             sb.Append(new string(' ', depth * 2)).Append(t.name).Append(": ").Append(picture.sprite.name).Append('\n');
