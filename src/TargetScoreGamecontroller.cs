@@ -3,8 +3,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Game controller for levels with a score target; it shows the target panel, fills in the goal
-/// text and wins the level once the score reaches the target.
+/// Game controller for levels with a score target; it shows the target panel and fills in the goal
+/// text.
 /// </summary>
 public class TargetScoreGamecontroller : GameController
 {
@@ -30,11 +30,6 @@ public class TargetScoreGamecontroller : GameController
         set
         {
             base.CurrentPlayerScore = value;
-            // Reaching the target wins the level; the moves left go to happy time.
-            if (value >= GameData.SD().targetScore)
-            {
-                SwitchToGameCompleteState();
-            }
         }
     }
 }

@@ -152,7 +152,7 @@ public class LevelTests : IDisposable
         Play(run, () => true, 1);
         Assert.Equal(4, GD.LifeNum);
         Play(run, () => true);
-        Assert.True(Score >= 600 && MovesLeft > 0 && GD.gamePlayState == GamePlayState.InHappyTime);
+        Assert.True(Score >= 600 && MovesLeft == 0 && GD.gamePlayState != GamePlayState.LevelFailed);
         WaitFor(run, Shown<WinPopupScript>);
 
         int score = Score, stars = StarsFor(score);
