@@ -2254,7 +2254,7 @@ public class GameController : MonoBehaviour {
     setCoroutine(StartCoroutine(DoWorkAfterCalmDown(tpAct1, setCoroutine, 2.5f)));
   }
   /// <summary>
-  /// Spends one move to turn a random Normal, plain block of a type below balloon into ice6. If no
+  /// Spends one move to turn a random Normal, plain animal block into ice6. If no
   /// such block exists, moves drop to zero so that the final trigger can start.
   /// </summary>
   private IEnumerator HapyyTimeEffect(float delay) {
@@ -2267,7 +2267,7 @@ public class GameController : MonoBehaviour {
 
         int index = UnityEngine.Random.Range(0, blockList.Count());
         BlockScript block = blockList[index];
-        if (block.Type < BlockType.balloon && block.State == BlockState.Normal) {
+        if (block.Type < BlockType.iceBubble && block.State == BlockState.Normal) {
           if (block.BlockIceType == IceType.none || block.BlockIceType == IceType.none) {
             block.BlockIceType = IceType.ice6;
             isOk = true;
