@@ -39,7 +39,7 @@ public static partial class Scenes
         for (int i = 0; i < 3; i++)
         {
             var cell = Kit.Go("collectCell" + i, collect.transform, false);
-            ui.collectImgArr[i] = Kit.Go("collectImg", Kit.Go("collectImgHolder", cell.transform).transform);
+            ui.collectImgArr[i] = Kit.Go("collectImg", cell.transform);
             ui.collectImgArr[i].AddComponent<Image>();
             ui.collectShadowsArr[i] = Kit.Go("collectShadow", cell.transform);
             ui.collectShadowsArr[i].AddComponent<Image>();

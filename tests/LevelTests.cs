@@ -188,6 +188,7 @@ public class LevelTests : IDisposable
     {
         var run = IntoLevel(19);
         Assert.Equal(new[] { 6, 15 }, new[] { Counter(0), Counter(1) });
+        Assert.Contains("collectTx: 06", run.Screen);
         Play(run, () => true);
         WaitFor(run, Shown<WinPopupScript>, 20);
         Assert.True(MovesLeft == 0);
