@@ -137,7 +137,7 @@ namespace UnityEngine
                 foreach (var c in g.transform.children.ToList()) DestroyNow(c.go);
                 foreach (var b in g.components.OfType<MonoBehaviour>().ToList())
                 {
-                    if (active && b.awoken && b.enabled) Message(b, "OnDisable");
+                    if (active && b.enabledSent) { b.enabledSent = false; Message(b, "OnDisable"); }
                     if (b.awoken) Message(b, "OnDestroy");
                     b.destroyed = true;
                 }
@@ -151,7 +151,7 @@ namespace UnityEngine
                 if (c is Transform) { DestroyNow(c.go); return; }
                 if (c is MonoBehaviour b && b.awoken)
                 {
-                    if (b.enabled && b.go.activeInHierarchy) Message(b, "OnDisable");
+                    if (b.enabledSent) { b.enabledSent = false; Message(b, "OnDisable"); }
                     Message(b, "OnDestroy");
                 }
                 c.destroyed = true;
