@@ -79,10 +79,12 @@ public static partial class Scenes
         StarRewardItems(stars);
 
         var messages = Panel<MessagePanel>("msgPanel", uis);
+        messages.gameObject.AddComponent<Popup>();
         messages.cellList = new System.Collections.Generic.List<GameObject>();
         messages.heartIcon = Kit.Child(messages, "heartIcon", typeof(Image)).GetComponent<Image>();
         messages.friendRequestCell = Cell<MessageCellFriendRequest>("friendRequestCell");
-        messages.gotGiftRequestCell = Cell<MessageCellGotAGiftRequest>("gotGiftRequestCell");
+        Kit.Go("acceptFriendBtn", messages.friendRequestCell.transform).AddComponent<Button>();
+        messages.gotGiftRequestCell = GiftCell();
         messages.addFrinedCell = Cell<MessageCellAddFriendRequest>("addFrinedCell");
 
         var rank = Panel<RankPanel>("totalLevelRankPanel", uis);
@@ -96,14 +98,18 @@ public static partial class Scenes
         Kit.Child(rankCell.badgeNormal.GetComponent<Transform>(), "Image", typeof(Image));
 
         var friends = Panel<MyFriendsPanel>("myfriednsPanel", uis);
-        friends.toggleLabelArr = Enumerable.Range(0, 3).Select(i => Label(friends, "toggleLabel" + i)).ToArray();
+        friends.gameObject.AddComponent<Popup>();
+        friends.toggleLabelArr = FriendTabs(friends);
         var myFriends = Kit.Add<MyFriendsView>("myfriendsView", friends.transform);
         myFriends.friendCellList = new System.Collections.Generic.List<FriendCell>();
         var friendCell = Cell<FriendCell>("friendCellPrefabs");
         friendCell.badgeArr = Enumerable.Range(0, 4).Select(i => { var g = Kit.Go("badge" + i, friendCell.transform, false); Label(g.transform, "rankTx"); return g; }).ToArray();
         friendCell.boxCollider = friendCell.gameObject.AddComponent<BoxCollider2D>();
+        friendCell.sentTx.gameObject.SetActive(false);
+        friendCell.selfBackground.SetActive(false);
+        friendCell.rewardArr = Enumerable.Range(0, 3).Select(i => Kit.Go("reward" + i, friendCell.transform, false)).ToArray();
         myFriends.friendCellPrefabs = friendCell;
-        Kit.Add<AddFriendView>("searchFriendView", friends.transform, false);
+        AddFriend(Kit.Add<AddFriendView>("searchFriendView", friends.transform, false));
         var suggest = Kit.Add<SuggestView>("suggestfriendsView", friends.transform, false);
         suggest.suggestCellPrefabs = Cell<SuggestFriendCell>("suggestCellPrefabs");
 
@@ -126,6 +132,56 @@ public static partial class Scenes
         Panel<DialogMessagePanel>("dialogMessagePanel", uis);
         Kit.Go("FPS", root.transform).AddComponent<FPSDisplay>();
         Finish(root);
+    }
+
+    /// The friends panel's three tabs: toggles of one group named "1" to "3" (the panel reads the
+    /// tab number from the name), the first one on; each tells the panel and its own label.
+    static Text[] FriendTabs(MyFriendsPanel friends)
+    {
+        var group = Kit.Go("tabs", friends.transform).AddComponent<ToggleGroup>();
+        return Enumerable.Range(1, 3).Select(n =>
+        {
+            var toggle = Kit.Go(n.ToString(), group.transform).AddComponent<Toggle>();
+            toggle.isOn = n == 1;
+            toggle.group = group;
+            var tab = toggle.gameObject.AddComponent<MyFriendspanelToggleBtn>();
+            tab.ToggleLabelTx = Label(toggle, "toggleLabel");
+            tab.ToggleLabelTx.gameObject.AddComponent<Canvas>();
+            toggle.onValueChanged.AddPersistentListener(friends, "ToggleBtnValueChange", toggle);
+            toggle.onValueChanged.AddPersistentListener(tab, "ToggleValueChange", toggle);
+            return tab.ToggleLabelTx;
+        }).ToArray();
+    }
+
+    /// The search tab: the ID field (it tells the view of each change and of the end of typing),
+    /// the own-ID frame, and the result frame hidden until a search finds someone.
+    static void AddFriend(AddFriendView view)
+    {
+        view.idNumberInputField = Kit.Child(view, "idNumberInputField", typeof(InputField)).GetComponent<InputField>();
+        view.idNumberInputField.textComponent = Label(view.idNumberInputField, "Text");
+        view.idNumberInputField.onValueChanged.AddPersistentListener(view, "NumberIdInputTxOnValueChange");
+        view.idNumberInputField.onEndEdit.AddPersistentListener(view, "NumberIdInputTxOnEndEdit");
+        view.enterIdNumberTipLab = Kit.Go("enterIdNumberTipLab", view.idNumberInputField.transform, false);
+        view.enterIdNumberTipLabCn = Kit.Go("enterIdNumberTipLabCn", view.idNumberInputField.transform, false);
+        view.myIdNumberFrame = Kit.Go("myIdNumberFrame", view.transform);
+        view.myIdNumberTx = Label(view.myIdNumberFrame, "myIdNumberTx");
+        view.searchResultFrame = Kit.Add<SearchResultFrame>("searchResultFrame", view.transform, false);
+    }
+
+    /// The life-gift message: the gift's text, and the send-back text and button hidden until the
+    /// gift is taken.
+    static MessageCellGotAGiftRequest GiftCell()
+    {
+        var c = Kit.Add<MessageCellGotAGiftRequest>("gotGiftRequestCell", Kit.Prefabs);
+        c.receiveGiftTxs = Kit.Go("receiveGiftTxs", c.transform);
+        c.descriptTx = Label(c.receiveGiftTxs, "descriptTx");
+        c.lifeInReturnTxs = Kit.Go("lifeInReturnTxs", c.transform, false);
+        c.lifeInReturnDescriptTx = Label(c.lifeInReturnTxs, "lifeInReturnDescriptTx");
+        (c.sendBackBtn = Kit.Go("sendBackBtn", c.transform, false)).AddComponent<Button>();
+        c.loadingIcon = Kit.Go("loadingIcon", c.transform, false);
+        Kit.Fill(c, 1);
+        Kit.SceneScripts.Remove(c);
+        return c;
     }
 
     /// The buy-lives panel, its countdown (on the notice slider) hidden until a life is missing.
