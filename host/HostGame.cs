@@ -240,6 +240,11 @@ public class HostGame
         {
             depth++;
             sb.Append(new string(' ', depth * 2 - 2)).Append('[').Append(script.GetType().Name).Append("] ").Append(t.name).Append('\n');
+            if (script is FriendAvatar)
+            {
+                var at = Engine.AllComponents(false).OfType<MapLevel>().FirstOrDefault(l => l.transform.position == t.position);
+                if (at != null) sb.Append(new string(' ', depth * 2)).Append("at level ").Append(at.Number).Append('\n');
+            }
         }
         var stars = t.GetComponent<Ricimi.PlayPopup>();
         if (stars != null) sb.Append(new string(' ', depth * 2)).Append("stars: ").Append(stars.stars.Count(s => s.activeSelf)).Append('\n');

@@ -84,6 +84,7 @@ public static partial class Scenes
         messages.heartIcon = Kit.Child(messages, "heartIcon", typeof(Image)).GetComponent<Image>();
         messages.friendRequestCell = Cell<MessageCellFriendRequest>("friendRequestCell");
         Kit.Go("acceptFriendBtn", messages.friendRequestCell.transform).AddComponent<Button>();
+        Kit.Go("ignoreBtn", messages.friendRequestCell.transform).AddComponent<Button>();
         messages.gotGiftRequestCell = GiftCell();
         messages.addFrinedCell = Cell<MessageCellAddFriendRequest>("addFrinedCell");
 
@@ -96,22 +97,31 @@ public static partial class Scenes
         Kit.Child(rankCell.badgeAward.GetComponent<Transform>(), "Image", typeof(Image));
         Label(rankCell.badgeNormal = Kit.Go("badgeNormal", rankCell.transform), "rankTx");
         Kit.Child(rankCell.badgeNormal.GetComponent<Transform>(), "Image", typeof(Image));
+        foreach (var hidden in new[] { rankCell.badgeAward, rankCell.badgeNormal, rankCell.reward1, rankCell.reward2, rankCell.reward3 })
+            hidden.SetActive(false);
 
         var friends = Panel<MyFriendsPanel>("myfriednsPanel", uis);
         friends.gameObject.AddComponent<Popup>();
         friends.toggleLabelArr = FriendTabs(friends);
         var myFriends = Kit.Add<MyFriendsView>("myfriendsView", friends.transform);
         myFriends.friendCellList = new System.Collections.Generic.List<FriendCell>();
-        var friendCell = Cell<FriendCell>("friendCellPrefabs");
+        var friendCell = Kit.Add<FriendCell>("friendCellPrefabs", Kit.Prefabs);
         friendCell.badgeArr = Enumerable.Range(0, 4).Select(i => { var g = Kit.Go("badge" + i, friendCell.transform, false); Label(g.transform, "rankTx"); return g; }).ToArray();
-        friendCell.boxCollider = friendCell.gameObject.AddComponent<BoxCollider2D>();
-        friendCell.sentTx.gameObject.SetActive(false);
-        friendCell.selfBackground.SetActive(false);
         friendCell.rewardArr = Enumerable.Range(0, 3).Select(i => Kit.Go("reward" + i, friendCell.transform, false)).ToArray();
+        friendCell.selfBackground = Kit.Go("selfBackground", friendCell.transform, false);
+        friendCell.sentTx = Label(friendCell, "sentTx");
+        friendCell.sentTx.gameObject.SetActive(false);
+        (friendCell.sendLifeBtn = friendCell.lifeSendBtn = Kit.Go("sendLifeBtn", friendCell.transform)).AddComponent<Button>();
+        friendCell.boxCollider = friendCell.gameObject.AddComponent<BoxCollider2D>();
+        Kit.Fill(friendCell, 1);
+        Kit.SceneScripts.Remove(friendCell);
         myFriends.friendCellPrefabs = friendCell;
         AddFriend(Kit.Add<AddFriendView>("searchFriendView", friends.transform, false));
         var suggest = Kit.Add<SuggestView>("suggestfriendsView", friends.transform, false);
         suggest.suggestCellPrefabs = Cell<SuggestFriendCell>("suggestCellPrefabs");
+        suggest.suggestCellPrefabs.requestSentTx.gameObject.SetActive(false);
+        suggest.checkAllToggle = Kit.Go("checkAllToggle", suggest.transform).AddComponent<Toggle>();
+        suggest.checkAllToggle.onValueChanged.AddPersistentListener(suggest, "OnCheckAllToggleValueChange");
 
         var guide = Panel<PlayerGuildeScript>("playerGuildPanel", uis);
         var levelBoosters = levelPopup.GetComponentsInChildren<LevelBoosterBtn>(true);
