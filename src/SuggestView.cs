@@ -61,7 +61,7 @@ public class SuggestView : MonoBehaviour
                         SuggestFriendCell friendCell = Instantiate(suggestCellPrefabs, scrollViewContainer.transform);
                         friendCell.userId = playerID;
                         string name_save = Helper.CheckAndGetStr("displayName", dataDict);
-                        string avatarID = "0";
+                        string avatarID = string.Empty;
                         string nameString = name_save;
                         // When the display name contains the avatar separator, the shown name and
                         // avatar ID come from the name instead of the raw value.
