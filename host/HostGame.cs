@@ -21,6 +21,8 @@ public class HostGame
         // A start of the app is a new process: the store controller the game keeps in statics is not there yet.
         Purchaser.m_StoreController = null;
         Purchaser.m_StoreExtensionProvider = null;
+        // Nor the listener for pushed messages that an earlier start's server client set.
+        GameSparks.Api.Messages.ScriptMessage.Listener = null;
         Application.dataFolder = dataFolder;
         PlayerPrefs.Reload();
         UnityEngine.Random.InitState(seed);
