@@ -21,6 +21,8 @@ public class HostGame
         // A start of the app is a new process: the store controller the game keeps in statics is not there yet.
         Purchaser.m_StoreController = null;
         Purchaser.m_StoreExtensionProvider = null;
+        // Nor the listener for pushed messages that an earlier start's server client set.
+        GameSparks.Api.Messages.ScriptMessage.Listener = null;
         Application.dataFolder = dataFolder;
         PlayerPrefs.Reload();
         UnityEngine.Random.InitState(seed);
@@ -240,6 +242,11 @@ public class HostGame
         {
             depth++;
             sb.Append(new string(' ', depth * 2 - 2)).Append('[').Append(script.GetType().Name).Append("] ").Append(t.name).Append('\n');
+            if (script is FriendAvatar)
+            {
+                var at = Engine.AllComponents(false).OfType<MapLevel>().FirstOrDefault(l => l.transform.position == t.position);
+                if (at != null) sb.Append(new string(' ', depth * 2)).Append("at level ").Append(at.Number).Append('\n');
+            }
         }
         var stars = t.GetComponent<Ricimi.PlayPopup>();
         if (stars != null) sb.Append(new string(' ', depth * 2)).Append("stars: ").Append(stars.stars.Count(s => s.activeSelf)).Append('\n');
