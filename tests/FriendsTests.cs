@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using Xunit;
 
-public class FriendsTests : IDisposable
+public class FriendsTests : GameTest
 {
     /// Level 1 won by clicks: Ann (seed 1) scores 870, Bob (seed 4) 1110.
     const string AnnWins = "3 4 6 8|3 3 4 8|6 2 5 8|4 5 6 8|2 4 3 8|1 4 2 8|5 2 4 8|0 4 1 8|0 3 1 8|0 2 1 8|0 1 1 8|2 4 3 8|1 7 0 8|1 6 0 8|1 5 0 8|1 4 0 8|1 3 0 8|1 2 0 8|1 1 0 8|1 0 2 8|0 7 1 8";
@@ -32,18 +32,6 @@ public class FriendsTests : IDisposable
     }
 
     static World strangers, requested, friends;
-
-    readonly TextWriter stderr = Console.Error;
-    readonly StringWriter errors = new StringWriter();
-
-    public FriendsTests() => Console.SetError(errors);
-
-    /// A script exception on the way is a defect of the job.
-    public void Dispose()
-    {
-        Console.SetError(stderr);
-        Assert.DoesNotContain("exception:", errors.ToString());
-    }
 
     static string NewDir() => Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 

@@ -42,3 +42,18 @@ public class GameRun
         return this;
     }
 }
+
+/// A test whose runs must print no script exception: each one is a defect of the job under test.
+public abstract class GameTest : IDisposable
+{
+    readonly TextWriter stderr = Console.Error;
+    readonly StringWriter errors = new StringWriter();
+
+    protected GameTest() => Console.SetError(errors);
+
+    public void Dispose()
+    {
+        Console.SetError(stderr);
+        Assert.DoesNotContain("exception:", errors.ToString());
+    }
+}

@@ -10,19 +10,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-public class LevelTests : IDisposable
+public class LevelTests : GameTest
 {
-    readonly StringWriter errors = new StringWriter();
-    readonly TextWriter stderr = Console.Error;
-
-    public LevelTests() { Console.SetError(errors); }
-
-    /// Every test's run ends without a script exception.
-    public void Dispose()
-    {
-        Console.SetError(stderr);
-        Assert.DoesNotContain("exception:", errors.ToString());
-    }
 
     static GameData GD => GameRun.GD;
     static GameController GC => GD.GameController;

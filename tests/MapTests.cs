@@ -5,21 +5,9 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-public class MapTests : IDisposable
+public class MapTests : GameTest
 {
     static string returningPlayer;
-
-    readonly TextWriter stderr = Console.Error;
-    readonly StringWriter errors = new StringWriter();
-
-    public MapTests() => Console.SetError(errors);
-
-    /// A script exception on the way is a defect of the job.
-    public void Dispose()
-    {
-        Console.SetError(stderr);
-        Assert.DoesNotContain("exception:", errors.ToString());
-    }
 
     /// A profile that has played once (its first Play went to level 1), so Play goes to the map.
     static GameRun Returning(string language = "English")

@@ -8,18 +8,15 @@ using System.Linq;
 using UnityEngine.UI;
 using Xunit;
 
-public class RuleTests
+public class RuleTests : GameTest
 {
-    /// One level played from a new profile; script exceptions printed meanwhile fail the test.
-    sealed class Play : IDisposable
+    /// One level played from a new profile.
+    sealed class Play
     {
         public readonly GameRun Run;
-        readonly StringWriter err = new StringWriter();
-        readonly TextWriter old = Console.Error;
 
         public Play(int level, int? moves = null, int seed = 1, Action beforePlay = null)
         {
-            Console.SetError(err);
             Run = new GameRun(seed: seed);
             Run.Do("wait 1");
             GameRun.GD.SelectedLevelNum = level;
@@ -38,12 +35,6 @@ public class RuleTests
             var block = At(from, Top(from));
             Run.Do($"drag {from} {Top(from)} {to} {Math.Max(Top(to) + 2, Top(from) + 1)}", $"wait {wait.ToString(System.Globalization.CultureInfo.InvariantCulture)}");
             return block;
-        }
-
-        public void Dispose()
-        {
-            Console.SetError(old);
-            Assert.DoesNotContain("exception:", err.ToString());
         }
     }
 
@@ -88,7 +79,7 @@ public class RuleTests
     [Fact]
     public void ThreeAlikeInARowOrColumnCleanTwoDoNotAndBalloonsAndCloudsNeverMatch()
     {
-        using var p = new Play(2);
+        var p = new Play(2);
         Plain();
         Row(4, "1 2 3 4 2 4 4");
         Row(3, "3 4 1 2 3 1 1");
@@ -121,7 +112,7 @@ public class RuleTests
     [Fact]
     public void ADraggedBlockSettlesInTheColumnItIsDroppedOverOnTheFirstBlockOrNoneTileBelow()
     {
-        using var p = new Play(9);
+        var p = new Play(9);
         var first = At(4, 6);
         p.Do("drag 4 6 0 8", "wait 1");
         Assert.Same(first, At(0, 7));
@@ -140,7 +131,7 @@ public class RuleTests
     public void AMoveIsSpentOnlyWhenTheBlockEndsInAnotherCellAndTheFirstSpendsALifeAndTheCheckedBombs()
     {
         var bombs = new[] { BoosterType.BoosterType_CatBomb, BoosterType.BoosterType_RainbowBomb, BoosterType.BoosterType_CrossBomb };
-        using var p = new Play(2, beforePlay: () =>
+        var p = new Play(2, beforePlay: () =>
         {
             foreach (var b in bombs) GameRun.GD.SetBoosterNumByType(b, 2);
             GameRun.GD.SetBoosterIsCheckByType(BoosterType.BoosterType_CatBomb, true);
@@ -166,7 +157,7 @@ public class RuleTests
     [Fact]
     public void FourFiveAndSixMakeIce4Ice5AndIce6OnTheHighestBlockAndScore90Plus90ForEachOverThree()
     {
-        using var p = new Play(2);
+        var p = new Play(2);
         Plain();
         // Fives stacked three, four and five high in columns 0, 2 and 4; one more dropped on each.
         Row(4, "5 . 5 . 5 . 5");
@@ -190,7 +181,7 @@ public class RuleTests
     [Fact]
     public void BoomClearsThreeByThreeCrossItsRowAndColumnAndASpecialHitSetsOffItsOwnAtDoubleScore()
     {
-        using var p = new Play(2);
+        var p = new Play(2);
         Plain();
         // A Cross in row 4 goes with a group of three; its column holds a Boom at (3, 1).
         Row(4, "1 2 4 4x 1 2 4");
@@ -205,7 +196,7 @@ public class RuleTests
     [Fact]
     public void StarHitsEightBlocksWithinThreeCells()
     {
-        using var p = new Play(7);
+        var p = new Play(7);
         Plain();
         Row(5, ". . . 5 5s . . . 5");
         var before = Blocks.Values.ToDictionary(b => b, b => b.Pos);
@@ -221,7 +212,7 @@ public class RuleTests
     [Fact]
     public void BubblesCloudsAndIce7NextToAGroupGoWithItStonesAndLeafCloudsStepDown()
     {
-        using var p = new Play(2);
+        var p = new Play(2);
         Plain();
         Row(4, "1 2 o 4 c 2 4");
         Row(3, "3 4 S 4 C 4 1");
@@ -234,7 +225,7 @@ public class RuleTests
     [Fact]
     public void FrozenBlocksCannotBeDraggedThawInAGroupAndThenMatch()
     {
-        using var p = new Play(2);
+        var p = new Play(2);
         Plain();
         Row(4, "4 2I 4i 4 1 2 4");
         Row(3, ". . . . . . 4");
@@ -265,8 +256,8 @@ public class RuleTests
     [Fact]
     public void DropDownComesAfterItsMoveCountAndWhenFewAnimalsAreLeftWithTheTypeAndIceOfItsRateKeys()
     {
-        using (var p = new Play(7))
         {
+            var p = new Play(7);
             // Level 7: every two or three moves, two to four blocks.
             Plain();
             var seen = new HashSet<BlockScript>(Blocks.Values);
@@ -279,8 +270,8 @@ public class RuleTests
             Assert.InRange(fresh.Count, 2, 4);
             Assert.All(fresh, b => Assert.True(Helper.IsAnimal(b.Type) && b.BlockIceType == IceType.none));
         }
-        using (var p = new Play(17))
         {
+            var p = new Play(17);
             // Level 17: below 30 to 36 animals, every column gets two blocks, "10:4" plain and "10:0" frozen.
             Plain();
             Row(7, "5 . . . 5 5");
@@ -301,7 +292,7 @@ public class RuleTests
     [Fact]
     public void PileUpComesWhenAnimalsFallBelowItsTriggerWithTheBlocksOfItsRateTable()
     {
-        using var p = new Play(13, seed: 2);
+        var p = new Play(13, seed: 2);
         Plain();
         // A group of three leaves 52 animals: no pile-up (34 to 41).
         Row(6, ". . . . . 2 2 . 2");
@@ -330,8 +321,8 @@ public class RuleTests
     [Fact]
     public void AScoreLevelAtZeroMovesWinsOnItsTargetThroughHappyTimeOrGetsTheOutOfMovesPanel()
     {
-        using (var p = new Play(2, moves: 2))
         {
+            var p = new Play(2, moves: 2);
             Plain();
             for (int r = 0; r < 5; r++) Row(r, "4 4");
             Row(4, "4 4 4 . . . 4");
@@ -349,8 +340,8 @@ public class RuleTests
             Assert.Contains("[WinPopupScript]", p.Run.Screen);
             Assert.Equal(5, GameRun.GD.LifeNum);
         }
-        using (var p = new Play(2, moves: 1))
         {
+            var p = new Play(2, moves: 1);
             Plain();
             p.Move(6, 0, 0.5f);
             Assert.Equal(GamePlayState.PendingLevelFailed, State);
@@ -365,7 +356,7 @@ public class RuleTests
     [Fact]
     public void ACollectLevelWinsWhenItsCountersReachZeroAndEachMoveLeftBecomesAnIce6SetOffBeforeTheWinPopup()
     {
-        using var p = new Play(6, moves: 4);
+        var p = new Play(6, moves: 4);
         p.Do("tap 3 3", "wait 0.5", "tap 3 3", "wait 0.5");
         // Level 6 collects twelve 1s and twelve 4s: two groups of thirteen.
         foreach (var b in Blocks.Values.ToList()) Give(b.Pos.column, b.Pos.row, (2 + (b.Pos.column + b.Pos.row) % 2).ToString());
@@ -394,7 +385,7 @@ public class RuleTests
     {
         foreach (var (size, praise) in new[] { (9, ""), (10, "Bravo"), (19, "Amazing!"), (27, "Awesome!!"), (0, "Bravo") })
         {
-            using var p = new Play(7);
+            var p = new Play(7);
             Plain();
             Give(8, 5, "5");
             if (size > 0)
