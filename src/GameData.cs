@@ -868,7 +868,6 @@ public class GameData : MonoBehaviour
             gameSaveData.avatarID = avatarID;
             gameSaveData.playLocalName = playerName;
             gameSaveData.lifeNum = MAX_LIFE_NUM;
-            gameSaveData.isSpinWheelEnable = true;
 
             UnityEngine.Debug.Log("init game save data : " + avatarID);
         }

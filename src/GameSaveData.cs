@@ -36,6 +36,7 @@ public class GameSaveData
     #endregion
     //幸运转盘
     public bool isSpinWheelEnable;
+    public long spinWheelDay;//the server day on which the wheel last opened
     public bool isMuteSXF;//是否静音音效
     public bool isMuteBGM;
     //评论

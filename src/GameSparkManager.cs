@@ -20,6 +20,8 @@ public class GameSparkManager
 
     const string TOTAL_LEVEL_LEADERBOARD = "TotalLevel";
 
+    const long MILLISECONDS_PER_DAY = 24 * 60 * 60 * 1000;
+
     //连接可用后是否需要登录
     bool isAuthenticateOnAvailable;
 
@@ -346,11 +348,20 @@ public class GameSparkManager
 
     /// <summary>
     /// Marks the player as recently online, which puts them near the top of other players'
-    /// suggested friends.
+    /// suggested friends, and opens the daily spin wheel on the first visit of each server day.
     /// </summary>
     public void RefreshTimeOnline()
     {
-        SendEvent(new LogEventRequest().SetEventKey("RefreshTimeOnline"), null);
+        SendEvent(new LogEventRequest().SetEventKey("RefreshTimeOnline"), (scriptData) =>
+        {
+            long? serverTime = scriptData == null ? null : scriptData.GetLong("serverTime");
+            if (serverTime != null && serverTime.Value / MILLISECONDS_PER_DAY != Helper.SV().spinWheelDay)
+            {
+                Helper.SV().spinWheelDay = serverTime.Value / MILLISECONDS_PER_DAY;
+                Helper.GD().isSpinWheelEnable = true;
+                Helper.GD().SaveGameData();
+            }
+        });
     }
 
     //************************************ Leaderboards ******************************

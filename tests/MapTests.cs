@@ -215,7 +215,7 @@ public class MapTests : GameTest
     }
 
     [Fact]
-    public void SpinWheelWithSixtyStarsGivesOnePrizeThatIsSaved()
+    public void SpinWheelWithSixtyStarsGivesOnePrizeThatIsSavedAndOpensAgainNextDay()
     {
         var run = OnMap(save => Stars(save, 20, 3));
         Assert.Contains("(spinWheelBtn)", run.Screen);
@@ -239,6 +239,13 @@ public class MapTests : GameTest
         Assert.Contains("scene Map", again.Screen);
         Assert.DoesNotContain("(spinWheelBtn)", again.Screen);
         Assert.Equal(after[won[0]], Booster((BoosterType)won[0]));
+
+        // The wheel last opened on the server's previous day: the next visit opens it again.
+        GameRun.GD.GameSaveData.spinWheelDay--;
+        again.Host.Quit();
+        var nextDay = new GameRun(run.Data);
+        nextDay.Do("wait 1", "click StartUIController.PlayBtnClick", "wait 1");
+        Assert.Contains("(spinWheelBtn)", nextDay.Screen);
     }
 
     [Fact]

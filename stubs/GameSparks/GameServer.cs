@@ -498,7 +498,7 @@ namespace GameSparks.Core
                 case "SendLife": return SendLife(store, me, request);
                 case "RefreshTimeOnline":
                     me.lastOnline = ++store.clock;
-                    return Answer();
+                    return ScriptAnswer(("serverTime", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()));
                 case "ChangeAvatarID":
                     me.avatarId = request.Int("AvatarId");
                     return Answer();
