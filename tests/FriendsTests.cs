@@ -325,6 +325,59 @@ public class FriendsTests : GameTest
     }
 
     [Fact]
+    public void FriendRemovedThroughTheDialogIsGoneOnBothSides()
+    {
+        var w = Friends();
+        var ann = OnMap(w.Ann, w.Server);
+        ann.Do("click MapUIController.MyFriendBtnClick", "wait 1", "click FriendCell#2.RemoveFrinedBtnClick", "wait 0.2");
+        Assert.Contains("contentTx: Are you sure you want to remove Bob from your friends list?", ann.Screen);
+        ann.Do("click DialogMessagePanel.NoBtnClick", "wait 0.5");
+        Assert.Equal(2, Cells(ann.Screen, "FriendCell").Count);
+
+        ann.Do("click FriendCell#2.RemoveFrinedBtnClick", "wait 0.2", "click DialogMessagePanel.YesBtnClick", "wait 1");
+        Assert.Contains("nameTx: Ann", Assert.Single(Cells(ann.Screen, "FriendCell")));
+        ann.Host.Quit();
+
+        var bob = OnMap(w.Bob, w.Server);
+        bob.Do("click MapUIController.MyFriendBtnClick", "wait 1");
+        Assert.Contains("nameTx: Bob", Assert.Single(Cells(bob.Screen, "FriendCell")));
+    }
+
+    [Fact]
+    public void RenameAndNewAvatarShowInAFriendsList()
+    {
+        var w = Friends();
+        var bob = new GameRun(w.Bob, server: w.Server);
+        bob.Do("wait 1", "click TopLeftAvatarCell.StartSceneAvatarBtnClick", "wait 0.2", "click Toggle#6.set_isOn true",
+               "input LocalNameChangePanel.nameInput Rob", "click LocalNameChangePanel.SaveBtnClick", "wait 0.5");
+        bob.Host.Quit();
+
+        var ann = OnMap(w.Ann, w.Server);
+        ann.Do("click MapUIController.MyFriendBtnClick", "wait 1");
+        var row = Cells(ann.Screen, "FriendCell")[1];
+        Assert.Contains("nameTx: Rob", row);
+        Assert.Contains("avatarImg: avatar5", row);
+    }
+
+    [Fact]
+    public void CopiedIdNumberOpensTheSearchForThatPlayer()
+    {
+        var w = Strangers();
+        UniClipboard.SetText("My ID number is " + w.BobId);
+        var bob = new GameRun(w.Bob, server: w.Server);
+        bob.Do("wait 2");
+        Assert.Contains("scene Start", bob.Screen);
+        bob.Host.Quit();
+
+        UniClipboard.SetText("My ID number is " + w.AnnId);
+        bob = new GameRun(w.Bob, server: w.Server);
+        bob.Do("wait 3");
+        Assert.Contains("scene Map", bob.Screen);
+        Assert.Contains("nameTx: Ann", Assert.Single(Cells(bob.Screen, "SearchResultFrame")));
+        Assert.Equal("", UniClipboard.GetText());
+    }
+
+    [Fact]
     public void TotalLevelRankingListsPlayersByLevel()
     {
         var w = Friends();
