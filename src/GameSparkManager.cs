@@ -355,9 +355,10 @@ public class GameSparkManager
         SendEvent(new LogEventRequest().SetEventKey("RefreshTimeOnline"), (scriptData) =>
         {
             long? serverTime = scriptData == null ? null : scriptData.GetLong("serverTime");
-            if (serverTime != null && serverTime.Value / MILLISECONDS_PER_DAY != Helper.SV().spinWheelDay)
+            long serverDay = serverTime.GetValueOrDefault() / MILLISECONDS_PER_DAY;
+            if (serverTime != null && serverDay != Helper.SV().spinWheelDay)
             {
-                Helper.SV().spinWheelDay = serverTime.Value / MILLISECONDS_PER_DAY;
+                Helper.SV().spinWheelDay = serverDay;
                 Helper.GD().isSpinWheelEnable = true;
                 Helper.GD().SaveGameData();
             }
