@@ -59,8 +59,12 @@ public static partial class Scenes
         rankScroll.rankCellContainer = levelPopup.rankCellContainer;
         rankScroll.rankCellPrefabs = levelPopup.rankCellPrefabs;
         rankScroll.rankCellSelfPrefabs = levelPopup.rankCellSelfPrefabs;
-        Panel<ConnectFacebookPanel>("connectFacebookPanel", uis);
-        Panel<ConnectFacebookPanel>("connectWechatPanel", uis);
+        levelPopup.facebookPromptConnectPanel = Kit.Go("facebookPromptConnectPanel", levelPopup.transform, false);
+        Btn(levelPopup.facebookPromptConnectPanel.transform, "facebookBtn", (levelPopup, "FacebookBtnClick"));
+        levelPopup.wechatPromptConnectPanel = Kit.Go("wechatPromptConnectPanel", levelPopup.transform, false);
+        Btn(levelPopup.wechatPromptConnectPanel.transform, "wechatBtn", (levelPopup, "WechatBtnClick"));
+        ConnectPanel("connectFacebookPanel", uis);
+        ConnectPanel("connectWechatPanel", uis);
 
         LivesPanel(uis);
         Panel<AskPlayerLifePanel>("askPlayerLifePanel", uis);
@@ -139,7 +143,10 @@ public static partial class Scenes
         map.newGamePromoteIcon = Kit.Go("newGamePromoteIcon", map.topPanel.transform);
         map.newGamePromoteIcon.AddComponent<Button>();
         Panel<MessageNoticePanel>("messageNoticePanel", uis);
-        Panel<DialogMessagePanel>("dialogMessagePanel", uis);
+        var dialog = Panel<DialogMessagePanel>("dialogMessagePanel", uis);
+        var dialogPopup = dialog.gameObject.AddComponent<Popup>();
+        dialog.yesBtn = Btn(dialog.transform, "yesBtn", (dialog, "YesBtnClick"), (dialogPopup, "Close"));
+        dialog.noBtn = Btn(dialog.transform, "noBtn", (dialog, "NoBtnClick"), (dialogPopup, "Close"));
         Kit.Go("FPS", root.transform).AddComponent<FPSDisplay>();
         Finish(root);
     }

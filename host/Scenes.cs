@@ -9,6 +9,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
+using Object = UnityEngine.Object;
 
 public static partial class Scenes
 {
@@ -84,6 +85,21 @@ public static partial class Scenes
     }
 
     static T Panel<T>(string name, Transform parent, bool active = false) where T : Component => Kit.Add<T>(name, parent, active);
+
+    /// A button as the scene wires it: a click calls each target's method in turn.
+    static GameObject Btn(Transform parent, string name, params (Object target, string method)[] calls)
+    {
+        var button = Kit.Go(name, parent).AddComponent<Button>();
+        foreach (var (target, method) in calls) button.onClick.AddPersistentListener(target, method);
+        return button.gameObject;
+    }
+
+    /// A sign-in panel (connecting, success, failed): a popup that its OK button closes.
+    static void ConnectPanel(string name, Transform parent)
+    {
+        var panel = Panel<ConnectFacebookPanel>(name, parent);
+        panel.okBtn = Btn(panel.transform, "okBtn", (panel.gameObject.AddComponent<Ricimi.Popup>(), "Close"));
+    }
 
     static Text Label(Component parent, string name, string text = "") => Kit.Label(parent, name, text);
 

@@ -29,8 +29,8 @@ public static partial class Scenes
         var avatarHolder = Kit.Go("AvatarHolder", start.transform, false);
         var avatar = Kit.Add<TopLeftAvatarCell>("topleftAvatar", avatarHolder.transform);
         start.topleftAvatar = avatar;
-        Panel<ConnectFacebookPanel>("facebookConnectPanel", canvas);
-        Panel<ConnectFacebookPanel>("wechatConnectPanel", canvas);
+        ConnectPanel("facebookConnectPanel", canvas);
+        ConnectPanel("wechatConnectPanel", canvas);
         var names = Panel<LocalNameChangePanel>("localNameChangePanel", canvas);
         names.gameObject.AddComponent<Ricimi.Popup>();
         names.nameInput = Kit.Child(names, "nameInput", typeof(InputField)).GetComponent<InputField>();

@@ -333,9 +333,11 @@ public class FriendsTests : GameTest
         Assert.Contains("contentTx: Are you sure you want to remove Bob from your friends list?", ann.Screen);
         ann.Do("click DialogMessagePanel.NoBtnClick", "wait 0.5");
         Assert.Equal(2, Cells(ann.Screen, "FriendCell").Count);
+        Assert.DoesNotContain("[DialogMessagePanel]", ann.Screen);
 
         ann.Do("click FriendCell#2.RemoveFrinedBtnClick", "wait 0.2", "click DialogMessagePanel.YesBtnClick", "wait 1");
         Assert.Contains("nameTx: Ann", Assert.Single(Cells(ann.Screen, "FriendCell")));
+        Assert.DoesNotContain("[DialogMessagePanel]", ann.Screen);
         ann.Host.Quit();
 
         var bob = OnMap(w.Bob, w.Server);

@@ -110,6 +110,11 @@ public class MapTests : GameTest
             Assert.Contains("TargetImg: block" + goal.Key.Split(':')[0] + "\n", screen + "\n");
         Assert.Equal(goals.Count, screen.Split('\n').Count(l => l.Contains("TargetTx: x")));
         Assert.DoesNotContain("targetScoreTx", screen);
+
+        // An unplayed level, not signed in: the prompt's button starts the Facebook connect.
+        Assert.Contains("(facebookBtn)", screen);
+        GameRun.Find<LevelSelectedPopup>().facebookPromptConnectPanel.GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+        Assert.Equal(ConectFacebookState.Connecting, GameRun.Find<ConnectFacebookPanel>("connectFacebookPanel").State);
     }
 
     [Fact]
