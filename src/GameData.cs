@@ -375,9 +375,9 @@ public class GameData : MonoBehaviour
 		if (timeDis > 0) 
 		{
 			gameSaveData.liveCountDownTime += (float)timeDis;
-
-			StartLiveCountDown (gameSaveData.liveCountDownTime);
 		}
+
+		StartLiveCountDown (gameSaveData.liveCountDownTime);
 	}
 
 	public void StartLiveCountDown(float time)
@@ -843,7 +843,7 @@ public class GameData : MonoBehaviour
 		}
 
 		// Reached when no file exists or neither copy passed the uid check. A fresh profile starts
-		// with full lives, the spin wheel open and a new random uid.
+		// with full lives and a new random uid.
 		if (gameSaveData == null) 
 		{
 			gameSaveData = new GameSaveData ();
