@@ -203,8 +203,7 @@ public class GameSparkManager
         {
             Debug.Log("Facebook login not completed: " + (result.Cancelled ? "cancelled" : result.Error));
             isFacebookSigningIn = false;
-            isAskLifeAfterLogin = false;
-            LoginCompleted();
+            FacebookSignInEnded(LoginCompleted);
         }
     }
 
@@ -241,13 +240,26 @@ public class GameSparkManager
             else
             {
                 Debug.Log("GameSparks Facebook connect failed: " + response.Errors.GetString("message"));
-                isAskLifeAfterLogin = false;
-                if (completeAct != null)
-                {
-                    completeAct();
-                }
+                FacebookSignInEnded(completeAct);
             }
         });
+    }
+
+    /// <summary>
+    /// A Facebook sign-in that did not go through: the device signs in again when the session was
+    /// dropped for it (a caller's GS.Reset), so the server's requests keep working.
+    /// </summary>
+    void FacebookSignInEnded(Action completeAct)
+    {
+        isAskLifeAfterLogin = false;
+        if (!GS.Authenticated)
+        {
+            DeviceAuthentication(completeAct);
+        }
+        else if (completeAct != null)
+        {
+            completeAct();
+        }
     }
 
     /// <summary>
