@@ -23,6 +23,8 @@ public class HostGame
         Purchaser.m_StoreExtensionProvider = null;
         // Nor the listener for pushed messages that an earlier start's server client set.
         GameSparks.Api.Messages.ScriptMessage.Listener = null;
+        // Nor the server client an earlier start's GameData made, waiting for the connection.
+        GameSparks.Core.GS.GameSparksAvailable = null;
         Application.dataFolder = dataFolder;
         PlayerPrefs.Reload();
         UnityEngine.Random.InitState(seed);
@@ -86,6 +88,15 @@ public class HostGame
         var comp = Find(target.Substring(0, dot));
         if (comp == null) return "no active " + target.Substring(0, dot);
         var name = target.Substring(dot + 1);
+        if (comp is BuyCoinShopPanel && (name == "BuyProductSucceed" || name == "BuyProductFailed"))
+            return "refused: " + target + " is the store's answer to a purchase; only the store calls it";
+        // A scene button that calls this method does all that its click does.
+        var button = arg == null ? Engine.AllComponents(false).OfType<Button>().FirstOrDefault(b => b.onClick.persistentCalls.Any(p => p.target == comp && p.methodName == name)) : null;
+        if (button != null)
+        {
+            button.onClick.Invoke();
+            return "";
+        }
         var m = comp.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
             .FirstOrDefault(x => x.Name == name && x.GetParameters().Length == (arg == null ? 0 : 1));
         if (m == null) return "no method " + target;

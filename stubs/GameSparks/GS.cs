@@ -31,7 +31,7 @@ namespace GameSparks.Core
         };
 
         /// Raised with true when the connection comes up and with false when it goes down.
-        public static event Action<bool> GameSparksAvailable;
+        public static Action<bool> GameSparksAvailable;
 
         public static bool Available
         {
