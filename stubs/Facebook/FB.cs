@@ -1,12 +1,11 @@
 // Stand-in for the Facebook SDK for Unity (namespace Facebook.Unity): FB.Init, sign-in and sign-out,
 // the current access token, Graph API requests and game requests, with their result types.
-// There is no Facebook here: a sign-in answers "cancelled" and a game request answers "cancelled"
-// unless a test's own call (FB.TestSignIn, FB.TestAnswerNextRequest) has set the next one to
-// succeed. Every answer arrives on a later frame, as the SDK's dialogs and requests answer later.
+// There is no Facebook here: a game request answers "cancelled", and so does a sign-in unless a
+// test's own call (FB.TestSignIn) has set the next one to succeed. Every answer arrives on a later
+// frame, as the SDK's dialogs and requests answer later.
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Facebook.MiniJSON;
 using UnityEngine;
 
 namespace Facebook.Unity
@@ -17,13 +16,10 @@ namespace Facebook.Unity
 
     public enum HttpMethod { GET, POST, DELETE }
 
-    public enum OGActionType { SEND, ASKFOR, TURN }
-
     public interface IResult
     {
         string Error { get; }
         IDictionary<string, object> ResultDictionary { get; }
-        string RawResult { get; }
         bool Cancelled { get; }
     }
 
@@ -34,13 +30,10 @@ namespace Facebook.Unity
 
     public interface IGraphResult : IResult
     {
-        Texture2D Texture { get; }
     }
 
     public interface IAppRequestResult : IResult
     {
-        string RequestID { get; }
-        IEnumerable<string> To { get; }
     }
 
     public class AccessToken
@@ -49,16 +42,12 @@ namespace Facebook.Unity
         public static AccessToken CurrentAccessToken { get; internal set; }
 
         public string TokenString { get; }
-        public DateTime ExpirationTime { get; }
-        public IEnumerable<string> Permissions { get; }
         public string UserId { get; }
 
-        internal AccessToken(string tokenString, string userId, DateTime expirationTime, IEnumerable<string> permissions)
+        internal AccessToken(string tokenString, string userId)
         {
             TokenString = tokenString;
             UserId = userId;
-            ExpirationTime = expirationTime;
-            Permissions = permissions;
         }
     }
 
@@ -67,7 +56,6 @@ namespace Facebook.Unity
         public string Error { get; protected set; }
         public IDictionary<string, object> ResultDictionary { get; protected set; }
         public bool Cancelled { get; protected set; }
-        public string RawResult => ResultDictionary == null ? null : Json.Serialize(ResultDictionary);
 
         protected void Fill(IDictionary<string, object> dictionary, bool cancelled, string error)
         {
@@ -89,8 +77,6 @@ namespace Facebook.Unity
             {
                 d["user_id"] = token.UserId;
                 d["access_token"] = token.TokenString;
-                d["granted_permissions"] = token.Permissions.Cast<object>().ToList();
-                d["expiration_timestamp"] = new DateTimeOffset(token.ExpirationTime).ToUnixTimeSeconds();
             }
             if (cancelled) d["cancelled"] = true;
             if (error != null) d["error"] = error;
@@ -100,8 +86,6 @@ namespace Facebook.Unity
 
     internal sealed class GraphResult : ResultBase, IGraphResult
     {
-        public Texture2D Texture { get; }
-
         internal GraphResult(IDictionary<string, object> data, string error)
         {
             var d = data ?? new Dictionary<string, object>();
@@ -112,19 +96,9 @@ namespace Facebook.Unity
 
     internal sealed class AppRequestResult : ResultBase, IAppRequestResult
     {
-        public string RequestID { get; }
-        public IEnumerable<string> To { get; }
-
-        internal AppRequestResult(string requestId, IList<string> to, bool cancelled, string error)
+        internal AppRequestResult(bool cancelled, string error)
         {
-            RequestID = requestId;
-            To = to;
             var d = new Dictionary<string, object>();
-            if (requestId != null)
-            {
-                d["request"] = requestId;
-                d["to"] = to.Cast<object>().ToList();
-            }
             if (cancelled) d["cancelled"] = true;
             if (error != null) d["error"] = error;
             Fill(d, cancelled, error);
@@ -135,9 +109,7 @@ namespace Facebook.Unity
     {
         static bool initStarted;
         static (string userId, string name)? nextSignIn;
-        static string[] nextRequestRecipients;
         static string signedInName;
-        static int requestCounter;
 
         public static bool IsInitialized { get; private set; }
 
@@ -149,15 +121,6 @@ namespace Facebook.Unity
         {
             if (string.IsNullOrEmpty(userId)) throw new ArgumentException("a user id is needed", nameof(userId));
             nextSignIn = (userId, name ?? string.Empty);
-        }
-
-        /// Test switch: the next AppRequest made while signed in is sent to these friends instead of
-        /// being cancelled (when the request names its recipients itself, those are used). It is
-        /// used up by that one request.
-        public static void TestAnswerNextRequest(params string[] recipientIds)
-        {
-            if (recipientIds == null || recipientIds.Length == 0) throw new ArgumentException("at least one recipient is needed", nameof(recipientIds));
-            nextRequestRecipients = recipientIds;
         }
 
         public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
@@ -178,7 +141,6 @@ namespace Facebook.Unity
         public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
         {
             bool ready = initStarted;
-            var perms = (permissions ?? new[] { "public_profile" }).ToList();
             var user = nextSignIn;
             if (ready) nextSignIn = null;
             Later.Run(() =>
@@ -190,8 +152,7 @@ namespace Facebook.Unity
                 }
                 else if (user.HasValue)
                 {
-                    var now = DateTime.Now;
-                    var token = new AccessToken(Guid.NewGuid().ToString("N"), user.Value.userId, now.AddDays(60), perms);
+                    var token = new AccessToken(Guid.NewGuid().ToString("N"), user.Value.userId);
                     AccessToken.CurrentAccessToken = token;
                     signedInName = user.Value.name;
                     result = new LoginResult(token, false, null);
@@ -257,43 +218,16 @@ namespace Facebook.Unity
 
         public static void AppRequest(string message, IEnumerable<string> to = null, IEnumerable<object> filters = null, IEnumerable<string> excludeIds = null, int? maxRecipients = null, string data = "", string title = "", FacebookDelegate<IAppRequestResult> callback = null)
         {
-            SendRequest(message, to, excludeIds, maxRecipients, callback);
-        }
-
-        public static void AppRequest(string message, OGActionType actionType, string objectId, IEnumerable<string> to, string data = "", string title = "", FacebookDelegate<IAppRequestResult> callback = null)
-        {
-            SendRequest(message, to, null, null, callback);
-        }
-
-        static void SendRequest(string message, IEnumerable<string> to, IEnumerable<string> excludeIds, int? maxRecipients, FacebookDelegate<IAppRequestResult> callback)
-        {
             bool signedIn = IsLoggedIn;
-            var chosen = nextRequestRecipients;
-            if (signedIn) nextRequestRecipients = null;
-            var named = to?.ToList();
             Later.Run(() =>
             {
                 AppRequestResult result;
                 if (!signedIn)
-                    result = new AppRequestResult(null, null, false, "A signed-in user is needed to send requests.");
+                    result = new AppRequestResult(false, "A signed-in user is needed to send requests.");
                 else if (string.IsNullOrEmpty(message))
-                    result = new AppRequestResult(null, null, false, "A request needs a message.");
-                else if (chosen == null)
-                    result = new AppRequestResult(null, null, true, null);
+                    result = new AppRequestResult(false, "A request needs a message.");
                 else
-                {
-                    IEnumerable<string> recipients = named != null && named.Count > 0 ? named : chosen;
-                    if (excludeIds != null) recipients = recipients.Except(excludeIds);
-                    if (maxRecipients.HasValue) recipients = recipients.Take(maxRecipients.Value);
-                    var list = recipients.Distinct().ToList();
-                    if (list.Count == 0)
-                        result = new AppRequestResult(null, null, true, null);
-                    else
-                    {
-                        requestCounter++;
-                        result = new AppRequestResult(DateTime.Now.Ticks.ToString() + requestCounter, list, false, null);
-                    }
-                }
+                    result = new AppRequestResult(true, null);
                 callback?.Invoke(result);
             });
         }

@@ -2,9 +2,8 @@
 // WeChat sign-in and WeChat Moments sharing: the ShareSDK component, its result handlers, the
 // share content, the platform/state/content enums and the plug-in's MiniJSON encoder.
 // There is no WeChat here: authorizing answers Cancel unless a test's own call
-// (ShareSDK.TestSignIn) has set the next authorization to succeed, and a share answers Cancel
-// unless a test has switched sharing on (ShareSDK.TestSetSharing). Answers come on the next frame,
-// as the plug-in answers after the WeChat app returns.
+// (ShareSDK.TestSignIn) has set the next authorization to succeed, and a share answers Cancel.
+// Answers come on the next frame, as the plug-in answers after the WeChat app returns.
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -66,7 +65,6 @@ namespace cn.sharesdk.unity3d
         // Credentials are kept by the plug-in on the device, not by one component.
         static readonly Dictionary<PlatformType, Account> accounts = new Dictionary<PlatformType, Account>();
         static string[] nextUser;
-        static bool sharingSucceeds;
         static int lastReqID;
 
         /// Test switch: the next authorization (Authorize, or GetUserInfo without one) succeeds as
@@ -75,12 +73,6 @@ namespace cn.sharesdk.unity3d
         {
             if (string.IsNullOrEmpty(openId)) throw new System.ArgumentException("an open id is needed", nameof(openId));
             nextUser = new[] { openId, nickname ?? string.Empty, headImgUrl ?? string.Empty };
-        }
-
-        /// Test switch: while on, a share of valid content answers Success instead of Cancel.
-        public static void TestSetSharing(bool succeed)
-        {
-            sharingSucceeds = succeed;
         }
 
         public int Authorize(PlatformType platform)
@@ -123,7 +115,7 @@ namespace cn.sharesdk.unity3d
             if (problem != null)
                 Answer(() => shareHandler, reqID, ResponseState.Fail, platform, new Hashtable { { "error_code", -1 }, { "error_msg", problem } });
             else
-                Answer(() => shareHandler, reqID, sharingSucceeds ? ResponseState.Success : ResponseState.Cancel, platform, new Hashtable());
+                Answer(() => shareHandler, reqID, ResponseState.Cancel, platform, new Hashtable());
             return reqID;
         }
 
