@@ -15,7 +15,7 @@ namespace UnityEngine
         static readonly Dictionary<Type, FieldInfo[]> fieldCache = new Dictionary<Type, FieldInfo[]>();
         static readonly Assembly stubs = typeof(Cloner).Assembly;
 
-        internal static Object Clone(Object original, Transform parent, bool worldStays, (Vector3 pos, Quaternion rot)? at)
+        internal static Object Clone(Object original, Transform parent, (Vector3 pos, Quaternion rot)? at)
         {
             if (original is null || original.destroyed) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject srcGo = original as GameObject ?? (original as Component)?.gameObject;
@@ -37,7 +37,6 @@ namespace UnityEngine
             {
                 t.parentT = parent;
                 parent.children.Add(t);
-                if (worldStays) { t.position = src.position; t.rotation = src.rotation; }
             }
             if (at.HasValue) { t.position = at.Value.pos; t.rotation = at.Value.rot; }
             if (newRoot.activeInHierarchy) Engine.Activate(newRoot);

@@ -146,18 +146,13 @@ namespace UnityEngine
             t = c == null ? 0 : normalizedTime * c.length;
         }
         public void Rebind() { state = defaultState; t = 0; }
-        public void SetTrigger(string n) { parameters[n] = true; if (Clip(n) != null) Play(n); }
-        public void ResetTrigger(string n) => parameters.Remove(n);
-        public void SetBool(string n, bool v) => parameters[n] = v;
         public bool GetBool(string n) => parameters.TryGetValue(n, out var v) && (bool)v;
-        public void SetInteger(string n, int v) => parameters[n] = v;
         public void SetFloat(string n, float v) => parameters[n] = v;
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer)
         {
             var c = Clip(state ?? "");
             return new AnimatorStateInfo { state = state, length = c?.length ?? 0, normalizedTime = c == null || c.length == 0 ? 1 : t / c.length };
         }
-        public string CurrentState => state;
 
         void Update()
         {

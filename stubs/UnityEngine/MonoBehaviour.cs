@@ -33,22 +33,12 @@ namespace UnityEngine
         public void StopCoroutine(string methodName) { foreach (var c in routines) if (c.methodName == methodName) c.done = true; }
         public void StopAllCoroutines() { foreach (var c in routines) c.done = true; }
 
-        public void Invoke(string methodName, float time) => StartCoroutine(InvokeLater(methodName, time, -1));
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => StartCoroutine(InvokeLater(methodName, time, repeatRate));
-        public void CancelInvoke() { foreach (var c in routines) if (c.invokeName != null) c.done = true; }
-        public void CancelInvoke(string methodName) { foreach (var c in routines) if (c.invokeName == methodName) c.done = true; }
-        public bool IsInvoking(string methodName) { foreach (var c in routines) if (!c.done && c.invokeName == methodName) return true; return false; }
+        public void Invoke(string methodName, float time) => StartCoroutine(InvokeLater(methodName, time));
 
-        IEnumerator InvokeLater(string methodName, float time, float repeat)
+        IEnumerator InvokeLater(string methodName, float time)
         {
-            routines[routines.Count - 1].invokeName = methodName;
             yield return new WaitForSeconds(time);
-            do
-            {
-                Engine.CallMethod(this, methodName, null);
-                if (repeat < 0) yield break;
-                yield return new WaitForSeconds(repeat);
-            } while (true);
+            Engine.CallMethod(this, methodName, null);
         }
 
         public static void print(object message) => Debug.Log(message);
@@ -75,7 +65,6 @@ namespace UnityEngine
         readonly MonoBehaviour owner;
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal bool done;
-        internal string invokeName;
         internal string methodName;
         object waitingOn;
         float resumeAt;

@@ -1,4 +1,4 @@
-// Stand-in for the engine's web requests (WWW and UnityEngine.Networking.UnityWebRequest): there is
+// Stand-in for the engine's web requests (WWW, and the namespace UnityEngine.Networking): there is
 // no network here, so every request to an address completes at once with an error and no content.
 using System;
 
@@ -21,30 +21,8 @@ namespace UnityEngine
 
 namespace UnityEngine.Networking
 {
-    public class UnityWebRequestAsyncOperation : YieldInstruction
+    /// The game's files import this namespace and call nothing in it.
+    public class UnityWebRequest
     {
-        public UnityWebRequest webRequest { get; internal set; }
-        public bool isDone => webRequest.isDone;
-    }
-
-    public class UnityWebRequest : IDisposable
-    {
-        public string url { get; }
-        public string method { get; }
-        public string error { get; private set; }
-        public bool isDone { get; private set; }
-        public bool isNetworkError => error != null;
-
-        public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
-        public static UnityWebRequest Get(string url) => new UnityWebRequest(url, "GET");
-
-        public UnityWebRequestAsyncOperation SendWebRequest()
-        {
-            isDone = true;
-            error = "Cannot connect to destination host";
-            return new UnityWebRequestAsyncOperation { webRequest = this };
-        }
-
-        public void Dispose() { }
     }
 }

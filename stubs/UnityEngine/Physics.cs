@@ -13,10 +13,7 @@ namespace UnityEngine
     {
         public RigidbodyType2D bodyType = RigidbodyType2D.Dynamic;
         public Vector2 velocity;
-        public float gravityScale = 1f;
-        public float mass = 1f;
         public bool simulated = true;
-        public bool isKinematic { get => bodyType == RigidbodyType2D.Kinematic; set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
         [NonSerialized] internal Vector2? moveTarget;
         /// Moves the body to the position at the next physics step (a dynamic body is stopped by colliders in its way).
         public void MovePosition(Vector2 position) => moveTarget = position;
@@ -28,7 +25,6 @@ namespace UnityEngine
         public Vector2 offset;
         public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>();
         internal virtual Rect WorldRect() => new Rect(transform.position.x, transform.position.y, 0, 0);
-        public bool OverlapPoint(Vector2 p) => WorldRect().Contains(p);
     }
 
     public class BoxCollider2D : Collider2D
@@ -43,24 +39,11 @@ namespace UnityEngine
         }
     }
 
-    public class CircleCollider2D : Collider2D
-    {
-        public float radius = 0.5f;
-        internal override Rect WorldRect()
-        {
-            var r = radius * Math.Abs(transform.lossyScale.x);
-            var c = transform.position;
-            return new Rect(c.x - r, c.y - r, 2 * r, 2 * r);
-        }
-    }
-
     public class Collision2D
     {
         public GameObject gameObject { get; internal set; }
         public Collider2D collider { get; internal set; }
-        public Collider2D otherCollider { get; internal set; }
         public Transform transform => gameObject.transform;
-        public Rigidbody2D rigidbody => collider.attachedRigidbody;
     }
 
     public struct RaycastHit2D
@@ -69,7 +52,6 @@ namespace UnityEngine
         public Vector2 point { get; internal set; }
         public float distance { get; internal set; }
         public Transform transform => collider?.transform;
-        public Rigidbody2D rigidbody => collider?.attachedRigidbody;
         public static implicit operator bool(RaycastHit2D h) => h.collider != null;
     }
 
@@ -144,14 +126,11 @@ namespace UnityEngine
 
         static void Raise((Collider2D a, Collider2D b) p, string msg)
         {
-            if (p.a && p.a.gameObject) Engine.SendMessage(p.a.gameObject, msg, new Collision2D { gameObject = p.b ? p.b.gameObject : null, collider = p.b, otherCollider = p.a });
-            if (p.b && p.b.gameObject) Engine.SendMessage(p.b.gameObject, msg, new Collision2D { gameObject = p.a ? p.a.gameObject : null, collider = p.a, otherCollider = p.b });
+            if (p.a && p.a.gameObject) Engine.SendMessage(p.a.gameObject, msg, new Collision2D { gameObject = p.b ? p.b.gameObject : null, collider = p.b });
+            if (p.b && p.b.gameObject) Engine.SendMessage(p.b.gameObject, msg, new Collision2D { gameObject = p.a ? p.a.gameObject : null, collider = p.a });
         }
 
         static RaycastHit2D Hit(Collider2D c, Vector2 p, float d) => new RaycastHit2D { collider = c, point = p, distance = d };
-
-        public static Collider2D OverlapPoint(Vector2 p) => Colliders().FirstOrDefault(c => c.WorldRect().Contains(p));
-        public static Collider2D[] OverlapCircleAll(Vector2 p, float r) => Colliders().Where(c => DistanceTo(c.WorldRect(), p) <= r).ToArray();
 
         static float DistanceTo(Rect r, Vector2 p)
         {

@@ -80,11 +80,9 @@ namespace UnityEngine
         public static void Reload() => data = null;
         public static bool HasKey(string k) => D.ContainsKey(k);
         public static void DeleteKey(string k) => D.Remove(k);
-        public static void DeleteAll() => D.Clear();
         public static int GetInt(string k, int d = 0) => D.TryGetValue(k, out var v) ? Convert.ToInt32(v) : d;
         public static float GetFloat(string k, float d = 0) => D.TryGetValue(k, out var v) ? Convert.ToSingle(v) : d;
         public static string GetString(string k, string d = "") => D.TryGetValue(k, out var v) ? v?.ToString() : d;
-        public static void SetInt(string k, int v) => D[k] = v;
         public static void SetFloat(string k, float v) => D[k] = v;
         public static void SetString(string k, string v) => D[k] = v;
         public static void Save()
@@ -101,7 +99,6 @@ namespace UnityEngine
         public static int Range(int min, int max) => max <= min ? min : rng.Next(min, max);
         public static float Range(float min, float max) => min + (float)rng.NextDouble() * (max - min);
         public static float value => (float)rng.NextDouble();
-        public static Vector2 insideUnitCircle { get { var a = Range(0, Mathf.PI * 2); var r = Mathf.Sqrt(value); return new Vector2(Mathf.Cos(a) * r, Mathf.Sin(a) * r); } }
     }
 
     public static class Input
@@ -176,7 +173,6 @@ namespace UnityEngine
             return new Vector3(((p.x - c.x) / w + 1) / 2 * Screen.width, ((p.y - c.y) / h + 1) / 2 * Screen.height, p.z - c.z);
         }
         public Vector3 ViewportToWorldPoint(Vector3 p) => ScreenToWorldPoint(new Vector3(p.x * Screen.width, p.y * Screen.height, p.z));
-        public Vector3 WorldToViewportPoint(Vector3 p) { var s = WorldToScreenPoint(p); return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z); }
         public Ray ScreenPointToRay(Vector3 p) { var o = ScreenToWorldPoint(p); o.z = transform.position.z; return new Ray(o, Vector3.forward); }
     }
 

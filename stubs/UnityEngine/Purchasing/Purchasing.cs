@@ -13,9 +13,9 @@ using Newtonsoft.Json;
 
 namespace UnityEngine.Purchasing
 {
-    public enum ProductType { Consumable, NonConsumable, Subscription }
+    public enum ProductType { Consumable }
 
-    public enum PurchaseProcessingResult { Complete, Pending }
+    public enum PurchaseProcessingResult { Complete }
 
     public enum PurchaseFailureReason { ProductUnavailable, ExistingPurchasePending, PaymentDeclined }
 
@@ -69,17 +69,11 @@ namespace UnityEngine.Purchasing
     {
         public string localizedPriceString { get; }
         public string localizedTitle { get; }
-        public string localizedDescription { get; }
-        public string isoCurrencyCode { get; }
-        public decimal localizedPrice { get; }
 
-        internal ProductMetadata(decimal price, string currency, CultureInfo culture, string title, string description)
+        internal ProductMetadata(decimal price, CultureInfo culture, string title)
         {
-            localizedPrice = price;
-            isoCurrencyCode = currency;
             localizedPriceString = price.ToString("C", culture);
             localizedTitle = title;
-            localizedDescription = description;
         }
     }
 
@@ -90,7 +84,6 @@ namespace UnityEngine.Purchasing
         public bool availableToPurchase { get; }
         public string receipt { get; internal set; }
         public string transactionID { get; internal set; }
-        public bool hasReceipt => !string.IsNullOrEmpty(receipt);
 
         internal Product(ProductDefinition definition, ProductMetadata metadata, bool availableToPurchase)
         {
@@ -105,8 +98,6 @@ namespace UnityEngine.Purchasing
         readonly List<Product> products;
 
         internal ProductCollection(List<Product> products) { this.products = products; }
-
-        public Product[] all => products.ToArray();
 
         /// Null when the store has no product with this id.
         public Product WithID(string id) => products.FirstOrDefault(p => p.definition.id == id);
@@ -184,8 +175,6 @@ namespace UnityEngine.Purchasing
 
         readonly IStoreListener listener;
         readonly List<Product> productList = new List<Product>();
-        readonly HashSet<string> pendingIds = new HashSet<string>();
-        readonly List<Product> owned = new List<Product>();
         Product inFlight;
 
         public ProductCollection products { get; }
@@ -198,7 +187,7 @@ namespace UnityEngine.Purchasing
                 var d = definitions[i];
                 decimal price = PriceTiers[Math.Min(i, PriceTiers.Length - 1)];
                 string title = d.id.Substring(d.id.LastIndexOf('.') + 1);
-                productList.Add(new Product(d, new ProductMetadata(price, "USD", PriceCulture, title, string.Empty), true));
+                productList.Add(new Product(d, new ProductMetadata(price, PriceCulture, title), true));
             }
             products = new ProductCollection(productList);
         }
@@ -215,7 +204,7 @@ namespace UnityEngine.Purchasing
                 StoreFrames.Run(() => listener.OnPurchaseFailed(product, PurchaseFailureReason.ProductUnavailable));
                 return;
             }
-            if (inFlight != null || pendingIds.Contains(product.definition.id))
+            if (inFlight != null)
             {
                 StoreFrames.Run(() => listener.OnPurchaseFailed(product, PurchaseFailureReason.ExistingPurchasePending));
                 return;
@@ -232,24 +221,11 @@ namespace UnityEngine.Purchasing
                 string transactionID = Guid.NewGuid().ToString("N");
                 product.transactionID = transactionID;
                 product.receipt = Receipt(product, transactionID);
-                if (product.definition.type != ProductType.Consumable) owned.Add(product);
-                Deliver(product);
-            });
-        }
-
-        void Deliver(Product product)
-        {
-            var result = listener.ProcessPurchase(new PurchaseEventArgs(product));
-            if (result == PurchaseProcessingResult.Pending)
-            {
-                pendingIds.Add(product.definition.id);
-            }
-            else if (product.definition.type == ProductType.Consumable)
-            {
+                listener.ProcessPurchase(new PurchaseEventArgs(product));
                 // A completed consumable is used up and keeps no receipt.
                 product.receipt = null;
                 product.transactionID = null;
-            }
+            });
         }
 
         /// The receipt names the store of the platform and carries the order; it is not signed.
@@ -269,8 +245,8 @@ namespace UnityEngine.Purchasing
             });
         }
 
-        /// On Apple platforms the owned non-consumables are delivered again, then the callback
-        /// gets true; elsewhere there is no App Store to restore from and it gets false.
+        /// On Apple platforms the callback gets true (all products are consumables, so none is owned
+        /// to deliver again); elsewhere there is no App Store to restore from and it gets false.
         public void RestoreTransactions(Action<bool> callback)
         {
             StoreFrames.Run(() =>
@@ -280,7 +256,6 @@ namespace UnityEngine.Purchasing
                     callback?.Invoke(false);
                     return;
                 }
-                foreach (var product in owned.ToList()) Deliver(product);
                 callback?.Invoke(true);
             });
         }
