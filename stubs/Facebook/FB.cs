@@ -110,6 +110,7 @@ namespace Facebook.Unity
         static bool initStarted;
         static (string userId, string name)? nextSignIn;
         static string signedInName;
+        static readonly Dictionary<string, string> issuedTokens = new Dictionary<string, string>();
 
         public static bool IsInitialized { get; private set; }
 
@@ -117,6 +118,11 @@ namespace Facebook.Unity
 
         /// Test switch: the next LogInWithReadPermissions succeeds as this user instead of being
         /// cancelled. It is used up by that one sign-in.
+        /// What Facebook tells a server that checks a token: the id of the user it was issued to,
+        /// or null for a token it never issued.
+        public static string UserIdOfToken(string tokenString) =>
+            tokenString != null && issuedTokens.TryGetValue(tokenString, out var userId) ? userId : null;
+
         public static void TestSignIn(string userId, string name)
         {
             if (string.IsNullOrEmpty(userId)) throw new ArgumentException("a user id is needed", nameof(userId));
@@ -154,6 +160,7 @@ namespace Facebook.Unity
                 {
                     var token = new AccessToken(Guid.NewGuid().ToString("N"), user.Value.userId);
                     AccessToken.CurrentAccessToken = token;
+                    issuedTokens[token.TokenString] = token.UserId;
                     signedInName = user.Value.name;
                     result = new LoginResult(token, false, null);
                 }

@@ -163,15 +163,19 @@ namespace GameSparks.Core
             return SignedIn(store, player, request);
         }
 
-        /// The stand-in cannot ask Facebook whom a token belongs to, so the token itself is the
-        /// Facebook identity. A known identity switches to its player; otherwise it is linked to the
-        /// signed-in player, or a new player is made for it.
+        /// The token stands for the Facebook user it was issued to, as Facebook answers. A known
+        /// user switches to their player; otherwise they are linked to the signed-in player, or a
+        /// new player is made for them.
         static Dictionary<string, object> FacebookConnect(Store store, Request request, Player me)
         {
-            var fbId = request.Str("accessToken");
-            if (fbId.Length == 0)
+            if (request.Str("accessToken").Length == 0)
             {
                 return Error("accessToken", "REQUIRED");
+            }
+            var fbId = Facebook.Unity.FB.UserIdOfToken(request.Str("accessToken"));
+            if (fbId == null)
+            {
+                return Error("accessToken", "NOT_VALID");
             }
             var player = store.players.FirstOrDefault(p => p.fbId == fbId);
             if (player == null)
