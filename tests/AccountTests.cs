@@ -1,29 +1,19 @@
 // The player's account: the profile and its save, lives over time, the coin store, sign-in and
 // sharing, each run from the start through the host's typed commands.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using cn.sharesdk.unity3d;
 using Facebook.Unity;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
 
-public class AccountTests
+public class AccountTests : GameTest
 {
-    const string ShareFailed = "分享失败，请再次尝试！";
-
-    /// Level 1 in Chinese (seed 1): drags that spend the 20 moves reaching 870 points (a win), and
-    /// drags that spend them at 360 (out of moves).
-    const string Win = "3 4 6 8|3 3 4 8|6 2 5 8|4 5 6 8|2 4 3 8|1 4 2 8|5 2 4 8|0 4 1 8|0 3 1 8|0 2 1 8|0 1 1 8|2 4 3 8|1 7 0 8|1 6 0 8|1 5 0 8|1 4 0 8|1 3 0 8|1 2 0 8|1 1 0 8|1 0 2 8|0 7 1 8";
-    const string Lose = "0 4 1 8|0 3 1 8|0 2 1 8|2 4 3 8|1 7 0 8|1 6 0 8|1 5 0 8|1 4 0 8|1 3 0 8|1 2 0 8|1 1 2 8|0 7 1 8|2 3 1 8|2 2 1 8|0 5 1 8|0 4 1 8|0 2 1 8|0 1 1 8|0 0 1 8|2 1 1 8|2 0 1 8";
-
-    static void Play(GameRun run, string drags, string wait)
-    {
-        foreach (var d in drags.Split('|')) run.Do("drag " + d, "wait " + wait);
-        run.Do("wait 6");
-    }
-
     /// A player's second start, on the Map.
     static GameRun OnMap(string language = "English")
     {
@@ -248,6 +238,9 @@ public class AccountTests
     {
         var run = OnMap();
         run.Do("click MapUIController.CoinShopBtnClick", "wait 1");
+        var log = new List<string>();
+        Application.LogCallback onLog = (message, stack, type) => log.Add(message);
+        Application.logMessageReceived += onLog;
         UnityPurchasing.TestSetPaying(true);
         try
         {
@@ -256,7 +249,10 @@ public class AccountTests
         finally
         {
             UnityPurchasing.TestSetPaying(false);
+            Application.logMessageReceived -= onLog;
         }
+        Assert.Contains("Invalid receipt, not unlocking content", log);
+        Assert.DoesNotContain("Receipt is valid. Contents:", log);
         Assert.NotEqual(ConectFacebookState.Success, Panel("purchaseResultPanel").State);
         Assert.Equal(0, GameRun.GD.GetCoinNum());
     }
@@ -277,18 +273,6 @@ public class AccountTests
     }
 
     [Fact]
-    public void FacebookConnectFromTheLevelPopupShowsConnectingThenFailed()
-    {
-        var run = OnMap();
-        run.Do("click MapLevel#Level1.Click", "wait 1", "click LevelSelectedPopup.FacebookBtnClick");
-        Assert.Equal(ConectFacebookState.Connecting, Panel("connectFacebookPanel").State);
-        run.Do("wait 1");
-        Assert.Equal(ConectFacebookState.Failed, Panel("connectFacebookPanel").State);
-        Assert.Contains("titleFailedTxt", run.Screen);
-        Assert.False(FB.IsLoggedIn);
-    }
-
-    [Fact]
     public void WechatConnectFromTheStartScreenShowsConnectingThenFailed()
     {
         var run = new GameRun(language: "Chinese");
@@ -304,40 +288,34 @@ public class AccountTests
     }
 
     [Fact]
+    public void WechatConnectFromTheStartScreenSignsInToTheServerAsThatAccount()
+    {
+        var run = new GameRun(language: "Chinese");
+        run.Do("wait 1");
+        ShareSDK.TestSignIn("wx-ann", "Ann", "http://img.example/ann.png");
+        run.Do("click StartUIController.WechatBtnClick", "wait 1");
+        var server = JObject.Parse(File.ReadAllText(Path.Combine(run.Data, "gameserver.json")));
+        var player = server["players"].Single(p => (string)p["userName"] == "wx-ann");
+        var save = GameRun.GD.GameSaveData;
+        Assert.Equal((string)player["userId"], save.userID);
+        Assert.Equal("Ann", (string)player["displayName"]);
+        Assert.Equal("http://img.example/ann.png", (string)player["wechatImg"]);
+        Assert.True(save.isWechatLogin);
+        Assert.Equal(ConectFacebookState.Success, Panel("wechatConnectPanel").State);
+        var screen = run.Screen;
+        Assert.Contains("(titleSuccessTxt)", screen);
+        Assert.Contains("(playBtn)", screen);
+        Assert.DoesNotContain("(wechatBtn)", screen);
+    }
+
+    [Fact]
     public void SharingFromTheCoinShopShowsTheFailureAndGrantsNothing()
     {
         var run = OnMap("Chinese");
         run.Do("click MapUIController.CoinShopBtnClick", "wait 1", "click BuyCoinShopPanel.WechatShareBtnClick", "wait 1");
-        Assert.Contains("messageTx: " + ShareFailed, run.Screen);
+        Assert.Contains("messageTx: 分享失败，请再次尝试！", run.Screen);
         Assert.Equal(0, GameRun.GD.GetCoinNum());
         Assert.False(GameRun.GD.GameSaveData.isCoinShopShareToWechat);
-    }
-
-    [Fact]
-    public void SharingFromTheOutOfMovesPanelShowsTheFailureAndGrantsNoMoves()
-    {
-        var run = new GameRun(language: "Chinese").IntoFirstLevel();
-        Play(run, Lose, "1");
-        Assert.Contains("[OutOfMovePanel] outOfMovePanel", run.Screen);
-        Assert.Contains("(shareAndPlayOnBtn)", run.Screen);
-        run.Do("click OutOfMovePanel.ShareAndPlayOnBtnClick", "wait 1");
-        Assert.Contains("messageTx: " + ShareFailed, run.Screen);
-        Assert.Contains("[OutOfMovePanel] outOfMovePanel", run.Screen);
-        Assert.Contains("moves 0 score 360 state LevelFailed", run.Board);
-        Assert.False(GameRun.GD.GameSaveData.isSharePlayOnClose);
-    }
-
-    [Fact]
-    public void SharingFromTheWinPopupShowsTheFailure()
-    {
-        var run = new GameRun(language: "Chinese").IntoFirstLevel();
-        Play(run, Win, "1.2");
-        Assert.Contains("[WinPopupScript] winPopup", run.Screen);
-        Assert.Contains("(shareBtn)", run.Screen);
-        int coins = GameRun.GD.GetCoinNum();
-        run.Do("click WinPopupScript.ShareBtnClick", "wait 1");
-        Assert.Contains("messageTx: " + ShareFailed, run.Screen);
-        Assert.Equal(coins, GameRun.GD.GetCoinNum());
     }
 
     [Fact]

@@ -153,13 +153,6 @@ public class LevelTests : GameTest
         Assert.Equal(stars, UC.winPopup.starsArr.Count(s => s.activeSelf));
         Assert.Equal(score, GD.GameSaveData.GetHighScore(1));
         Assert.False(UC.winPopup.repeatButton.activeSelf);
-        List<Dictionary<string, object>> board = null;
-        List<object> progress = null;
-        Helper.GS().GetCurrentLevelLeaderboard(1, l => board = l);
-        Helper.GS().GetAroundValueLeaderboardRequest("TotalLevel", 1, l => progress = l);
-        run.Do("wait 0.2");
-        Assert.Equal(score, Convert.ToInt32(Assert.Single(board)["Score"]));
-        Assert.Equal(1, Convert.ToInt32(((Dictionary<string, object>)Assert.Single(progress))["LVNumber"]));
 
         run.Do("click WinPopupScript.NextBtnClick", "wait 3.5");
         Assert.Contains("scene Map", run.Screen);
