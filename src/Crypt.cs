@@ -9,9 +9,9 @@ using System.Text;
 /// </summary>
 public static class Crypt
 {
-    static readonly byte[] key = Encoding.UTF8.GetBytes("AnimalBlocksSaveData2018Key32Byt");
+    static readonly byte[] key = Encoding.UTF8.GetBytes("save-data-aes-key-of-32-bytes!!!");
 
-    static readonly byte[] iv = Encoding.UTF8.GetBytes("AnimalBlocksIV16");
+    static readonly byte[] iv = Encoding.UTF8.GetBytes("save-data-iv-16b");
 
     public static string Encrypt(string plainText)
     {

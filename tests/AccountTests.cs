@@ -196,13 +196,20 @@ public class AccountTests : GameTest
         Assert.InRange(save.liveCountDownTime, before + 900 - 1, before + 900 + 2);
     }
 
-    /// Time while the app was closed counts from the clock reading of its last save.
+    /// Time while the app was closed counts from the clock reading of its last save; a reading not
+    /// after it (the clock set back) credits nothing, and the countdown still runs.
     [Fact]
     public void LivesRefillOverTheTimeTheAppWasClosed()
     {
         var run = new GameRun().IntoFirstLevel();
         run.Do("drag 4 4 0 6", "wait 0.5");
         Assert.Equal(4, GameRun.GD.LifeNum);
+        GameRun.GD.GameSaveData.oldtime += 60;
+        run.Host.Quit();
+        run = new GameRun(data: run.Data);
+        run.Do("wait 0.1");
+        Assert.Equal(4, GameRun.GD.LifeNum);
+        Assert.True(GameRun.GD.isLiveTimeCountDown);
         GameRun.GD.GameSaveData.oldtime -= 2000;
         run.Host.Quit();
         run = new GameRun(data: run.Data);
@@ -230,6 +237,7 @@ public class AccountTests : GameTest
         run.Do("wait 1");
         Assert.Equal(ConectFacebookState.Failed, Panel("purchaseResultPanel").State);
         Assert.Contains("titleFailedTxt", run.Screen);
+        Assert.StartsWith("refused:", run.Do("click BuyCoinShopPanel.BuyProductSucceed com.talrezo.coin6"));
         Assert.Equal(0, GameRun.GD.GetCoinNum());
     }
 
@@ -257,19 +265,22 @@ public class AccountTests : GameTest
         Assert.Equal(0, GameRun.GD.GetCoinNum());
     }
 
+    /// The level popup drops the server session for the connect; when it is cancelled the device
+    /// signs in again, so the friends list still loads.
     [Fact]
-    public void FacebookConnectFromTheStartScreenShowsConnectingThenFailed()
+    public void FacebookConnectFromTheLevelPopupFailsAndTheServerSessionComesBack()
     {
-        var run = new GameRun();
-        run.Do("wait 1", "click StartUIController.FacebookBtnClick");
-        Assert.Equal(ConectFacebookState.Connecting, Panel("facebookConnectPanel").State);
-        Assert.Contains("titleConnectingTxt", run.Screen);
+        var run = OnMap();
+        run.Do("click MapLevel#Level1.Click", "wait 1", "click LevelSelectedPopup.FacebookBtnClick");
+        Assert.Equal(ConectFacebookState.Connecting, Panel("connectFacebookPanel").State);
         run.Do("wait 1");
-        Assert.Equal(ConectFacebookState.Failed, Panel("facebookConnectPanel").State);
-        Assert.Contains("titleFailedTxt", run.Screen);
+        Assert.Equal(ConectFacebookState.Failed, Panel("connectFacebookPanel").State);
+        Assert.Contains("(okBtn)", run.Screen);
         Assert.False(FB.IsLoggedIn);
-        Assert.Contains("(facebookBtn)", run.Screen);
-        Assert.DoesNotContain("(wechatBtn)", run.Screen);
+        run.Do("click Popup#connectFacebookPanel.Close", "click LevelSelectedPopup.CloseBtnClick", "wait 1");
+        Assert.DoesNotContain("[ConnectFacebookPanel]", run.Screen);
+        run.Do("click MapUIController.MyFriendBtnClick", "wait 1");
+        Assert.Contains("nameTx: Player", run.Screen);
     }
 
     [Fact]
