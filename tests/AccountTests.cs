@@ -337,6 +337,7 @@ public class AccountTests : GameTest
         FB.TestSignIn("fb-ann", "Ann");
         run.Do("click StartUIController.FacebookBtnClick", "wait 2");
         Assert.True(FB.IsLoggedIn);
+        var ann = GameRun.GD.GameSaveData.userID;
         Assert.DoesNotContain("(facebookBtn)", run.Screen);
         run.Do("click TopLeftAvatarCell.StartSceneAvatarBtnClick", "wait 1");
         Assert.Contains("nameTx: Ann", run.Screen);
@@ -349,6 +350,11 @@ public class AccountTests : GameTest
         Assert.Contains("(facebookBtn)", screen);
         Assert.Contains("(playBtn)", screen);
         Assert.Equal("", GameRun.GD.GameSaveData.localFid);
+
+        // Signing in again is the same server player, though Facebook issues a new token.
+        FB.TestSignIn("fb-ann", "Ann");
+        run.Do("click StartUIController.FacebookBtnClick", "wait 2");
+        Assert.Equal(ann, GameRun.GD.GameSaveData.userID);
     }
 
     [Fact]
