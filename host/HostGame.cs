@@ -25,6 +25,8 @@ public class HostGame
         GameSparks.Api.Messages.ScriptMessage.Listener = null;
         // Nor the server client an earlier start's GameData made, waiting for the connection.
         GameSparks.Core.GS.GameSparksAvailable = null;
+        // Nor a Facebook session: the Facebook stand-in keeps none on the device.
+        Facebook.Unity.FB.LogOut();
         Application.dataFolder = dataFolder;
         PlayerPrefs.Reload();
         UnityEngine.Random.InitState(seed);
