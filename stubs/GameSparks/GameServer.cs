@@ -168,11 +168,12 @@ namespace GameSparks.Core
         /// new player is made for them.
         static Dictionary<string, object> FacebookConnect(Store store, Request request, Player me)
         {
-            if (request.Str("accessToken").Length == 0)
+            var token = request.Str("accessToken");
+            if (token.Length == 0)
             {
                 return Error("accessToken", "REQUIRED");
             }
-            var fbId = Facebook.Unity.FB.UserIdOfToken(request.Str("accessToken"));
+            var fbId = Facebook.Unity.FB.UserIdOfToken(token);
             if (fbId == null)
             {
                 return Error("accessToken", "NOT_VALID");
