@@ -113,6 +113,8 @@ public static partial class Scenes
         Panel<BoosterLockPanel>("boosterLockPanel", canvas).gameObject.AddComponent<Popup>();
         var shop = Panel<BuyCoinShopPanel>("buyCoinShopPanel", canvas);
         shop.gameObject.AddComponent<Popup>();
+        ConnectPanel("purchaseResultPanel", shop.transform);
+        shop.shareGetCoinTx = Label(shop.wechatShareItem = Kit.Go("wechatShareItem", shop.transform), "shareGetCoinTx");
         Panel<MessageNoticePanel>("messageNoticePanel", canvas);
         LivesPanel(canvas).isInGameScene = true;
         var guide = Panel<PlayerGuildeScript>("playerGuideScript", canvas);

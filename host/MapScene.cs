@@ -67,9 +67,11 @@ public static partial class Scenes
         ConnectPanel("connectWechatPanel", uis);
 
         LivesPanel(uis);
-        Panel<AskPlayerLifePanel>("askPlayerLifePanel", uis);
+        Panel<AskPlayerLifePanel>("askPlayerLifePanel", uis).gameObject.AddComponent<Popup>();
         var shop = Panel<BuyCoinShopPanel>("coinShopPanel", uis);
         shop.gameObject.AddComponent<Popup>();
+        ConnectPanel("purchaseResultPanel", shop.transform);
+        shop.shareGetCoinTx = Label(shop.wechatShareItem = Kit.Go("wechatShareItem", shop.transform), "shareGetCoinTx");
         var boosterShop = Panel<BoosterShop>("boosterShop", uis);
         boosterShop.gameObject.AddComponent<Popup>();
         boosterShop.itemDataArr = Enumerable.Range(0, 3).Select(i => new ArrayText { data = Enumerable.Range(0, 3).Select(j => Label(boosterShop, "item" + i + "_" + j)).ToArray() }).ToArray();
