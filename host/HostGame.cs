@@ -13,7 +13,7 @@ using UnityEngine.UI;
 
 public class HostGame
 {
-    public HostGame(string dataFolder = null, string serverFolder = null, int seed = 1, string language = "English")
+    public HostGame(string dataFolder = null, string serverFolder = null, int seed = 1, string language = "English", string facebookAccount = null, string wechatAccount = null)
     {
         dataFolder ??= Path.Combine(Path.GetTempPath(), "game-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dataFolder);
@@ -25,8 +25,9 @@ public class HostGame
         GameSparks.Api.Messages.ScriptMessage.Listener = null;
         // Nor the server client an earlier start's GameData made, waiting for the connection.
         GameSparks.Core.GS.GameSparksAvailable = null;
-        // Nor a Facebook session: the Facebook stand-in keeps none on the device.
-        Facebook.Unity.FB.LogOut();
+        // Nor the sign-in SDKs' state in memory; the device holds the accounts of this start's options.
+        Facebook.Unity.FB.NewStart(facebookAccount);
+        cn.sharesdk.unity3d.ShareSDK.NewStart(wechatAccount);
         Application.dataFolder = dataFolder;
         PlayerPrefs.Reload();
         UnityEngine.Random.InitState(seed);

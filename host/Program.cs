@@ -6,7 +6,7 @@ public static class Program
 {
     public static int Main(string[] args)
     {
-        string data = null, server = null, lang = "English";
+        string data = null, server = null, lang = "English", facebook = null, wechat = null;
         int seed = Environment.TickCount;
         for (int i = 0; i + 1 < args.Length; i += 2)
         {
@@ -16,10 +16,12 @@ public static class Program
                 case "--server": server = args[i + 1]; break;
                 case "--seed": seed = int.Parse(args[i + 1]); break;
                 case "--lang": lang = args[i + 1]; break;
+                case "--facebook": facebook = args[i + 1]; break;
+                case "--wechat": wechat = args[i + 1]; break;
                 default: Console.Error.WriteLine("unknown option " + args[i]); return 2;
             }
         }
-        var host = new HostGame(data, server, seed, lang);
+        var host = new HostGame(data, server, seed, lang, facebook, wechat);
         string line;
         while ((line = Console.ReadLine()) != null)
         {

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using cn.sharesdk.unity3d;
 using Facebook.Unity;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -15,12 +14,12 @@ using Xunit;
 public class AccountTests : GameTest
 {
     /// A player's second start, on the Map.
-    static GameRun OnMap(string language = "English")
+    static GameRun OnMap(string language = "English", string wechat = null)
     {
         var first = new GameRun(language: language);
         first.Do("wait 1");
         first.Host.Quit();
-        var run = new GameRun(data: first.Data, language: language);
+        var run = new GameRun(data: first.Data, language: language, wechat: wechat);
         run.Do("wait 1", "click StartUIController.PlayBtnClick", "wait 2");
         Assert.Contains("scene Map", run.Screen);
         return run;
@@ -239,6 +238,8 @@ public class AccountTests : GameTest
         Assert.Contains("titleFailedTxt", run.Screen);
         Assert.StartsWith("refused:", run.Do("click BuyCoinShopPanel.BuyProductSucceed com.talrezo.coin6"));
         Assert.Equal(0, GameRun.GD.GetCoinNum());
+        run.Do("click Popup#purchaseResultPanel.Close", "wait 1");
+        Assert.DoesNotContain("[ConnectFacebookPanel] purchaseResultPanel", run.Screen);
     }
 
     [Fact]
@@ -301,16 +302,13 @@ public class AccountTests : GameTest
     [Fact]
     public void WechatConnectFromTheStartScreenSignsInToTheServerAsThatAccount()
     {
-        var run = new GameRun(language: "Chinese");
-        run.Do("wait 1");
-        ShareSDK.TestSignIn("wx-ann", "Ann", "http://img.example/ann.png");
-        run.Do("click StartUIController.WechatBtnClick", "wait 1");
+        var run = new GameRun(language: "Chinese", wechat: "Ann");
+        run.Do("wait 1", "click StartUIController.WechatBtnClick", "wait 1");
         var server = JObject.Parse(File.ReadAllText(Path.Combine(run.Data, "gameserver.json")));
-        var player = server["players"].Single(p => (string)p["userName"] == "wx-ann");
+        var player = server["players"].Single(p => (string)p["userName"] == "wx-Ann");
         var save = GameRun.GD.GameSaveData;
         Assert.Equal((string)player["userId"], save.userID);
         Assert.Equal("Ann", (string)player["displayName"]);
-        Assert.Equal("http://img.example/ann.png", (string)player["wechatImg"]);
         Assert.True(save.isWechatLogin);
         Assert.Equal(ConectFacebookState.Success, Panel("wechatConnectPanel").State);
         var screen = run.Screen;
@@ -329,15 +327,39 @@ public class AccountTests : GameTest
         Assert.False(GameRun.GD.GameSaveData.isCoinShopShareToWechat);
     }
 
+    /// With a WeChat account on the device the share goes through: 50 coins, and the share item
+    /// is gone, also when the shop opens again.
+    [Fact]
+    public void SharingFromTheCoinShopWithAWechatAccountGrantsFiftyCoinsOnce()
+    {
+        var run = OnMap("Chinese", wechat: "Ann");
+        run.Do("click MapUIController.CoinShopBtnClick", "wait 1");
+        Assert.Contains("shareGetCoinTx: + 50", run.Screen);
+        run.Do("click BuyCoinShopPanel.WechatShareBtnClick", "wait 1");
+        var screen = run.Screen;
+        Assert.Contains("messageTx: 恭喜你！分享成功！奖励你50金币", screen);
+        Assert.DoesNotContain("shareGetCoinTx", screen);
+        Assert.Equal(50, GameRun.GD.GetCoinNum());
+        Assert.True(GameRun.GD.GameSaveData.isCoinShopShareToWechat);
+        run.Do("click Popup#coinShopPanel.Close", "wait 1", "click MapUIController.CoinShopBtnClick", "wait 1");
+        Assert.Contains("[BuyCoinShopPanel] coinShopPanel", run.Screen);
+        Assert.DoesNotContain("shareGetCoinTx", run.Screen);
+    }
+
     [Fact]
     public void LoggingOutOfFacebookFromTheProfilePanelResetsTheStartScreen()
     {
-        var run = new GameRun();
-        run.Do("wait 1");
-        FB.TestSignIn("fb-ann", "Ann");
-        run.Do("click StartUIController.FacebookBtnClick", "wait 2");
-        Assert.True(FB.IsLoggedIn);
+        var run = new GameRun(facebook: "Ann");
+        run.Do("wait 1", "click StartUIController.FacebookBtnClick", "wait 2");
+        Assert.Equal(ConectFacebookState.Success, Panel("facebookConnectPanel").State);
         var ann = GameRun.GD.GameSaveData.userID;
+        run.Host.Quit();
+
+        // The next start is still signed in, as the same server player.
+        run = new GameRun(data: run.Data, facebook: "Ann");
+        run.Do("wait 2");
+        Assert.True(FB.IsLoggedIn);
+        Assert.Equal(ann, GameRun.GD.GameSaveData.userID);
         Assert.DoesNotContain("(facebookBtn)", run.Screen);
         run.Do("click TopLeftAvatarCell.StartSceneAvatarBtnClick", "wait 1");
         Assert.Contains("nameTx: Ann", run.Screen);
@@ -352,7 +374,6 @@ public class AccountTests : GameTest
         Assert.Equal("", GameRun.GD.GameSaveData.localFid);
 
         // Signing in again is the same server player, though Facebook issues a new token.
-        FB.TestSignIn("fb-ann", "Ann");
         run.Do("click StartUIController.FacebookBtnClick", "wait 2");
         Assert.Equal(ann, GameRun.GD.GameSaveData.userID);
     }
@@ -363,5 +384,7 @@ public class AccountTests : GameTest
         var run = OnMap();
         run.Do("click MapUIController.HeartCellBtnClick", "wait 1", "click BuyLivesPanel.AskFriendsBtnClick", "wait 1");
         Assert.Contains("[AskPlayerLifePanel] askPlayerLifePanel", run.Screen);
+        run.Do("click Popup#askPlayerLifePanel.Close", "wait 1");
+        Assert.DoesNotContain("[AskPlayerLifePanel]", run.Screen);
     }
 }

@@ -13,10 +13,10 @@ public class GameRun
     public readonly HostGame Host;
     public readonly string Data;
 
-    public GameRun(string data = null, int seed = 1, string language = "English", string server = null)
+    public GameRun(string data = null, int seed = 1, string language = "English", string server = null, string facebook = null, string wechat = null)
     {
         Data = data ?? Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
-        Host = new HostGame(Data, server, seed, language);
+        Host = new HostGame(Data, server, seed, language, facebook, wechat);
     }
 
     /// Runs typed commands and returns what they printed.

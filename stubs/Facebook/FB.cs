@@ -1,8 +1,10 @@
 // Stand-in for the Facebook SDK for Unity (namespace Facebook.Unity): FB.Init, sign-in and sign-out,
 // the current access token, Graph API requests and game requests, with their result types.
-// There is no Facebook here: a game request answers "cancelled", and so does a sign-in unless a
-// test's own call (FB.TestSignIn) has set the next one to succeed. Every answer arrives on a later
-// frame, as the SDK's dialogs and requests answer later.
+// There is no Facebook here: a sign-in succeeds as the account the device holds (FB.NewStart, from
+// the start's --facebook option) and is cancelled when it holds none; a game request answers
+// "cancelled". The session is kept in the data folder (PlayerPrefs) until LogOut, as the SDK keeps
+// its token, and Init restores it. Every answer arrives on a later frame, as the SDK's dialogs and
+// requests answer later.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -108,7 +110,8 @@ namespace Facebook.Unity
     public static class FB
     {
         static bool initStarted;
-        static (string userId, string name)? nextSignIn;
+        const string SessionKey = "facebook session";
+        static string deviceAccount;
         static string signedInName;
         static readonly Dictionary<string, string> issuedTokens = new Dictionary<string, string>();
 
@@ -116,17 +119,19 @@ namespace Facebook.Unity
 
         public static bool IsLoggedIn => IsInitialized && AccessToken.CurrentAccessToken != null;
 
-        /// Test switch: the next LogInWithReadPermissions succeeds as this user instead of being
-        /// cancelled. It is used up by that one sign-in.
         /// What Facebook tells a server that checks a token: the id of the user it was issued to,
         /// or null for a token it never issued.
         public static string UserIdOfToken(string tokenString) =>
             tokenString != null && issuedTokens.TryGetValue(tokenString, out var userId) ? userId : null;
 
-        public static void TestSignIn(string userId, string name)
+        /// A new start of the app on a device that holds the Facebook account of this name (null:
+        /// none): the SDK is not initialized and holds no session in memory until Init.
+        public static void NewStart(string deviceAccountName)
         {
-            if (string.IsNullOrEmpty(userId)) throw new ArgumentException("a user id is needed", nameof(userId));
-            nextSignIn = (userId, name ?? string.Empty);
+            deviceAccount = deviceAccountName;
+            initStarted = IsInitialized = false;
+            AccessToken.CurrentAccessToken = null;
+            signedInName = null;
         }
 
         public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
@@ -140,6 +145,8 @@ namespace Facebook.Unity
             Later.Run(() =>
             {
                 IsInitialized = true;
+                var session = PlayerPrefs.GetString(SessionKey).Split('\n');
+                if (session.Length == 3) SignIn(session[0], session[1], session[2]);
                 onInitComplete?.Invoke();
             });
         }
@@ -147,8 +154,7 @@ namespace Facebook.Unity
         public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
         {
             bool ready = initStarted;
-            var user = nextSignIn;
-            if (ready) nextSignIn = null;
+            string user = deviceAccount;
             Later.Run(() =>
             {
                 LoginResult result;
@@ -156,13 +162,13 @@ namespace Facebook.Unity
                 {
                     result = new LoginResult(null, false, "FB.Init() has not completed.");
                 }
-                else if (user.HasValue)
+                else if (user != null)
                 {
-                    var token = new AccessToken(Guid.NewGuid().ToString("N"), user.Value.userId);
-                    AccessToken.CurrentAccessToken = token;
-                    issuedTokens[token.TokenString] = token.UserId;
-                    signedInName = user.Value.name;
-                    result = new LoginResult(token, false, null);
+                    var session = new[] { Guid.NewGuid().ToString("N"), "fb-" + user, user };
+                    SignIn(session[0], session[1], session[2]);
+                    PlayerPrefs.SetString(SessionKey, string.Join("\n", session));
+                    PlayerPrefs.Save();
+                    result = new LoginResult(AccessToken.CurrentAccessToken, false, null);
                 }
                 else
                 {
@@ -172,10 +178,19 @@ namespace Facebook.Unity
             });
         }
 
+        static void SignIn(string tokenString, string userId, string name)
+        {
+            AccessToken.CurrentAccessToken = new AccessToken(tokenString, userId);
+            issuedTokens[tokenString] = userId;
+            signedInName = name;
+        }
+
         public static void LogOut()
         {
             AccessToken.CurrentAccessToken = null;
             signedInName = null;
+            PlayerPrefs.DeleteKey(SessionKey);
+            PlayerPrefs.Save();
         }
 
         /// Graph API: "me" or the signed-in user's id gives that user's id and name (only the

@@ -1,8 +1,9 @@
 // Stand-in for the ShareSDK Unity plug-in (namespace cn.sharesdk.unity3d) that the game uses for
 // WeChat sign-in and WeChat Moments sharing: the ShareSDK component, its result handlers, the
 // share content, the platform/state/content enums and the plug-in's MiniJSON encoder.
-// There is no WeChat here: authorizing answers Cancel unless a test's own call
-// (ShareSDK.TestSignIn) has set the next authorization to succeed, and a share answers Cancel.
+// There is no WeChat here: authorizing succeeds as the WeChat account the device holds
+// (ShareSDK.NewStart, from the start's --wechat option) and a share goes through; with no account
+// both answer Cancel.
 // Answers come on the next frame, as the plug-in answers after the WeChat app returns.
 using System.Collections;
 using System.Collections.Generic;
@@ -64,15 +65,15 @@ namespace cn.sharesdk.unity3d
 
         // Credentials are kept by the plug-in on the device, not by one component.
         static readonly Dictionary<PlatformType, Account> accounts = new Dictionary<PlatformType, Account>();
-        static string[] nextUser;
+        static string deviceAccount;
         static int lastReqID;
 
-        /// Test switch: the next authorization (Authorize, or GetUserInfo without one) succeeds as
-        /// this WeChat user. It is used up by that one authorization.
-        public static void TestSignIn(string openId, string nickname, string headImgUrl)
+        /// A new start of the app on a device that holds the WeChat account of this name (null:
+        /// none); no platform is authorized yet.
+        public static void NewStart(string deviceAccountName)
         {
-            if (string.IsNullOrEmpty(openId)) throw new System.ArgumentException("an open id is needed", nameof(openId));
-            nextUser = new[] { openId, nickname ?? string.Empty, headImgUrl ?? string.Empty };
+            deviceAccount = deviceAccountName;
+            accounts.Clear();
         }
 
         public int Authorize(PlatformType platform)
@@ -115,31 +116,29 @@ namespace cn.sharesdk.unity3d
             if (problem != null)
                 Answer(() => shareHandler, reqID, ResponseState.Fail, platform, new Hashtable { { "error_code", -1 }, { "error_msg", problem } });
             else
-                Answer(() => shareHandler, reqID, ResponseState.Cancel, platform, new Hashtable());
+                Answer(() => shareHandler, reqID, deviceAccount != null ? ResponseState.Success : ResponseState.Cancel, platform, new Hashtable());
             return reqID;
         }
 
-        /// The platform's account: the one already authorized, or a new one made from a test's
-        /// sign-in; null when the user did not authorize.
+        /// The platform's account: the one already authorized, or a new one made from the device's
+        /// account; null when the device holds none.
         static Account Authorization(PlatformType platform)
         {
             if (accounts.TryGetValue(platform, out var account)) return account;
-            if (nextUser == null) return null;
-            var user = nextUser;
-            nextUser = null;
+            if (deviceAccount == null) return null;
             account = new Account
             {
                 authInfo = new Hashtable
                 {
-                    { "userID", user[0] },
+                    { "userID", "wx-" + deviceAccount },
                     { "token", System.Guid.NewGuid().ToString("N") },
                     { "expiresIn", 7200 },
                 },
                 userInfo = new Hashtable
                 {
-                    { "openid", user[0] },
-                    { "nickname", user[1] },
-                    { "headimgurl", user[2] },
+                    { "openid", "wx-" + deviceAccount },
+                    { "nickname", deviceAccount },
+                    { "headimgurl", string.Empty },
                 },
             };
             accounts[platform] = account;
