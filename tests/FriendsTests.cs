@@ -33,6 +33,13 @@ public class FriendsTests : GameTest
 
     static World strangers, requested, friends;
 
+    /// A point of the story, played once and copied for each test, so a test can change its copy.
+    static World Once(ref World played, Func<World> play)
+    {
+        if (played == null) played = play();
+        return played.Copy();
+    }
+
     static string NewDir() => Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 
     static string CopyDir(string from)
@@ -62,51 +69,39 @@ public class FriendsTests : GameTest
     }
 
     /// Ann has won levels 1 and 2, Bob level 1; they do not know each other.
-    static World Strangers()
+    static World Strangers() => Once(ref strangers, () =>
     {
-        if (strangers == null)
-        {
-            var w = new World { Ann = NewDir(), Bob = NewDir(), Server = NewDir() };
-            w.AnnId = NewPlayerWinsLevelOne(w.Ann, w.Server, 1, "Ann", AnnWins, "1.2");
-            var ann = OnMap(w.Ann, w.Server);
-            ann.Do("click MapLevel#Level2.Click", "wait 1", "click LevelSelectedPopup.PlayBtnClick", "wait 3");
-            Play(ann, AnnWinsLevelTwo, "2.5");
-            Assert.Equal(900, GameRun.GD.GameSaveData.GetHighScore(2));
-            ann.Host.Quit();
-            w.BobId = NewPlayerWinsLevelOne(w.Bob, w.Server, 4, "Bob", BobWins, "1.5");
-            strangers = w;
-        }
-        return strangers.Copy();
-    }
+        var w = new World { Ann = NewDir(), Bob = NewDir(), Server = NewDir() };
+        w.AnnId = NewPlayerWinsLevelOne(w.Ann, w.Server, 1, "Ann", AnnWins, "1.2");
+        var ann = OnMap(w.Ann, w.Server);
+        ann.Do("click MapLevel#Level2.Click", "wait 1", "click LevelSelectedPopup.PlayBtnClick", "wait 3");
+        Play(ann, AnnWinsLevelTwo, "2.5");
+        Assert.Equal(900, GameRun.GD.GameSaveData.GetHighScore(2));
+        ann.Host.Quit();
+        w.BobId = NewPlayerWinsLevelOne(w.Bob, w.Server, 4, "Bob", BobWins, "1.5");
+        return w;
+    });
 
     /// Bob has asked Ann to be friends, through the search by her ID.
-    static World Requested()
+    static World Requested() => Once(ref requested, () =>
     {
-        if (requested == null)
-        {
-            var w = Strangers();
-            var bob = OnMap(w.Bob, w.Server);
-            SearchTab(bob).Do("input AddFriendView.idNumberInputField " + w.AnnId, "click AddFriendView.SearchBtnClick", "wait 0.5",
-                              "click AddFriendView.AddFriendBtnClick", "wait 1");
-            bob.Host.Quit();
-            requested = w;
-        }
-        return requested.Copy();
-    }
+        var w = Strangers();
+        var bob = OnMap(w.Bob, w.Server);
+        SearchTab(bob).Do("input AddFriendView.idNumberInputField " + w.AnnId, "click AddFriendView.SearchBtnClick", "wait 0.5",
+                          "click AddFriendView.AddFriendBtnClick", "wait 1");
+        bob.Host.Quit();
+        return w;
+    });
 
     /// Ann has accepted Bob's request.
-    static World Friends()
+    static World Friends() => Once(ref friends, () =>
     {
-        if (friends == null)
-        {
-            var w = Requested();
-            var ann = OnMap(w.Ann, w.Server);
-            ann.Do("click MapUIController.MailBtnClick", "wait 0.5", "click MessageCellFriendRequest.AcceptBtnClick acceptFriendBtn", "wait 1");
-            ann.Host.Quit();
-            friends = w;
-        }
-        return friends.Copy();
-    }
+        var w = Requested();
+        var ann = OnMap(w.Ann, w.Server);
+        ann.Do("click MapUIController.MailBtnClick", "wait 0.5", "click MessageCellFriendRequest.AcceptBtnClick acceptFriendBtn", "wait 1");
+        ann.Host.Quit();
+        return w;
+    });
 
     /// A player who has played before starts the app and presses Play: the map.
     static GameRun OnMap(string data, string server)
