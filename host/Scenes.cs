@@ -40,7 +40,7 @@ public static partial class Scenes
 
     /// The values a scene serialized into its scripts, kept in Assets/SceneSettings.json by type
     /// (an array holds one entry for each script of that type, in scene order), and the starting
-    /// text of labels that the code formats.
+    /// text of labels that the code formats, in the current language.
     static void Apply(Component c, int index)
     {
         var values = settings[c.GetType().Name] is JArray list ? (index < list.Count ? list[index] : null) : settings[c.GetType().Name];
@@ -54,7 +54,7 @@ public static partial class Scenes
             foreach (var t in targets.OfType<Component>().Select(x => x.transform).Concat(targets.OfType<GameObject>().Select(g => g.transform)))
             {
                 var text = (path.Length > 1 ? t.FindDeepChild(path[1]) : t)?.GetComponent<Text>();
-                if (text != null) text.text = (string)label.Value;
+                if (text != null) text.text = new LocalizedString((string)label.Value);
             }
         }
     }

@@ -39,6 +39,9 @@ public static partial class Scenes
         profile.gameObject.AddComponent<Ricimi.Popup>();
         var notice = Panel<NoticePanel>("noticePanel", canvas);
         Kit.Child(notice, "Container");
+        var noticePopup = notice.gameObject.AddComponent<Ricimi.Popup>();
+        Btn(notice.transform, "closeBtn", (noticePopup, "Close"));
+        Btn(notice.transform, "okBtn", (notice, "OkBtnClick"), (noticePopup, "Close"));
         Label(profile.rewardBadge = Kit.Go("rewardBadge", profile.transform, false), "rankTx");
         Label(profile.normalBadge = Kit.Go("normalBadge", profile.transform, false), "rankTx");
         var cell = Kit.Add<ChoiseAvartarCell>("avatarCellPrefab", Kit.Prefabs);

@@ -363,12 +363,17 @@ public class AccountTests : GameTest
         Assert.DoesNotContain("(facebookBtn)", run.Screen);
         run.Do("click TopLeftAvatarCell.StartSceneAvatarBtnClick", "wait 1");
         Assert.Contains("nameTx: Ann", run.Screen);
+        // Closing the notice without its OK keeps the player signed in.
+        run.Do("click FacebookProfilePanel.LogOutBtnClick", "wait 0.5", "click Popup#noticePanel.Close", "wait 1");
+        Assert.True(FB.IsLoggedIn);
+        Assert.DoesNotContain("[NoticePanel]", run.Screen);
         run.Do("click FacebookProfilePanel.LogOutBtnClick", "wait 0.5", "click NoticePanel.OkBtnClick");
         Assert.False(FB.IsLoggedIn);
         Assert.DoesNotContain("(playBtn)", run.Screen);
         run.Do("wait 1");
         var screen = run.Screen;
         Assert.DoesNotContain("[FacebookProfilePanel]", screen);
+        Assert.DoesNotContain("[NoticePanel]", screen);
         Assert.Contains("(facebookBtn)", screen);
         Assert.Contains("(playBtn)", screen);
         Assert.Equal("", GameRun.GD.GameSaveData.localFid);

@@ -408,5 +408,7 @@ public class MapTests : GameTest
         Assert.Contains("playLevelTxt: 开始第1关", screen);
         Assert.Contains("itemNameTx: 猫咪炸弹", screen);
         Assert.Contains("itemDescriptionTx: 第9关解锁", screen);
+        run.Do("click LevelSelectedPopup.PlayBtnClick", "wait 3");
+        Assert.Contains("targetScoreDescriptionTx: 在20步内获得600分", run.Screen);
     }
 }
