@@ -168,10 +168,13 @@ public class BlockScript : MonoBehaviour {
 
         this._sprite.transform.DOScale(0, 0.5f).SetEase(Ease.InBack);
 
+        // The delays run on GameData, so a block destroyed meanwhile is skipped.
         Helper.DW(0.5f, () => {
+            if (this == null) return;
             this._sprite.GetComponent<SpriteRenderer>().sprite = finalSp;
             this._sprite.transform.DOScale(1, 0.5f).SetEase(Ease.OutBack);
             Helper.DW(0.5f, () => {
+                if (this == null) return;
                 this.spAnimator.enabled = true;
             });
         });

@@ -88,8 +88,11 @@ public class BuyLivesPanel : MonoBehaviour {
             livesIsFullTx.gameObject.SetActive(false);
         }
         else {
-            // When lives are full there is no countdown, so the clock and slider are hidden.
+            // When lives are full there is no countdown, so the clock, its texts and the slider are
+            // hidden.
             lifeAnim.SetActive(false);
+            moreLifeTx.gameObject.SetActive(false);
+            nextLifeTimeTx.gameObject.SetActive(false);
            noticeSlider.gameObject.SetActive(false);
             livesIsFullTx.gameObject.SetActive(true);
         }

@@ -617,7 +617,7 @@ public class GameData : MonoBehaviour
 
         // Aspect is compared as a 2-decimal string. For example 9/16 = 0.5625 becomes "0.56" and
         // 3/4 becomes "0.75". Any other ratio leaves deviceType at its default.
-        string s = UnityEngine.Camera.main.aspect.ToString("F2");
+        string s = UnityEngine.Camera.main.aspect.ToString("F2", System.Globalization.CultureInfo.InvariantCulture);
 
         if (s.Equals("0.56")) 
         {
@@ -681,7 +681,11 @@ public class GameData : MonoBehaviour
 
     void OnDisable()
     {
-        Application.logMessageReceived -= OnLogException;
+        // A duplicate that destroys itself leaves the first instance's handler in place.
+        if (_instance == this)
+        {
+            Application.logMessageReceived -= OnLogException;
+        }
     }
 
     public static bool Crash()
@@ -921,9 +925,9 @@ public class GameData : MonoBehaviour
     /// </summary>
     private void ProcessData(string path,bool isBak = false)
     {
-        var fileText = File.ReadAllText(path);
         try
         {
+            var fileText = File.ReadAllText(path);
             var fileTextDecrypt = Crypt.Decrypt(fileText);
 
             var tmpSaveData = JsonConvert.DeserializeObject<GameSaveData>(fileTextDecrypt);

@@ -54,6 +54,7 @@ public class HowToPlayPanel : MonoBehaviour {
 
         // Taps are ignored for 0.2 s after opening, so the tap that opened the panel does not also
         // flip the first page.
+        isClose = true;
         Helper.DW(0.2f, () =>
         {
             isClose = false;

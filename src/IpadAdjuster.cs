@@ -11,10 +11,10 @@ public class IpadAdjuster : MonoBehaviour {
 
     // Use this for initialization
     void Start () {
-		// Only the x and y scale are set; the z scale is left at 0.
+		// Only the x and y scale change; the z scale stays 1.
 		if (Helper.GD().deviceType == DeviceType.Ipad)
         {
-            this.transform.localScale = new Vector3(scaleNum, scaleNum);
+            this.transform.localScale = new Vector3(scaleNum, scaleNum, 1);
         }
 	}
 	

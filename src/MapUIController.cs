@@ -252,7 +252,10 @@ public class MapUIController : MonoBehaviour
     }
 
     void SpinWheelChangeHandler() {
-        spinWheelBtn.SetActive(Helper.GD().isSpinWheelEnable);
+        // As in InitDelay, the remote "spinClose" flag leaves the button as it is.
+        if (!RemoteSettings.GetBool("spinClose")) {
+            spinWheelBtn.SetActive(Helper.GD().isSpinWheelEnable);
+        }
     }
 
     void CoinNumChange() {
@@ -326,6 +329,7 @@ public class MapUIController : MonoBehaviour
             levelsMap.IsClickEnabled = true;
         };
         levelsMap.IsClickEnabled = false;
+        coinShopPanel.GetComponent<Popup>().isAddBG = true;
         coinShopPanel.gameObject.SetActive(true);
     }
 

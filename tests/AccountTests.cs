@@ -106,7 +106,8 @@ public class AccountTests : GameTest
         Assert.False(GameRun.GD.isJumpToGamePlay);
     }
 
-    /// The other ways a save is read: the backup alone, both copies damaged, no "uid5" key.
+    /// The other ways a save is read: the backup alone, both copies damaged, a damaged save without
+    /// its backup, no "uid5" key.
     [Fact]
     public void ABackupAloneIsReadAndAnUnreadableSaveStartsAFreshProfile()
     {
@@ -131,6 +132,13 @@ public class AccountTests : GameTest
         Assert.Equal(0, GameRun.GD.GetCoinNum());
         Assert.True(GameRun.GD.GameSaveData.isFirstPlay);
         Assert.Equal(5, GameRun.GD.LifeNum);
+
+        run = Saved(55);
+        File.WriteAllText(Path.Combine(run.Data, "sav"), "damaged");
+        File.Delete(Path.Combine(run.Data, "Data.dll"));
+        new GameRun(data: run.Data);
+        Assert.Equal(0, GameRun.GD.GetCoinNum());
+        Assert.True(GameRun.GD.GameSaveData.isFirstPlay);
 
         run = Saved(60);
         File.Delete(Path.Combine(run.Data, "playerprefs.json"));
