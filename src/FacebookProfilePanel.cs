@@ -94,7 +94,7 @@ public class FacebookProfilePanel : MonoBehaviour
 
 				GameObject showBadge = null;
 				// Ranks 1 to 3 use the reward badge; the rankTx child must exist under both
-				// badges.
+				// badges. Only the chosen badge is shown.
 				if (playerRank <= 3)
 				{
 					showBadge = rewardBadge;
@@ -103,6 +103,8 @@ public class FacebookProfilePanel : MonoBehaviour
 				{
 					showBadge = normalBadge;
 				}
+				rewardBadge.SetActive(showBadge == rewardBadge);
+				normalBadge.SetActive(showBadge == normalBadge);
 
 				Text rankTx = showBadge.transform.Find("rankTx").GetComponent<Text>();
 				rankTx.text = playerRank.ToString();

@@ -101,8 +101,8 @@ public class FriendCell : MonoBehaviour
 		if (Input.GetMouseButtonUp(0))
 		{
 			isTouching = false;
-			// Release past half the width opens the row, e.g. offset over 98.4 with maxOffset
-			// 196.8; otherwise it snaps shut.
+			// Release with the row moved past half the width opens it, e.g. offset over 98.4 with
+			// maxOffset 196.8; otherwise it snaps shut.
 			if (offset > maxOffset / 2f)
 			{
 				animTweener = cellContainer.transform.DOLocalMoveX(-maxOffset, 0.2f);
@@ -125,8 +125,8 @@ public class FriendCell : MonoBehaviour
 			{
 				if (Mathf.Abs(offsetX) > 10f)
 				{
-					offset = touchDownPos.x - Input.mousePosition.x;
-					cellContainer.transform.localPosition = new Vector3(-offset + containerStartPosX, cellContainer.transform.localPosition.y);
+					offset = touchDownPos.x - Input.mousePosition.x - containerStartPosX;
+					cellContainer.transform.localPosition = new Vector3(-offset, cellContainer.transform.localPosition.y);
 					// Clamps the container between -maxOffset and 0.
 					if (cellContainer.transform.localPosition.x < -maxOffset)
 					{
@@ -138,12 +138,12 @@ public class FriendCell : MonoBehaviour
 					}
 
 					// Past 20 px the drag takes over: the scroll view is disabled until release
-					// and the running snap tween is paused.
-					if (Mathf.Abs(offset) > 20f)
+					// and the running snap tween is stopped.
+					if (Mathf.Abs(offsetX) > 20f)
 					{
 						if (animTweener != null)
 						{
-							animTweener.TogglePause();
+							animTweener.Kill();
 						}
 						scrollRect.enabled = false;
 						isEnterMove = true;

@@ -12,6 +12,9 @@ public class LevelRankScrollCell : MonoBehaviour {
 
     private GameObject selfRankCell;
 
+    // Each request is numbered, so a reply to an earlier one is dropped.
+    private int requestNum;
+
     private void OnEnable()
     {
         selectedLevelNum = Helper.GD().SelectedLevelNum;
@@ -135,13 +138,20 @@ public class LevelRankScrollCell : MonoBehaviour {
 
     private void RequestAroundMeLeaderboard()
     {
-        Helper.GS().GetCurrentLevelLeaderboard(selectedLevelNum, AroundMeLeaderBoardCallback);
+        var num = ++requestNum;
+        Helper.GS().GetCurrentLevelLeaderboard(selectedLevelNum, (dataList) =>
+        {
+            if (num == requestNum)
+            {
+                AroundMeLeaderBoardCallback(dataList);
+            }
+        });
     }
 
     public void AroundMeLeaderBoardCallback(List<Dictionary<string, System.Object>> dataList)
     {
-        // An empty list leaves the unranked self cell in place.
-        if (this != null && this.enabled && dataList.Count() > 0)
+        // An empty list leaves the unranked self cell in place. A hidden panel takes no reply.
+        if (this != null && this.isActiveAndEnabled && dataList.Count() > 0)
         {
             // The arguments are swapped so the sort runs by descending score; a score that is not
             // an integer throws here.
@@ -214,10 +224,11 @@ public class LevelRankScrollCell : MonoBehaviour {
                 }
             }
 
-            // If the player's score is lower than every other entry, they are appended last.
-            if (selfRankCell == null && tScore != -1)
+            // If the player's score is lower than every other entry, they are appended last; a
+            // player with no score is appended last without a rank.
+            if (selfRankCell == null)
             {
-                CreateSelfCell(count + 1);
+                CreateSelfCell(tScore != -1 ? count + 1 : -1);
             }
         }
 

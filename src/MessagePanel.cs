@@ -79,22 +79,22 @@ public class MessagePanel : MonoBehaviour
                         Helper.GS().DismissMessage(messageId, null);
                         acceptFriendCell.closeAct = () =>
                         {
+                            Helper.GD().DeleteMessageData(dataUnit);
                             // The 0.2 s wait lets the tick show before the 0.35 s shrink; the cell
                             // is destroyed once the shrink finishes, 0.55 s after the click.
                             Helper.DW(0.2f, () =>
                             {
-                                if (gameObject != null)
+                                if (acceptFriendCell != null)
                                 {
                                     acceptFriendCell.transform.DOScale(new Vector3(0.2f, 0.2f), 0.35f);
                                     Helper.DW(0.35f, () =>
                                     {
                                         // The cell may already be gone if the panel was disabled
                                         // during the delay.
-                                        if (acceptFriendCell.gameObject != null)
+                                        if (acceptFriendCell != null)
                                         {
                                             Destroy(acceptFriendCell.gameObject);
                                             msgNumTx.text = (int.Parse(msgNumTx.text) - 1) + string.Empty;
-                                            Helper.GD().DeleteMessageData(dataUnit);
                                         }
                                     });
                                 }
@@ -156,12 +156,12 @@ public class MessagePanel : MonoBehaviour
 
                             Helper.DW(0.2f, () =>
                             {
-                                if (gameObject != null)
+                                if (friendRequestCellInstant != null)
                                 {
                                     friendRequestCellInstant.transform.DOScale(new Vector3(0.2f, 0.2f), 0.35f);
                                     Helper.DW(0.35f, () =>
                                     {
-                                        if (friendRequestCellInstant.gameObject != null)
+                                        if (friendRequestCellInstant != null)
                                         {
                                             Destroy(friendRequestCellInstant.gameObject);
                                             msgNumTx.text = (int.Parse(msgNumTx.text) - 1) + string.Empty;
@@ -181,12 +181,12 @@ public class MessagePanel : MonoBehaviour
 
                             Helper.DW(0.2f, () =>
                             {
-                                if (gameObject != null)
+                                if (friendRequestCellInstant != null)
                                 {
                                     friendRequestCellInstant.transform.DOScale(new Vector3(0.2f, 0.2f), 0.35f);
                                     Helper.DW(0.35f, () =>
                                     {
-                                        if (friendRequestCellInstant.gameObject != null)
+                                        if (friendRequestCellInstant != null)
                                         {
                                             Destroy(friendRequestCellInstant.gameObject);
                                             msgNumTx.text = (int.Parse(msgNumTx.text) - 1) + string.Empty;
@@ -292,12 +292,12 @@ public class MessagePanel : MonoBehaviour
 
                             Helper.DW(0.2f, () =>
                             {
-                                if (gameObject != null)
+                                if (gotAgiftRequestCellInstant != null)
                                 {
                                     gotAgiftRequestCellInstant.transform.DOScale(new Vector3(0.2f, 0.2f), 0.35f);
                                     Helper.DW(0.35f, () =>
                                     {
-                                        if (gotAgiftRequestCellInstant.gameObject != null)
+                                        if (gotAgiftRequestCellInstant != null)
                                         {
                                             Destroy(gotAgiftRequestCellInstant.gameObject);
                                             msgNumTx.text = (int.Parse(msgNumTx.text) - 1) + string.Empty;

@@ -211,9 +211,11 @@ public class ShareSDKLoginManager
             url = url.Replace("http:", "https:");
             WWW www = new WWW(url);//通过WWW的方式下载头像
             yield return www;
-            if (www.texture != null)
+            Texture2D texture = www.texture;//each read makes a new texture, so it is read once
+            www.Dispose();
+            if (texture != null)
             {
-                Sprite sp = Sprite.Create(www.texture, new Rect(0.0f, 0.0f, www.texture.width, www.texture.height), new Vector2(0.5f, 0.5f));//创建头像
+                Sprite sp = Sprite.Create(texture, new Rect(0.0f, 0.0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));//创建头像
                 callbackAct(sp);
             }
         }

@@ -216,7 +216,7 @@ public class StartUIController : MonoBehaviour
         else //在绑定流程中
         {
             //检测是否绑定Facebook成功
-            if (facebookConnectPanel.enabled)
+            if (facebookConnectPanel.isActiveAndEnabled)
             {
                 //检测Facebook是否已经登录绑定成功
                 if (FB.IsLoggedIn)
@@ -230,7 +230,7 @@ public class StartUIController : MonoBehaviour
                 }
             }
             //检测是否是绑定微信流程进来的
-            if (wechatConnectPanel.enabled)
+            if (wechatConnectPanel.isActiveAndEnabled)
             {
                 //如果本地已经标志微信登录成功
                 if (Helper.SV().isWechatLogin)

@@ -108,15 +108,10 @@ public class SuggestView : MonoBehaviour
     {
         if (suggestCellList != null && suggestCellList.Count > 0)
         {
-            LocalizedString LS_nofity = "Friend request sent!";
-
-
-            Helper.GD().showMessageNoticePanelCommand(LS_nofity);
-
             string playerIDList = string.Empty;
             foreach (SuggestFriendCell friendCell in suggestCellList)
             {
-                if (friendCell.ToggleButton.isOn)
+                if (friendCell.ToggleButton.isOn && friendCell.ToggleButton.gameObject.activeSelf)
                 {
                     // Each ID gets a leading comma, giving ",a,b"; the first comma is removed
                     // below to give "a,b".
@@ -134,6 +129,10 @@ public class SuggestView : MonoBehaviour
                 //去除第一个逗号
                 playerIDList = playerIDList.Remove(0, 1);
                 Helper.GS().AddFriendRequst(playerIDList);
+
+                // Told only when a request was sent.
+                LocalizedString LS_nofity = "Friend request sent!";
+                Helper.GD().showMessageNoticePanelCommand(LS_nofity);
             }
         }
     }

@@ -371,6 +371,8 @@ public class AccountTests : GameTest
         Assert.DoesNotContain("(facebookBtn)", run.Screen);
         run.Do("click TopLeftAvatarCell.StartSceneAvatarBtnClick", "wait 1");
         Assert.Contains("nameTx: Ann", run.Screen);
+        // The only player ranks 1 and shows the reward badge with that rank.
+        Assert.Contains("[FacebookProfilePanel] facebookProfilePanel\n  rankTx: 1\n", run.Screen);
         // Closing the notice without its OK keeps the player signed in.
         run.Do("click FacebookProfilePanel.LogOutBtnClick", "wait 0.5", "click Popup#noticePanel.Close", "wait 1");
         Assert.True(FB.IsLoggedIn);

@@ -259,6 +259,14 @@ public class FriendsTests : GameTest
         Assert.Empty(Cells(bob.Screen, "MessageCellAddFriendRequest"));
         bob.Host.Quit();
 
+        // Closed before the cell shrank: the notice is gone all the same.
+        var again = Friends();
+        bob = OnMap(again.Bob, again.Server);
+        bob.Do("click MapUIController.MailBtnClick", "wait 0.5", "click MessageCellAddFriendRequest.SendLifeBtnClick", "wait 0.1",
+               "click Popup#msgPanel.Close", "wait 1");
+        Assert.Empty(Messages);
+        Assert.DoesNotContain("(msgBtn)", bob.Screen);
+
         OnMap(w.Ann, w.Server);
         var gift = Assert.Single(Messages);
         Assert.Equal("ReceiveLife", gift["summary"]);
@@ -396,6 +404,13 @@ public class FriendsTests : GameTest
         ann.Do("click MapLevel#Level1.Click", "wait 1");
         var popup = Assert.Single(Cells(ann.Screen, "LevelSelectedPopup"));
         Assert.Contains("NameTx: Bob; HighScoreTx: 1110; rankTx: 1; NameTx: Ann; HighScoreTx: 870; rankTx: 2", popup);
+
+        // Closed and opened again before its reply came: the rows show once.
+        ann.Do("click Popup#levelSelectedPopup.Close", "click MapLevel#Level1.Click", "click Popup#levelSelectedPopup.Close",
+               "click MapLevel#Level1.Click", "wait 1");
+        popup = Assert.Single(Cells(ann.Screen, "LevelSelectedPopup"));
+        Assert.Contains("NameTx: Bob; HighScoreTx: 1110; rankTx: 1; NameTx: Ann; HighScoreTx: 870; rankTx: 2", popup);
+        Assert.Equal(2, popup.Split("NameTx:").Length - 1);
     }
 
     [Fact]

@@ -95,7 +95,7 @@ namespace DG.Tweening
             }
         }
 
-        internal void Kill()
+        public void Kill()
         {
             killed = true;
             playing = false;
@@ -121,7 +121,7 @@ namespace DG.Tweening
             TweenManager.Add(this);
         }
 
-        public void TogglePause()
+        internal void TogglePause()
         {
             if (killed) return;
             playing = !playing;
