@@ -260,7 +260,7 @@ public class RankPanel : MonoBehaviour
         {
             return;
         }
-        if (this != null && this.enabled)
+        if (this != null && this.isActiveAndEnabled)
         {
             GameSparks.Api.Responses.LeaderboardDataResponse leaderBoardResponse = response;
 
@@ -311,7 +311,7 @@ public class RankPanel : MonoBehaviour
 
 
         // Unity null check: the response may arrive after the panel was destroyed or disabled.
-        if (this != null && this.enabled)
+        if (this != null && this.isActiveAndEnabled)
         {
             Debug.Log("the count " + dataList.Count);
 

@@ -394,6 +394,11 @@ public class FriendsTests : GameTest
         Assert.EndsWith("rankTx: 1", rows[0]);
         Assert.StartsWith("nameTx: Bob; LevelTx: 1", rows[1]);
         Assert.EndsWith("rankTx: 2", rows[1]);
+
+        // Closed before its reply came: opened again, it lists each player once.
+        bob.Do("click Popup#totalLevelRankPanel.Close", "wait 0.5", "click MapUIController.AvatarBtnClick", "click Popup#totalLevelRankPanel.Close",
+               "wait 1", "click MapUIController.AvatarBtnClick", "wait 1");
+        Assert.Equal(2, Cells(bob.Screen, "RankCell").Count);
     }
 
     [Fact]
