@@ -546,10 +546,10 @@ public class GameData : MonoBehaviour
 			if (gameSaveData.liveCountDownTime >= LIFE_REFILL_TIME) 
 			{
 				int adLive = (int)gameSaveData.liveCountDownTime / LIFE_REFILL_TIME;
-				// Going through the LifeNum setter clamps the value and notifies listeners. The
+				// Lives are capped at MAX_LIFE_NUM before the LifeNum setter notifies listeners. The
 				// branch below then either keeps the remainder or caps lives at MAX_LIFE_NUM and
 				// stops the clock.
-				LifeNum += adLive;
+				LifeNum = Mathf.Min(gameSaveData.lifeNum + adLive, MAX_LIFE_NUM);
 
 				if (gameSaveData.lifeNum < MAX_LIFE_NUM) 
 				{

@@ -86,6 +86,13 @@ public class MapTests : GameTest
         Assert.Contains("lifeTx: 5", run.Screen);
         Assert.Contains("lifeTimeTx: Full", run.Screen);
         Assert.False(GameRun.GD.isLiveTimeCountDown);
+
+        // Back after an hour away with 4 lives: two are due, and the map shows the 5 it keeps.
+        GameRun.GD.LifeNum = 4;
+        GameRun.GD.GameSaveData.liveCountDownTime = 3700;
+        run.Do("wait 0.1");
+        Assert.Contains("lifeTx: 5", run.Screen);
+        Assert.Equal(5, GameRun.GD.LifeNum);
     }
 
     [Fact]
