@@ -43,7 +43,7 @@ public class FacebookProfilePanel : MonoBehaviour
 		int totalStars = 0;
 		// Starts at level 1 and stops at the first -1, so stars count only for the unbroken run of
 		// levels with star data.
-		for (int i = 1; i < Helper.GD()._levelDataList.item.Count; i++)
+		for (int i = 1; i <= Helper.GD()._levelDataList.item.Count; i++)
 		{
 			var res = Helper.SV().GetStarData(i);
 			if (res != -1)

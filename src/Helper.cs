@@ -45,9 +45,9 @@ public class Helper {
 
     public static int GetPlayerTotalStarsNumber() {
         int num = 0;
-        // Starts at 1, so index 0 of the level list is never counted; stops at the first level
-        // with no star record (-1), so stars after a gap are ignored.
-        for (int i = 1; i < GD()._levelDataList.item.Count; i++)
+        // Levels are numbered 1 to the level count; stops at the first level with no star
+        // record (-1), so stars after a gap are ignored.
+        for (int i = 1; i <= GD()._levelDataList.item.Count; i++)
         {
             int star = SV().GetStarData(i);
             if (star != -1)
@@ -68,7 +68,7 @@ public class Helper {
     public static int GetPlayerLevelProgress()
     {
         int num = 0;
-        for (int i = 1; i < GD()._levelDataList.item.Count; i++)
+        for (int i = 1; i <= GD()._levelDataList.item.Count; i++)
         {
             int star = SV().GetStarData(i);
             if (star != -1)

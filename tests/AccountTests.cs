@@ -373,6 +373,10 @@ public class AccountTests : GameTest
         Assert.Contains("nameTx: Ann", run.Screen);
         // The only player ranks 1 and shows the reward badge with that rank.
         Assert.Contains("[FacebookProfilePanel] facebookProfilePanel\n  rankTx: 1\n", run.Screen);
+        // With every level won on 3 stars, the last level counts too.
+        for (int n = 1; n <= 20; n++) GameRun.GD.GameSaveData.starData[n] = 3;
+        run.Do("click Popup#facebookProfilePanel.Close", "wait 1", "click TopLeftAvatarCell.StartSceneAvatarBtnClick", "wait 1");
+        Assert.Contains("starsTx: 60", run.Screen);
         // Closing the notice without its OK keeps the player signed in.
         run.Do("click FacebookProfilePanel.LogOutBtnClick", "wait 0.5", "click Popup#noticePanel.Close", "wait 1");
         Assert.True(FB.IsLoggedIn);
