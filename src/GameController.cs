@@ -141,6 +141,10 @@ public class GameController : MonoBehaviour {
   private void OutOfMovePanel() {
     Helper.GD().gamePlayState = GamePlayState.PendingLevelFailed;
     System.Action tpAct1 = new System.Action(() => {
+      // The last move's points are in once the board is calm, so a score target they reach wins.
+      if (GameData.SD().type == LevelType.TargetScore && CurrentPlayerScore >= GameData.SD().targetScore) {
+        SwitchToGameCompleteState();
+      }
       System.Action tpAct2 = new System.Action(() => {
         if (Helper.GD().gamePlayState == GamePlayState.PendingLevelFailed) {
           Helper.GD().gamePlayState = GamePlayState.LevelFailed;
@@ -676,10 +680,10 @@ public class GameController : MonoBehaviour {
         }
         break;
       case BoosterType.BoosterType_Switch:
-        if (targetBlock != null && isAnimal(targetBlock.Type)) {
+        if (targetBlock != null && isAnimal(targetBlock.Type) && targetBlock.State == BlockState.Normal) {
           // The switch booster takes two taps. The first animal tapped is remembered and marked. A
           // different second animal starts the swap after 1.5 seconds. Tapping the same block
-          // again, or tapping something that is not an animal, clears the selection.
+          // again, or tapping something that is not a resting animal, clears the selection.
           if (blockWaitingForSwitch == null) {
             blockWaitingForSwitch = targetBlock;
             GameObject switchSelect = Helper.UC().GetBoosterSwitchSelectEffect();
@@ -795,7 +799,10 @@ public class GameController : MonoBehaviour {
         }
         Helper.DW(4.5f, () => {
           foreach (BlockScript block in needCleanBlockList) {
-            CleanABlock(block);
+            // A picked block that a match cleared meanwhile is gone already.
+            if (block != null) {
+              CleanABlock(block);
+            }
           }
           Helper.DW(0.5f, () => {
             Destroy(unicornEffect);

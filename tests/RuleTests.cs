@@ -110,6 +110,23 @@ public class RuleTests : GameTest
     }
 
     [Fact]
+    public void TheSwitchBoosterTakesOnlyRestingAnimals()
+    {
+        var p = new Play(2, beforePlay: () => GameRun.GD.SetBoosterNumByType(BoosterType.BoosterType_Switch, 1));
+        Plain();
+        Row(4, "1 2 3 4 2 4 4");
+        Row(3, "3 4 1 2 3 1 1");
+        p.Move(6, 0);
+        p.Move(5, 1);
+        p.Move(3, 2, 0.3f);
+        // A block of the clearing group, then a resting one: nothing is swapped and the board settles.
+        p.Do("click UIController.BoosterBtnClick SwitchBtn", "tap 0 5", "tap 3 3", "wait 3");
+        Assert.DoesNotContain(Blocks.Values, b => b == null);
+        Assert.True(GameRun.GD.GameController.isGameCalmDown());
+        Assert.Equal(1, GameRun.GD.GetBoosterNumByType(BoosterType.BoosterType_Switch));
+    }
+
+    [Fact]
     public void ADraggedBlockSettlesInTheColumnItIsDroppedOverOnTheFirstBlockOrNoneTileBelow()
     {
         var p = new Play(9);
@@ -350,6 +367,17 @@ public class RuleTests : GameTest
             Assert.Contains("[OutOfMovePanel]", p.Run.Screen);
             Assert.DoesNotContain("[WinPopupScript]", p.Run.Screen);
             Assert.Equal(4, GameRun.GD.LifeNum);
+        }
+        {
+            // The last move's own group reaches the target: the level is won all the same.
+            var p = new Play(2, moves: 1);
+            Plain();
+            for (int r = 0; r < 5; r++) Row(r, "4 4");
+            Row(4, "4 4 4 . . . 4");
+            p.Move(6, 0, 8f);
+            Assert.Equal(GamePlayState.LevelComplete, State);
+            Assert.Contains("[WinPopupScript]", p.Run.Screen);
+            Assert.DoesNotContain("[OutOfMovePanel]", p.Run.Screen);
         }
     }
 
