@@ -259,6 +259,11 @@ public class FriendsTests : GameTest
         Assert.Empty(Cells(bob.Screen, "MessageCellAddFriendRequest"));
         bob.Host.Quit();
 
+        OnMap(w.Ann, w.Server);
+        var gift = Assert.Single(Messages);
+        Assert.Equal("ReceiveLife", gift["summary"]);
+        Assert.Equal("Bob", From(gift));
+
         // Closed before the cell shrank: the notice is gone all the same.
         var again = Friends();
         bob = OnMap(again.Bob, again.Server);
@@ -266,11 +271,6 @@ public class FriendsTests : GameTest
                "click Popup#msgPanel.Close", "wait 1");
         Assert.Empty(Messages);
         Assert.DoesNotContain("(msgBtn)", bob.Screen);
-
-        OnMap(w.Ann, w.Server);
-        var gift = Assert.Single(Messages);
-        Assert.Equal("ReceiveLife", gift["summary"]);
-        Assert.Equal("Bob", From(gift));
     }
 
     [Fact]
