@@ -70,9 +70,9 @@ public class BalloonGameController : GameController
     //--Collect
     public bool StartCollectBlock(BlockScript block, bool isFromLeft = false)
     {
-        var b1 = IsCollectable(block);
-        if (b1) StartCoroutine(CollectBlock(block, isFromLeft));
-        return b1;
+        var isCollectable = IsCollectable(block);
+        if (isCollectable) StartCoroutine(CollectBlock(block, isFromLeft));
+        return isCollectable;
     }
 
     protected override void SuckHoldCollectWork(BlockType bType, IceType blockIceType = IceType.none)
@@ -126,7 +126,7 @@ public class BalloonGameController : GameController
 
     protected override void DoGameCompletedCheck()
     {
-        var b1 = true;
+        var isAllCollected = true;
         foreach (var item in Helper.UC().collectTxArr)
         {
             var tx = item.GetComponent<Text>();
@@ -134,11 +134,11 @@ public class BalloonGameController : GameController
             // counter keeps it running.
             if (Int32.Parse(tx.text) > 0)
             {
-                b1 = false;
+                isAllCollected = false;
                 break;
             }
         }
-        if(b1) SwitchToGameCompleteState();
+        if(isAllCollected) SwitchToGameCompleteState();
     }
 
     public IEnumerator CollectBlock(BlockScript block, bool isFromLeft = false)
@@ -306,8 +306,8 @@ public class BalloonGameController : GameController
             var iceType = typeArr[1];
 
             var tx = Helper.UC().collectTxArr[i].GetComponent<Text>();
-            var c1 = Int32.Parse(tx.text);
-            if (c1 > 0)
+            var remainCount = Int32.Parse(tx.text);
+            if (remainCount > 0)
             {
                 // Exact matches need both the type and the ice type to agree. Targets whose count
                 // has reached zero are skipped.
@@ -413,9 +413,9 @@ public class BalloonGameController : GameController
                         item.GetComponent<Rigidbody2D>().velocity = Vector2.zero;
 
                         // Columns over 5 pass isFromLeft, which mirrors the fly-in arc.
-                        var b1 = StartCollectBlock(item, (item.Pos.column > 5));
+                        var isCollected = StartCollectBlock(item, (item.Pos.column > 5));
 
-                        if (!b1)
+                        if (!isCollected)
                         {
                             RemoveBlockFromStage(item);
                         }
@@ -554,23 +554,23 @@ public class BalloonGameController : GameController
         var isDone = false;
         if (_effectCount <= 0)
         {
-            bool b1 = false;
+            bool hasUnsettledBlock = false;
             foreach (BlockScript item in _blockDic.Values)
             {
                 if (item.State != BlockState.Normal)
                 {
                     // Blocks still settling hold off the callback, and so do balloons that are
                     // floating or about to float. Stopped balloons count as settled.
-                    var c1 = (item.Type != BlockType.balloon && item.Type != BlockType.balloon2);
-                    var c2 = (item.State == BlockState.BalloonFloat || item.State == BlockState.BalloonAboutToFloat);
-                    if ((!c1 && c2) || c1)
+                    var isNotBalloon = (item.Type != BlockType.balloon && item.Type != BlockType.balloon2);
+                    var isBalloonFloating = (item.State == BlockState.BalloonFloat || item.State == BlockState.BalloonAboutToFloat);
+                    if ((!isNotBalloon && isBalloonFloating) || isNotBalloon)
                     {
-                        b1 = true;
+                        hasUnsettledBlock = true;
                         break;
                     }
                 }
             }
-            if (!b1)
+            if (!hasUnsettledBlock)
             {
                 isDone = true;
                 act();
@@ -604,9 +604,8 @@ public class BalloonGameController : GameController
             }
             else
             {
-                var m1 = Helper.SD().maxRowAndColumn.row;
                 // A forced pile-up pushes at most 5 rows, and never more than the board has.
-                maxTime = Mathf.Min(5, m1);
+                maxTime = Mathf.Min(5, Helper.SD().maxRowAndColumn.row);
             }
             if (!isForce) GameData.Instance.gamePlayState = GamePlayState.PileUpBlock;
 
@@ -631,23 +630,22 @@ public class BalloonGameController : GameController
                     if (blockType == BlockType.balloon || blockType == BlockType.balloon2)
                     {
                         var tx = Helper.UC().collectTxArr[j].GetComponent<Text>();
-                        var c1 = Int32.Parse(tx.text);
-                        if (c1 > 0)
+                        var remainCount = Int32.Parse(tx.text);
+                        if (remainCount > 0)
                         {
-                            var list = this.balloonList;
                             // Balloons already on the board count against their target and against
                             // the limit of 2 new balloons, so few or none get added when enough
                             // exist.
-                            foreach (var item in list)
+                            foreach (var item in balloonList)
                             {
                                 if (item.Type == blockType)
                                 {
-                                    c1 -= 1;
+                                    remainCount -= 1;
                                     maxAddBlock -= 1;
                                 }
                             }
 
-                            for (int k = 0; k < c1; ++k)
+                            for (int k = 0; k < remainCount; ++k)
                             {
                                 if (maxAddBlock > 0)
                                 {

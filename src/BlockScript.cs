@@ -31,7 +31,7 @@ public class BlockScript : MonoBehaviour {
     //---------
     Animator spAnimator;
 
-    Vector3 oldLocalPosition = default(Vector2);//--记录之前的位置，是否只出现碰撞事件
+    Vector3 oldLocalPosition = Vector3.zero;//--记录之前的位置，是否只出现碰撞事件
 
     public bool isIceBubbleCollectable;//----任务
 
@@ -59,15 +59,15 @@ public class BlockScript : MonoBehaviour {
             //-----随着位置变化，冰冻泡泡需要处理一些问题
             Vector2 realPos = GameController.getBlockRealPosByPos(value.column,value.row);
             Vector2 realPosOld = GameController.getBlockRealPosByPos(Pos.column, Pos.row);
-            // dd works out to |localPosition.x - old column x|. While the block is touched, a
-            // shift under 1.2 units keeps the old column and changes only the row. Example: old
-            // column at x=0 and the block at x=0.9 means the column stays.
+            // offsetFromOldColumn works out to |localPosition.x - old column x|. While the block is
+            // touched, a shift under 1.2 units keeps the old column and changes only the row.
+            // Example: old column at x=0 and the block at x=0.9 means the column stays.
             if (this.State == BlockState.Touched)
             { //触碰时 位置改变不能算到列上
                 var dis = realPos.x - realPosOld.x;
                 var disChange = realPos.x - transform.localPosition.x;
-                var dd = Math.Abs(dis - disChange);
-                if (dd < 1.2)
+                var offsetFromOldColumn = Math.Abs(dis - disChange);
+                if (offsetFromOldColumn < 1.2)
                 {
                     tempPos = new BlockPos() { column = this.Pos.column, row = value.row };
                 }

@@ -201,8 +201,8 @@ public class GameController : MonoBehaviour {
       for (int row = selectedLvData.maxRowAndColumn.row - 1; row >= 0; row--) {
         for (int column = 0; column < selectedLvData.maxRowAndColumn.column; column++) {
           SquareBlock sb = selectedLvData.squareBlockList[column].listItem[row];
-          GameObject blockTilePrefab = Instantiate(_blockTilePrefabs, transform);
-          BlockTile blockTile = blockTilePrefab.GetComponent<BlockTile>();
+          GameObject blockTileObj = Instantiate(_blockTilePrefabs, transform);
+          BlockTile blockTile = blockTileObj.GetComponent<BlockTile>();
           blockTile.IsNoneTile = sb.isNoneTile;
           blockTile.transform.localPosition = getBlockRealPosByPos(column, row);
           blockTile.Pos = new BlockPos(column, row);
@@ -408,8 +408,8 @@ public class GameController : MonoBehaviour {
     }
   }
   public BlockScript CreateBlock(SquareBlock sb) {
-    GameObject blockPrefab = Instantiate(_blockPrefabs, transform);
-    BlockScript bs = blockPrefab.GetComponent<BlockScript>();
+    GameObject blockObj = Instantiate(_blockPrefabs, transform);
+    BlockScript bs = blockObj.GetComponent<BlockScript>();
     BlockScript originBs = _blockPrefabs.GetComponent<BlockScript>();
     bs.Pos = sb.pos;
     bs.transform.parent = this.transform;
@@ -474,10 +474,10 @@ public class GameController : MonoBehaviour {
         // The scan runs from one row above the grid downwards. The spawn row is the row just above
         // the topmost empty tile that has no tile over it. incTime counts how many empty cells run
         // down from there until the first filled or missing cell.
-        for (int index1 = GameData.SD().maxRowAndColumn.row; index1 >= 0; index1--) {
-          if (IsTileHadAt(index, index1) && GetBlockInDictionary(index, index1, _blockDic) == null) {
-            if (!isNewPosHadSet && !IsTileHadAt(index, index1 + 1)) {
-              blockRow = index1 + 1;
+        for (int row = GameData.SD().maxRowAndColumn.row; row >= 0; row--) {
+          if (IsTileHadAt(index, row) && GetBlockInDictionary(index, row, _blockDic) == null) {
+            if (!isNewPosHadSet && !IsTileHadAt(index, row + 1)) {
+              blockRow = row + 1;
               isNewPosHadSet = true;
             }
             if (isNewPosHadSet) {
@@ -814,13 +814,13 @@ public class GameController : MonoBehaviour {
         });
         break;
       case BoosterType.BoosterType_BlueCandy:
-        List<BlockScript> blockList2 = _blockDic.Values.ToList();
+        List<BlockScript> suckCandidates = _blockDic.Values.ToList();
         // Removes at most 20 blocks. Each next pull starts later by a gap that shrinks by 0.017
         // seconds each time. The first gap of 0.333 makes pulls start at 0.733, 1.049 and so on,
         // so the pulls speed up.
         int suckKillMax = 20;
         List<BlockScript> needSuckBlockList = new List<BlockScript>();
-        int cnt2 = blockList2.Count();
+        int candidatesLeft = suckCandidates.Count();
         GameObject boosterPortalEffect = Helper.UC().GetBoosterPortalEffect();
         boosterPortalEffect.transform.DOScale(2f, 0.6f);
         AudioSource holeSound = Helper.GD().audioSourcePlayer.PlayWithName("BlockHole");
@@ -834,9 +834,9 @@ public class GameController : MonoBehaviour {
         Helper.GD().gamePlayState = GamePlayState.PlayingBoosterEffect;
         do {
           isOk = false;
-          while (cnt2 > 0) {
-            int index = UnityEngine.Random.Range(0, blockList2.Count());
-            BlockScript block = blockList2[index];
+          while (candidatesLeft > 0) {
+            int index = UnityEngine.Random.Range(0, suckCandidates.Count());
+            BlockScript block = suckCandidates[index];
 
             if (isAnimal(block.Type) || Helper.IsIceBubble(block.Type) || Helper.IsClound(block.Type)) {
               if (block.State == BlockState.Normal && !needSuckBlockList.Contains(block)) {
@@ -857,8 +857,8 @@ public class GameController : MonoBehaviour {
                 }
               }
             }
-            blockList2.Remove(block);
-            cnt2--;
+            suckCandidates.Remove(block);
+            candidatesLeft--;
           }
         } while (suckKillMax > 0 && isOk);
         // Cleanup runs one second after the latest pull starts. Each pull lasts about 0.7 seconds,
@@ -1132,9 +1132,9 @@ public class GameController : MonoBehaviour {
           int minRow = Mathf.Min(movingPos.row, desPos.row);
           int maxRow = Mathf.Max(movingPos.row, desPos.row);
           string selfKey = getBlockPosStr(movingPos.column, movingPos.row);
-          bool isTileHad = false;
+          bool isTileMissing = false;
           bool isKeyHad = false;
-          // Scans the half-open range from min to max along the current row or column. isTileHad
+          // Scans the half-open range from min to max along the current row or column. isTileMissing
           // is set if any cell on the range lacks a tile, and isKeyHad is set if another block
           // sits on the range.
           Action<int, int, bool> func = (int min, int max, bool isCol) => {
@@ -1142,13 +1142,13 @@ public class GameController : MonoBehaviour {
               String key = "";
               if (isCol) {
                 key = getBlockPosStr(index, movingPos.row);
-                if (!isTileHad) {
-                  isTileHad = !IsTileHadAt(index, movingPos.row);
+                if (!isTileMissing) {
+                  isTileMissing = !IsTileHadAt(index, movingPos.row);
                 }
               } else {
                 key = getBlockPosStr(movingPos.column, index);
-                if (!isTileHad) {
-                  isTileHad = !IsTileHadAt(movingPos.column, index);
+                if (!isTileMissing) {
+                  isTileMissing = !IsTileHadAt(movingPos.column, index);
                 }
               }
               if (!isKeyHad) {
@@ -1158,7 +1158,7 @@ public class GameController : MonoBehaviour {
           };
           func(minCol, maxCol, true);
           func(minRow, maxRow, false);
-          if (isKeyHad && !isTileHad) {
+          if (isKeyHad && !isTileMissing) {
             _currentMovingBlock.transform.localPosition = getBlockRealPosByPos(desPos.column, desPos.row);
           }
         }
@@ -1348,15 +1348,15 @@ public class GameController : MonoBehaviour {
         desPos.row = block.Pos.row - 1;
         string desKey = getBlockPosStr(desPos.column, desPos.row);
         bool isOtherBlockExist = _blockDic.ContainsKey(desKey);
-        bool isTileHadAt = !IsTileHadAt(desPos.column, desPos.row);
-        bool flag0 = isOtherBlockExist && (_blockDic[desKey].State != BlockState.Falling && _blockDic[desKey].State != BlockState.BalloonFloat);
-        BlockPos curPos1 = getBlockPosByRealPos(block.transform.localPosition.x, block.transform.localPosition.y);
-        if (flag0 || isTileHadAt || curPos1.row == 0) {
+        bool isNoTileBelow = !IsTileHadAt(desPos.column, desPos.row);
+        bool isOnSettledBlock = isOtherBlockExist && (_blockDic[desKey].State != BlockState.Falling && _blockDic[desKey].State != BlockState.BalloonFloat);
+        BlockPos currentCellPos = getBlockPosByRealPos(block.transform.localPosition.x, block.transform.localPosition.y);
+        if (isOnSettledBlock || isNoTileBelow || currentCellPos.row == 0) {
 
           desPos = block.Pos;
-          bool flag1 = desPos.row < GetCeilRowOfColumn(block.Pos.column);
-          if ((flag1)) {
-            block.Pos = curPos1;
+          bool isBelowCeil = desPos.row < GetCeilRowOfColumn(block.Pos.column);
+          if (isBelowCeil) {
+            block.Pos = currentCellPos;
             BlockFallDownWork(block);
           }
         }
@@ -1391,10 +1391,10 @@ public class GameController : MonoBehaviour {
         desPos.column = block.Pos.column;
         desPos.row = block.Pos.row - 1;
         string desKey = getBlockPosStr(desPos.column, desPos.row);
-        bool flag0 = !_blockDic.ContainsKey(desKey);
-        bool flag1 = _tileDic.ContainsKey(desKey) && _tileDic[desKey].IsNoneTile;
+        bool isCellBelowFree = !_blockDic.ContainsKey(desKey);
+        bool isNoneTileBelow = _tileDic.ContainsKey(desKey) && _tileDic[desKey].IsNoneTile;
 
-        if (flag0 && !flag1) {
+        if (isCellBelowFree && !isNoneTileBelow) {
           desPos = block.Pos;
           if (desPos.row > 0) {
             // The run stops at the first empty cell or the first block that is not Normal, so a
@@ -1642,22 +1642,22 @@ public class GameController : MonoBehaviour {
   }
 
   private void CheckAndGetObstacle(int column, int row, ref List<BlockScript> obstacleList) {
-    BlockScript rightBlock = GetBlockInDictionary(column, row, _blockDic);
-    if (rightBlock) {
-      if (Helper.IsIceBubble(rightBlock.Type) || Helper.IsClound(rightBlock.Type) || rightBlock.BlockIceType == IceType.ice7) {
-        if (rightBlock.State == BlockState.Normal || rightBlock.State == BlockState.Falling) {
-          rightBlock.State = BlockState.Cleaning;
-          obstacleList.Add(rightBlock);
+    BlockScript neighbour = GetBlockInDictionary(column, row, _blockDic);
+    if (neighbour) {
+      if (Helper.IsIceBubble(neighbour.Type) || Helper.IsClound(neighbour.Type) || neighbour.BlockIceType == IceType.ice7) {
+        if (neighbour.State == BlockState.Normal || neighbour.State == BlockState.Falling) {
+          neighbour.State = BlockState.Cleaning;
+          obstacleList.Add(neighbour);
         }
       }
     }
   }
   private void CheckRockAndDestory(int column, int row) {
-    BlockScript rightBlock = GetBlockInDictionary(column, row, _blockDic);
-    if (rightBlock) {
-      if (Helper.IsIceBubble(rightBlock.Type) || Helper.IsClound(rightBlock.Type)) {
-        if (rightBlock.State == BlockState.Normal || rightBlock.State == BlockState.Falling) {
-          CleanABlock(rightBlock);
+    BlockScript neighbour = GetBlockInDictionary(column, row, _blockDic);
+    if (neighbour) {
+      if (Helper.IsIceBubble(neighbour.Type) || Helper.IsClound(neighbour.Type)) {
+        if (neighbour.State == BlockState.Normal || neighbour.State == BlockState.Falling) {
+          CleanABlock(neighbour);
         }
       }
     }
@@ -1676,11 +1676,11 @@ public class GameController : MonoBehaviour {
   }
   public void CleanBlocks(List<BlockScript> blocks) {
     CleanController cc = new CleanController();
-    foreach (var rightBlock in blocks) {
-      rightBlock.State = BlockState.Cleaning;
-      rightBlock.StopBlock();
-      cc.AddNeedCleanBlock(rightBlock);
-      rightBlock._cleanControler = cc;
+    foreach (var block in blocks) {
+      block.State = BlockState.Cleaning;
+      block.StopBlock();
+      cc.AddNeedCleanBlock(block);
+      block._cleanControler = cc;
 
     }
     cc.StartClean(this, true);
@@ -1747,8 +1747,8 @@ public class GameController : MonoBehaviour {
   /// </summary>
   virtual protected bool BlockIsCalmDown(BlockScript blockUnit) {
     BlockScript blockDown = GetBlockInDictionary(blockUnit.Pos.column, blockUnit.Pos.row - 1, _blockDic);
-    bool flag1 = IsTileHadAt(blockUnit.Pos.column, blockUnit.Pos.row - 1);
-    return blockUnit.State == BlockState.Normal && (blockDown != null || !flag1) || blockUnit.Type == BlockType.cloud || blockUnit.Type == BlockType.cloudWithLeft;
+    bool hasTileBelow = IsTileHadAt(blockUnit.Pos.column, blockUnit.Pos.row - 1);
+    return blockUnit.State == BlockState.Normal && (blockDown != null || !hasTileBelow) || blockUnit.Type == BlockType.cloud || blockUnit.Type == BlockType.cloudWithLeft;
   }
 
   IEnumerator WaitFunc(float delay) {
@@ -1946,33 +1946,33 @@ public class GameController : MonoBehaviour {
         }
         GameObject fireBallChargeEffect = Helper.UC().GetFireBallChargeEffect();
         fireBallChargeEffect.transform.position = block.transform.position;
-        int num = 8;
+        int shotsLeft = 8;
         float waitTime = 0;
-        int i = UnityEngine.Random.Range(0, 2);
+        int sideRoll = UnityEngine.Random.Range(0, 2);
         int factor = 1;
-        if (i == 0) {
+        if (sideRoll == 0) {
           factor = -1;
         }
         Helper.GD().audioSourcePlayer.PlayWithName("BlockEffect2Shoot");
-        int step2Time = 0;
-        while (num > 0 && validPosList.Count() > 0) {
+        int shotCount = 0;
+        while (shotsLeft > 0 && validPosList.Count() > 0) {
           int index = UnityEngine.Random.Range(0, validPosList.Count());
           BlockPos bp = validPosList[index];
           BlockScript effectBlock = GetBlockInDictionary(bp.column, bp.row, _blockDic);
           if (effectBlock != null) {
             if (!effectBlock.Pos.IsEqualPos(block.Pos) && effectBlock.Type != BlockType.balloon && effectBlock.Type != BlockType.balloon2) {
               if (effectBlock.State == BlockState.Falling || effectBlock.State == BlockState.Normal) {
-                num--;
+                shotsLeft--;
                 Vector3 endPos = effectBlock.transform.position;
                 StartCoroutine(ShootFireBallToTarget(block.transform.position, endPos, bp, factor, block.Type));
-                step2Time++;
+                shotCount++;
               }
             }
           }
           validPosList.RemoveAt(index);
         }
-        for (int i2 = 0; i2 < step2Time; i2++) {
-          Helper.DW(0.68f + (i2 * 0.01f), () => {
+        for (int i = 0; i < shotCount; i++) {
+          Helper.DW(0.68f + (i * 0.01f), () => {
             Helper.GD().audioSourcePlayer.PlayWithName("BlockEffect2Bomb");
           });
         }

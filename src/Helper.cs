@@ -44,7 +44,7 @@ public class Helper {
     }
 
     public static int GetPlayerTotalStarsNumber() {
-        int num = 0;
+        int totalStars = 0;
         // Levels are numbered 1 to the level count; stops at the first level with no star
         // record (-1), so stars after a gap are ignored.
         for (int i = 1; i <= GD()._levelDataList.item.Count; i++)
@@ -52,14 +52,14 @@ public class Helper {
             int star = SV().GetStarData(i);
             if (star != -1)
             {
-                num += star;
+                totalStars += star;
             }
             else {
                 break;
             }
         }
 
-        return num;
+        return totalStars;
     }
 
     /// <summary>
@@ -67,20 +67,20 @@ public class Helper {
     /// </summary>
     public static int GetPlayerLevelProgress()
     {
-        int num = 0;
+        int lastLevel = 0;
         for (int i = 1; i <= GD()._levelDataList.item.Count; i++)
         {
             int star = SV().GetStarData(i);
             if (star != -1)
             {
-                num = i;
+                lastLevel = i;
             }
             else
             {
                 break;
             }
         }
-        return num;
+        return lastLevel;
     }
 
     public static double GetLocalTime()

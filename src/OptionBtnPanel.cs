@@ -94,13 +94,10 @@ public class OptionBtnPanel : MonoBehaviour
     /// </summary>
     public void OptionBtnMenuFoldAnimComplete()
     {
-
+        foreach (GameObject obj in optionMenuBtnArr)
         {
-            foreach (GameObject obj in optionMenuBtnArr)
-            {
-                obj.SetActive(false);
-                obj.GetComponent<Animator>().enabled = false;
-            }
+            obj.SetActive(false);
+            obj.GetComponent<Animator>().enabled = false;
         }
     }
 
@@ -151,7 +148,7 @@ public class OptionBtnPanel : MonoBehaviour
         {
             // Set when the click was a sound or music toggle, so that click does not also fold the
             // menu.
-            bool soundreference = false;
+            bool isToggleClick = false;
             foreach (GameObject menuBtn in optionMenuBtnArr)
             {
                 if (EventSystem.current.currentSelectedGameObject == menuBtn)
@@ -159,14 +156,14 @@ public class OptionBtnPanel : MonoBehaviour
                     if (string.Equals(menuBtn.name, "SoundBtn"))
                     {
                         SoundBtnClick(menuBtn);
-                        soundreference = true;
+                        isToggleClick = true;
                     }
 
                     // The name must match the GameObject name exactly, including "MusicIBtn".
                     if (string.Equals(menuBtn.name, "MusicIBtn"))
                     {
                         MusicBtnClick(menuBtn);
-                        soundreference = true;
+                        isToggleClick = true;
                     }
                 }
 
@@ -177,7 +174,7 @@ public class OptionBtnPanel : MonoBehaviour
             Button optionBtnBT = optionBtn.GetComponent<Button>();
             // Any other click folds an open menu, but not while the option button is locked
             // mid-animation.
-            if (EventSystem.current.currentSelectedGameObject != optionBtn && isOptionBtnUnfold && optionBtnBT.IsInteractable() && !soundreference)
+            if (EventSystem.current.currentSelectedGameObject != optionBtn && isOptionBtnUnfold && optionBtnBT.IsInteractable() && !isToggleClick)
             {
 
                 OptionBtnClick(optionBtnBT);
