@@ -128,18 +128,18 @@ public class GameData : MonoBehaviour
             {12,PlayerGuideType.blockBubble},
             {14,PlayerGuideType.cleanIce},
             {19,PlayerGuideType.blueAngel},
-            {4,PlayerGuideType.PawHammerUnlocked},
-            {11,PlayerGuideType.switchUnlocked},
-            {16,PlayerGuideType.unicornUnlocked},
-            {20,PlayerGuideType.blueCandyUnlocked}
+            {BoosterUnlockLevel.PAW_HAMMER,PlayerGuideType.PawHammerUnlocked},
+            {BoosterUnlockLevel.SWITCH,PlayerGuideType.switchUnlocked},
+            {BoosterUnlockLevel.UNICORN,PlayerGuideType.unicornUnlocked},
+            {BoosterUnlockLevel.BLUE_CANDY,PlayerGuideType.blueCandyUnlocked}
     };
 
     public Dictionary<int, PlayerGuideType> playGuideLevelSelectSettingData = new Dictionary<int, PlayerGuideType>()
     {
-            {9, PlayerGuideType.mapCatBombUnlocked},
-            {13, PlayerGuideType.mapRainbowBombUnlocked},
-            {17, PlayerGuideType.mapCrossBombUnlocked},
-            {7, PlayerGuideType.bonusMoves}
+            {BoosterUnlockLevel.MAP_CAT_BOMB, PlayerGuideType.mapCatBombUnlocked},
+            {BoosterUnlockLevel.MAP_RAINBOW_BOMB, PlayerGuideType.mapRainbowBombUnlocked},
+            {BoosterUnlockLevel.MAP_CROSS_BOMB, PlayerGuideType.mapCrossBombUnlocked},
+            {BoosterUnlockLevel.BONUS_MOVES, PlayerGuideType.bonusMoves}
     };
     
     public Action spinWheelChangeAct;
@@ -200,10 +200,6 @@ public class GameData : MonoBehaviour
 
     private LevelUnitData _selectedLvData;
     
-	public GameData()
-    {
-    }
-	
 	public static GameData Instance
 	{
 		get
@@ -425,35 +421,35 @@ public class GameData : MonoBehaviour
         int bNum = -1;
         
         switch (lvNum) {
-            case 4:
+            case BoosterUnlockLevel.PAW_HAMMER:
                 bType = BoosterType.BoosterType_Hammer;
                 bNum = 4;
                 break;
-            case 7:
+            case BoosterUnlockLevel.BONUS_MOVES:
                 bType = BoosterType.BoosterType_BonusMoves;
                 bNum = 4;
                 break;
-            case 9:
+            case BoosterUnlockLevel.MAP_CAT_BOMB:
                 bType = BoosterType.BoosterType_CatBomb;
                 bNum = 4;
                 break;
-            case 11:
+            case BoosterUnlockLevel.SWITCH:
                 bType = BoosterType.BoosterType_Switch;
                 bNum = 4;
                 break;
-            case 13:
+            case BoosterUnlockLevel.MAP_RAINBOW_BOMB:
                 bType = BoosterType.BoosterType_RainbowBomb;
                 bNum = 4;
                 break;
-            case 16:
+            case BoosterUnlockLevel.UNICORN:
                 bType = BoosterType.BoosterType_Unicorn;
                 bNum = 2;
                 break;
-            case 17:
+            case BoosterUnlockLevel.MAP_CROSS_BOMB:
                 bType = BoosterType.BoosterType_CrossBomb;
                 bNum = 3;
                 break;
-            case 20:
+            case BoosterUnlockLevel.BLUE_CANDY:
                 bType = BoosterType.BoosterType_BlueCandy;
                 bNum = 2;
                 break;
@@ -660,7 +656,7 @@ public class GameData : MonoBehaviour
         } 
         else 
         {
-            _selectedLevelNum = -1;
+            _selectedLevelNum = Helper.DEFAULT_LEVEL_SELECTED_NUM;
         }
 
         if (string.Equals(LocalizationManager.CurrentLanguage, "Chinese (Simplified)"))
@@ -731,10 +727,10 @@ public class GameData : MonoBehaviour
     /// </summary>
     private void RetriveCoinDataFromRemove(int index, ref int coinNum)
     {
-        var levelReSetNum = UnityEngine.RemoteSettings.GetInt("Coin_" + index);
-        if (levelReSetNum > 0) 
+        var remoteCoinNum = UnityEngine.RemoteSettings.GetInt("Coin_" + index);
+        if (remoteCoinNum > 0) 
         {
-            coinNum = levelReSetNum;
+            coinNum = remoteCoinNum;
         }
     }
     
@@ -1189,9 +1185,7 @@ public class GameData : MonoBehaviour
         Sprite avatarSp = null;
         if(playerName.Contains(Helper.AvatarIDSeparator))
         {
-            var resultStr = playerName;
-            
-            var avatarIDStr = Helper.GD().GetPlayerRealLocalAvatarID(resultStr);
+            var avatarIDStr = Helper.GD().GetPlayerRealLocalAvatarID(playerName);
             
             if(avatarIDStr.Length > 0)
             {
