@@ -54,35 +54,34 @@ public class AddFriendView : MonoBehaviour
     {
         if (result.Count > 0)
         {
-            var res1 = result[0] as Dictionary<string, object>;
+            var playerData = result[0] as Dictionary<string, object>;
 
-            searchResultFrame.nameTx.text = Helper.CheckAndGetStr("displayName", res1);
+            searchResultFrame.nameTx.text = Helper.CheckAndGetStr("displayName", playerData);
 
-            var levelSt = Helper.CheckAndGetStr("level", res1);
-            searchResultFrame.levelTx.text = levelSt;
+            searchResultFrame.levelTx.text = Helper.CheckAndGetStr("level", playerData);
 
-            var countrySt = Helper.CheckAndGetStr("country", res1);
+            var countrySt = Helper.CheckAndGetStr("country", playerData);
             searchResultFrame.countryTx.text = Helper.ConverCountryStr(countrySt);
 
             var stars = string.Empty;
-            stars = Helper.CheckAndGetStr("stars", res1);
+            stars = Helper.CheckAndGetStr("stars", playerData);
             // Pads to at least two digits: 5 becomes 05, while 123 stays 123.
             stars = stars.PadLeft(2, '0');
             searchResultFrame.totalStarsTx.text = stars;
 
-            var imgSTR = Helper.CheckAndGetStr("AvatarId", res1);
+            var avatarIdStr = Helper.CheckAndGetStr("AvatarId", playerData);
             // An empty avatar id becomes 0 so that int.Parse gets a number.
-            if (imgSTR.Length == 0)
+            if (avatarIdStr.Length == 0)
             {
-                imgSTR = "0";
+                avatarIdStr = "0";
             }
-            var imgUrl = int.Parse(imgSTR);
+            var avatarId = int.Parse(avatarIdStr);
 
-            Helper.AvatarProcess(searchResultFrame.avatarImg, res1, imgUrl);
+            Helper.AvatarProcess(searchResultFrame.avatarImg, playerData, avatarId);
 
             // AddFriendBtnClick reads this value, and it keeps the last found player until the
             // next successful search.
-            searchResultUserId = Helper.CheckAndGetStr("userId", res1);
+            searchResultUserId = Helper.CheckAndGetStr("userId", playerData);
 
             myIdNumberFrame.gameObject.SetActive(false);
             // Restores scale and button state, because a previous request shrank the card and

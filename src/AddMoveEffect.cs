@@ -44,7 +44,7 @@ public class AddMoveEffect : MonoBehaviour
         {
             star.GetComponent<AnimationFinishDetacter>().finishAct = () =>
             {
-                GameObject par = (GameObject)GameObject.Instantiate(particle, this.transform);
+                GameObject par = GameObject.Instantiate(particle, this.transform);
                 par.SetActive(true);
                 Helper.GD().addCurrentMoveCommand(1);
                 Helper.GD().audioSourcePlayer.PlayWithName("AddMove");

@@ -210,8 +210,7 @@ public class BuyCoinShopPanel : MonoBehaviour {
         // The total is refreshed after 0.3 s, together with the particle and sound, so the change
         // can be seen after the result panel updates.
         Helper.DW(0.3f, () => {
-            string changedNum = Helper.SV().coinNum.ToString();
-            coinTx.text = changedNum;
+            coinTx.text = Helper.SV().coinNum.ToString();
             coinParticle.SetActive(true);
             Helper.GD().audioSourcePlayer.PlayWithName("CoinsPop");
         });
@@ -238,8 +237,7 @@ public class BuyCoinShopPanel : MonoBehaviour {
                 Helper.GD().showMessageNoticePanelCommand("恭喜你！分享成功！奖励你"+ WECHAT_SHARE_COIN_NUM+"金币");
                 Helper.GD().SetCoinNum(Helper.GD().GetCoinNum() + WECHAT_SHARE_COIN_NUM);
                 Helper.DW(0.3f, () => {
-                    string changedNum = Helper.SV().coinNum.ToString();
-                    coinTx.text = changedNum;
+                    coinTx.text = Helper.SV().coinNum.ToString();
                     coinParticle.SetActive(true);
                     Helper.GD().audioSourcePlayer.PlayWithName("CoinsPop");
                 });

@@ -41,14 +41,14 @@ public class LevelRankScrollCell : MonoBehaviour {
     public void CreateSelfCell(int rank = -1)
     {
         var lvScore = string.Empty;
-        var tScore = Helper.SV().GetHighScore(selectedLevelNum);
-        if (tScore == -1)
+        var highScore = Helper.SV().GetHighScore(selectedLevelNum);
+        if (highScore == -1)
         {
             // A high score of -1 means the level has never been scored.
             lvScore = "??????";
         }
         else {
-            lvScore = tScore.ToString();
+            lvScore = highScore.ToString();
         }
         var pLocalName = Helper.SV().playLocalName;
         var fid = string.Empty;
@@ -118,8 +118,7 @@ public class LevelRankScrollCell : MonoBehaviour {
         var nameStr = playerName;
         // Names containing the avatar separator are mapped back to the readable local name.
         if (nameStr.Contains(Helper.AvatarIDSeparator)){
-            var tStr = nameStr;
-            nameStr = Helper.GD().GetPlayerRealLocalName(tStr);
+            nameStr = Helper.GD().GetPlayerRealLocalName(nameStr);
         }
 
         rankCell.transform.Find("NameTx").GetComponent<Text>().text = nameStr;
@@ -164,7 +163,7 @@ public class LevelRankScrollCell : MonoBehaviour {
             Destroy(selfRankCell);
             selfRankCell = null;
 
-            var tScore = Helper.SV().GetHighScore(selectedLevelNum);
+            var highScore = Helper.SV().GetHighScore(selectedLevelNum);
             var count = 0;
             foreach (Dictionary<string, System.Object> rankData in dataList)
             {
@@ -198,7 +197,7 @@ public class LevelRankScrollCell : MonoBehaviour {
                     // The player is inserted just before the first entry with a score no higher
                     // than theirs, and count is bumped. Example: with scores 900 and 500 and a
                     // player score of 600, the order is 900 → 1, player → 2, 500 → 3.
-                    if (tScore != -1 && selfRankCell == null && tScore >= int.Parse(score))
+                    if (highScore != -1 && selfRankCell == null && highScore >= int.Parse(score))
                     {
                         CreateSelfCell(count);
                         count++;
@@ -228,7 +227,7 @@ public class LevelRankScrollCell : MonoBehaviour {
             // player with no score is appended last without a rank.
             if (selfRankCell == null)
             {
-                CreateSelfCell(tScore != -1 ? count + 1 : -1);
+                CreateSelfCell(highScore != -1 ? count + 1 : -1);
             }
         }
 

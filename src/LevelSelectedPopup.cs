@@ -89,8 +89,8 @@ public class LevelSelectedPopup : MonoBehaviour
                 // Each key has the form "blockID:count". Only the part before the colon is used
                 // here, for example "3:4" gives block 3. A key with a non-numeric part throws
                 // FormatException.
-                int[] nArray2 = Array.ConvertAll(tk.Split(':'), new Converter<string, int>(Convert.ToInt32));
-                int blockID = nArray2[0];
+                int[] keyParts = Array.ConvertAll(tk.Split(':'), new Converter<string, int>(Convert.ToInt32));
+                int blockID = keyParts[0];
 
                 var _targetSprite = Helper.GD()._blockSprites[blockID];
                 // There is one cell per target, so this needs at least as many cells as keys. Too
@@ -107,17 +107,16 @@ public class LevelSelectedPopup : MonoBehaviour
                 // Shadow sprites exist only for block IDs 0 to 6. Higher IDs hide the shadow.
                 if (blockID < 7)
                 {
-                    var _blockShadowSpriteTarget = Helper.GD()._blockShadowSprite[blockID];
-                    targetShadow.sprite = _blockShadowSpriteTarget;
+                    targetShadow.sprite = Helper.GD()._blockShadowSprite[blockID];
                 }
                 else
                 {
                     targetShadow.gameObject.SetActive(false);
                 }
 
-                int? rValue = GameData.SD().collectTargetDic.dictionary[tk];
+                int? targetCount = GameData.SD().collectTargetDic.dictionary[tk];
                 var txt = targetCell.transform.Find("TargetTx").GetComponent<Text>();
-                txt.text = "x" + rValue;
+                txt.text = "x" + targetCount;
             }
 
 
@@ -270,8 +269,7 @@ public class LevelSelectedPopup : MonoBehaviour
         // shown.
         if (contentName.Contains(Helper.AvatarIDSeparator))
         {
-            var rightContent = contentName;
-            contentName = Helper.GD().GetPlayerRealLocalName(rightContent);
+            contentName = Helper.GD().GetPlayerRealLocalName(contentName);
         }
 
         rankCell.transform.Find("NameTx").GetComponent<Text>().text = contentName;

@@ -399,7 +399,7 @@ public class MapUIController : MonoBehaviour
     void MoveMapContentToRightPosition() {
         int lastLevelNum = 0;
         // -1 means no level was chosen yet, so the map centres on the last unlocked level.
-        if (Helper.GD().SelectedLevelNum == -1) {
+        if (Helper.GD().SelectedLevelNum == Helper.DEFAULT_LEVEL_SELECTED_NUM) {
             lastLevelNum = levelsMap.lastUnlockedNumber;
         }else {
             lastLevelNum = Helper.GD().SelectedLevelNum;    

@@ -120,11 +120,10 @@ public class MyFriendsView : MonoBehaviour
                 friendCell.sentTx.gameObject.SetActive(false);
                 friendCell.sendLifeBtn.gameObject.SetActive(false);
 
-                  // The player's own row shows one of rewardArr[0..2] at random, so rewardArr
-                  // needs at least three entries.
-                  int rewardIndex = UnityEngine.Random.Range(0, 3);
-                                    GameObject rewardObj = friendCell.rewardArr[rewardIndex];
-                                    rewardObj.SetActive(true);
+                // The player's own row shows one of rewardArr[0..2] at random, so rewardArr
+                // needs at least three entries.
+                int rewardIndex = UnityEngine.Random.Range(0, 3);
+                friendCell.rewardArr[rewardIndex].SetActive(true);
                 isSelf = true;
             }
 
@@ -169,8 +168,8 @@ public class MyFriendsView : MonoBehaviour
                      {
                          
                          if(Helper.GD().currentDialogMessagePanel != null){
-                            LocalizedString term_0 = "Alert";
-                            Helper.GD().currentDialogMessagePanel.HeadlineTx.text = term_0;
+                            LocalizedString alertTitle = "Alert";
+                            Helper.GD().currentDialogMessagePanel.HeadlineTx.text = alertTitle;
                             if(Helper.GD().isChinese){
                                 Helper.GD().currentDialogMessagePanel.contentTx.text = "你确定想要删除" + friendCell.nameTx.text + "吗？";
                             }
@@ -220,8 +219,8 @@ public class MyFriendsView : MonoBehaviour
                      }
                      else
                      {
-                         LocalizedString term_0 = "You can't remove Facebook friend";
-                         Helper.GD().showMessageNoticePanelCommand((string)term_0);
+                         LocalizedString cannotRemoveMsg = "You can't remove Facebook friend";
+                         Helper.GD().showMessageNoticePanelCommand((string)cannotRemoveMsg);
                      }
 
                  }

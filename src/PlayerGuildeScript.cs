@@ -184,10 +184,10 @@ public class PlayerGuildeScript : MonoBehaviour {
             var needClickBtn = temScene.needClickBtn;
             // A Canvas with override sorting at order 10 on the UI layer lifts the target button
             // above the overlay so it stays visible and clickable.
-            var curScenePlayerGudie = needClickBtn.AddComponent<Canvas>();
-            curScenePlayerGudie.overrideSorting = true;
-            curScenePlayerGudie.sortingLayerName = "UI";
-            curScenePlayerGudie.sortingOrder = 10;
+            var buttonCanvas = needClickBtn.AddComponent<Canvas>();
+            buttonCanvas.overrideSorting = true;
+            buttonCanvas.sortingLayerName = "UI";
+            buttonCanvas.sortingOrder = 10;
 
             tapToContinueTx.gameObject.SetActive(false);
 

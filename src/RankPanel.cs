@@ -62,8 +62,7 @@ public class RankCell : MonoBehaviour
 
             Color statusColor;
             statusColor = new Color();
-            string rightValue = "#FF7D96FF";
-            if (ColorUtility.TryParseHtmlString(rightValue, out statusColor))
+            if (ColorUtility.TryParseHtmlString("#FF7D96FF", out statusColor))
             {
                 LocationTx.color = statusColor;
             }
@@ -90,8 +89,7 @@ public class RankCell : MonoBehaviour
         // Names holding the avatar id separator are reduced to the plain name before display.
         if (tempPlayerName.Contains(Helper.AvatarIDSeparator))
         {
-            string tempStr = tempPlayerName;
-            tempPlayerName = Helper.GD().GetPlayerRealLocalName(tempStr);
+            tempPlayerName = Helper.GD().GetPlayerRealLocalName(tempPlayerName);
         }
 
         nameTx.text = tempPlayerName;

@@ -72,13 +72,13 @@ public class StarRewardItem : MonoBehaviour
 
         int currentStarAmout = rewardPanel.currentGetedStarNum;
 
-        bool isNotGet = Helper.SV().starRewardGetDic.ContainsKey(ItemID);
+        bool isAlreadyGot = Helper.SV().starRewardGetDic.ContainsKey(ItemID);
         LocalizedString buttonStr = "Get";
         getButtonTx.text = buttonStr;
 
-        if (currentStarAmout < starAmout || isNotGet)//如果 已经获取过或者 当前星星不够
+        if (currentStarAmout < starAmout || isAlreadyGot)//如果 已经获取过或者 当前星星不够
         {
-            if (isNotGet)
+            if (isAlreadyGot)
             {
                 buttonStr = "Geted";
                 getButtonTx.text = buttonStr;

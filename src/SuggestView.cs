@@ -60,15 +60,15 @@ public class SuggestView : MonoBehaviour
                        
                         SuggestFriendCell friendCell = Instantiate(suggestCellPrefabs, scrollViewContainer.transform);
                         friendCell.userId = playerID;
-                        string name_save = Helper.CheckAndGetStr("displayName", dataDict);
+                        string displayName = Helper.CheckAndGetStr("displayName", dataDict);
                         string avatarID = string.Empty;
-                        string nameString = name_save;
+                        string nameString = displayName;
                         // When the display name contains the avatar separator, the shown name and
                         // avatar ID come from the name instead of the raw value.
-                        if (name_save.Contains(Helper.AvatarIDSeparator))
+                        if (displayName.Contains(Helper.AvatarIDSeparator))
                         {
-                            nameString = Helper.GD().GetPlayerRealLocalName(name_save); 
-                            avatarID = Helper.GD().GetPlayerRealLocalAvatarID(name_save); 
+                            nameString = Helper.GD().GetPlayerRealLocalName(displayName); 
+                            avatarID = Helper.GD().GetPlayerRealLocalAvatarID(displayName); 
                         }
                         friendCell.nameTx.text = nameString;
                         friendCell.levelTx.text = Helper.CheckAndGetStr("level", dataDict);
