@@ -137,10 +137,10 @@ public class LevelRankScrollCell : MonoBehaviour {
 
     private void RequestAroundMeLeaderboard()
     {
-        var num = ++requestNum;
+        var thisRequest = ++requestNum;
         Helper.GS().GetCurrentLevelLeaderboard(selectedLevelNum, (dataList) =>
         {
-            if (num == requestNum)
+            if (thisRequest == requestNum)
             {
                 AroundMeLeaderBoardCallback(dataList);
             }
